@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AudioFadeController
+{
+	public bool fading;
+}

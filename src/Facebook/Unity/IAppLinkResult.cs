@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace Facebook.Unity
+{
+    public interface IAppLinkResult : IResult
+    {
+        string Url { get; }
+        string TargetUrl { get; }
+        string Ref { get; }
+        /// <summary>
+        /// Extras values are typed object, so readers must cast them.
+        /// </summary>
+        IDictionary<string, object> Extras { get; }
+    }
+}

@@ -1,0 +1,3 @@
+public class PersistedDataChangeInfoThemeUnlock : PersistedDataChangeInfoBase {
+    public string _themeType;
+}

@@ -1,0 +1,5 @@
+public abstract class PersistedDataSaveFile : ValidatingMessage {
+    public abstract string GetGuid();
+    public abstract string GetSaveInfo();
+    protected PersistedDataSaveFile() { }
+}

@@ -1,0 +1,48 @@
+/// <summary>
+/// Values follow declaration order; Nudge (38) is separate from Nudge1 to Nudge5 (13 to 17). Add
+/// new members only at the end.
+/// </summary>
+public enum ReelSpinSFX
+{
+    None,
+    Build1,
+    BonusLand,
+    ScatterLand,
+    WildLand,
+    NormalReelStop,
+    Shing,
+    BonusTrigger,
+    ScatterTrigger,
+    VOBonus,
+    VOOneMore,
+    VOChance,
+    VODoubleWildChance,
+    Nudge1,
+    Nudge2,
+    Nudge3,
+    Nudge4,
+    Nudge5,
+    Rumble,
+    VO1Bonus,
+    VO2Bonus,
+    VO3Bonus,
+    VO4Bonus,
+    VO5Bonus,
+    VO6Bonus,
+    VO7Bonus,
+    VO8Bonus,
+    VO9Bonus,
+    VO10Bonus,
+    VORetrigger,
+    VOTwoMore,
+    ThemeLaughingHead,
+    VOBonusToWild,
+    Cascade,
+    RiserEnd,
+    RumbleV2,
+    RumbleV3,
+    VORandomExclamation,
+    Nudge,
+    ThemeReelAnimation,
+    CommonLandingSound
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Send is 0 and the default action.
+/// </summary>
+public enum SocialNetworkActionType
+{
+    Send,
+    Askfor,
+    Invite,
+    FreeGift
+}

@@ -1,0 +1,42 @@
+/// <summary>
+/// none is 0 and the default; append new members so the existing values stay fixed.
+/// </summary>
+public enum TrackingEventSub6
+{
+    none,
+    NewUser,
+    click,
+    send,
+    USD,
+    on,
+    off,
+    yes,
+    no,
+    later,
+    claim,
+    view,
+    win,
+    open,
+    close,
+    voice,
+    novoice,
+    reset,
+    DAU,
+    coin,
+    gem,
+    expand,
+    collapse,
+    rank,
+    exp,
+    skip,
+    spin,
+    show_begin,
+    show_end,
+    fail,
+    success,
+    review,
+    feedback_click,
+    alternate_download,
+    prize_display,
+    hide
+}

@@ -1,0 +1,42 @@
+/// <summary>
+/// None is 0 and the default; values follow order, so special_spins is 35. Add only at the end.
+/// </summary>
+public enum TrackingEventType
+{
+    None,
+    spin,
+    feature_win,
+    win_freq,
+    change_machine,
+    change_bet,
+    level_up,
+    coin_store,
+    promo,
+    bonus_chest,
+    daily_bonus,
+    options,
+    pay_table,
+    scroll,
+    connect,
+    gift,
+    unlock_machine,
+    vip_level_up,
+    vip_decay,
+    tournament,
+    attribution_changed,
+    free_spins,
+    pachinko,
+    excalibur_game,
+    grail_pick,
+    hourly_bonus,
+    out_of_coin,
+    ad,
+    review,
+    piggy_bank,
+    mystery_gift,
+    game_start,
+    winner_bonus,
+    mastery_stars,
+    purchase_failed,
+    special_spins
+}

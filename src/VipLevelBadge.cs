@@ -1,0 +1,47 @@
+using UnityEngine;
+using System.Collections;
+using UnityEngine.Events;
+
+using UnityEngine.UI;
+
+public class VipLevelBadge : MonoBehaviour
+{
+	public Image _vipLevelImage;
+	public TextBoxProxy _vipLevelText;
+
+
+	public bool _autoSet = false;
+	
+	void Start()
+	{		
+		StartCoroutine(WaitForLoaded());
+	}
+
+	IEnumerator WaitForLoaded()
+	{
+		// VipManagerView may be created after this badge, so the sprite lookup waits until it
+		// exists.
+		while (VipManagerView.instance == null)
+		{
+			yield return 1;
+		}
+		
+		if (_autoSet)
+		{
+			SetVipLevelBadge(Brain.instance._vipManagerModel.GetCurrentLevel());
+			// The handler is never removed, so the model keeps a reference to this badge after it
+			// is destroyed.
+			Brain.instance._vipManagerModel._onVipLevelUp += (diff) => SetVipLevelBadge(Brain.instance._vipManagerModel.GetCurrentLevel());
+		}
+	}
+	
+	public void SetVipLevelBadge(int level)
+	{
+		_vipLevelImage.sprite = VipManagerView.instance.GetBigSpriteForVipLevel(level);
+		
+		if (_vipLevelText != null)
+		{
+			_vipLevelText.text = Brain.instance._vipManagerModel.GetNameForVipLevel(level).ToUpper();
+		}
+	}
+}
