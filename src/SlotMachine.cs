@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using FC;
-using UnityEngine.Assertions;
 
 #if UNITY_IOS && !TEST_BUILD
 using UnityEngine.iOS;

@@ -1,8 +1,5 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using com.ootii.Messages;
 using UnityEngine.UI;
-using alvetro.Webscrabble;
 
 /// <summary>
 /// Full screen window that shows the player's current tournament rank and winnings while the tournament is still running.
