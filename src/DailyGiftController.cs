@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using CodeStage.AntiCheat.Storage;
 using CodeStage.AntiCheat.ObscuredTypes;
-using URandom = NCPUtils.URandom;
 
 /// <summary>
 /// Countdown button for the daily coin gift, which is granted either as a flat amount (GetGift) or

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
-using CodeStage.AntiCheat.Storage;
 using CodeStage.AntiCheat.ObscuredTypes;
-using URandom = NCPUtils.URandom;
 
 public class DailyHourlyGiftController : MonoBehaviour
 {

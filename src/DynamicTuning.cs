@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using FC.SimpleJSON;
 public class DynamicTuning
 {
     public string _segmentName;

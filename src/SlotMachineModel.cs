@@ -4,7 +4,6 @@ using FC;
 using UnityEngine;
 using System.Text;
 using System.Reflection;
-using SimpleJSON;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Debug = FC.Debug;
 
