@@ -1,5 +1,4 @@
 using System;
-using DoozyUI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System.Collections;
 using DG.Tweening;
 using TMPro;
-using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -287,7 +287,8 @@ namespace UnityEngine
         /// <summary>A type of the engine or of a plug-in.</summary>
         static bool IsEngineOrPlugin(Type t)
         {
-            if (t.Assembly == typeof(Object).Assembly || t.Name.StartsWith("tk2d")) return true;
+            // 2D Toolkit and Spine's components sit in the global namespace; tk2dFc… is the game's own wrapper.
+            if (t.Assembly == typeof(Object).Assembly || (t.Name.StartsWith("tk2d") && !t.Name.StartsWith("tk2dFc")) || t.Name.StartsWith("Skeleton")) return true;
             foreach (string ns in _pluginNamespaces)
             {
                 if (t.Namespace != null && (t.Namespace == ns || t.Namespace.StartsWith(ns + "."))) return true;
