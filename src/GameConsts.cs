@@ -67,6 +67,9 @@ public class GameConsts
     {
         instance = this;
     }
+
+    // Version of the client's messages to the server, sent with them and logged when one fails.
+    public const int GAME_CLIENT_VERSION = 1;
 }
 
 /// <summary>

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Holoville.HOTween;
 using DG.Tweening;
-using FM.Utilities;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 /// <summary>

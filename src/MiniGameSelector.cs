@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Holoville.HOTween;
-using FM.Utilities;
 
 /// <summary>
 /// Menu window that launches one chosen mini game and ends itself with that game's result once the

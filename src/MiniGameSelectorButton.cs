@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Holoville.HOTween;
-using FM.Utilities;
 
 /// <summary>
 /// Forwards its click to the selector, which uses _gameName to find the game entry.

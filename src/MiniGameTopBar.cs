@@ -2,7 +2,6 @@ using UnityEngine;
 using DG.Tweening;
 using Holoville.HOTween;
 using UnityEngine.UI;
-using FM.Utilities;
 
 public class MiniGameTopBar : MonoBehaviour
 {

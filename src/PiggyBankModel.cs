@@ -1,5 +1,4 @@
 using CodeStage.AntiCheat.ObscuredTypes;
-using ProgressionSystem;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

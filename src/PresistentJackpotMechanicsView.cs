@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using ZENLANIX.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = ZENLANIX.Debug;

@@ -1,7 +1,6 @@
 using System;
 using ZENLANIX;
 using TMPro;
-using UILobby_;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Facebook.MiniJSON;
-using FromSvrFromClntLib;
 using System.IO;
 using UnityEngine.UI;
 using Debug = ZENLANIX.Debug;

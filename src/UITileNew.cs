@@ -3,17 +3,13 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections.Generic;
 
-using FC.Data;
-using FC.Messages;
 
-using GameObjectMessage = FC.Messages.GameObjectMessage;
 
 using System.Collections;
 using System;
 
 using DG.Tweening;
 
-using Messages;
 
 /// <summary>
 /// Class that holds info about a lobby tile.
