@@ -26,7 +26,7 @@ public class BonusAmountCounter : MonoBehaviour {
                 if (_currentAmt < _maxAmt)
                 {
                     if (_counterSound == null)
-                        AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._dailyBonusCounter, callbackSrc: delegate (AudioSource aSrc) { _counterSound = aSrc; });
+                        AudioPlayer.instance.PlaySoundEffect(AudioPlayer.instance._globalAudio._dailyBonusCounter, audioSourceCallback: delegate (AudioSource aSrc) { _counterSound = aSrc; });
 
                     // Interpolates over _finishCountTimer seconds (1.5). When the timer runs past
                     // 1.5, Lerp clamps to _maxAmt, which ends the count.

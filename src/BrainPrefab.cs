@@ -5,5 +5,5 @@ using UnityEngine;
 /// </summary>
 public class BrainPrefab : MonoBehaviour
 {
-  public PlatformResolutionPlatform _platformResolution = null;
+  public PlatformResolutionPlatform _platformResolution;
 }

@@ -321,7 +321,7 @@ public class CreditBalance : MonoBehaviour
                 // Classic mode steps the meter in whole bets, e.g. a diff of 250 on a 100 bet
                 // gives round(2.5)+1=3 bets, and it stops when it would overshoot.
                 var diff = creditDiff * percent;
-                var betAmount = betOverride > 0 ? betOverride : SlotMachine.instance._model._lastBetAmount;
+                var betAmount = betOverride > 0 ? betOverride : (double)SlotMachine.instance._model._lastBetAmount;
                 if (betAmount > 0)
                 {
                     var integerDiff = Math.Round(diff / betAmount) + 1;
@@ -390,7 +390,7 @@ public class CreditBalance : MonoBehaviour
 
 		if (GameSettings.instance._isClassic)
 		{
-			var betAmount = overrideBetAmount > 0 ? overrideBetAmount : SlotMachine.instance._model._lastBetAmount;
+			var betAmount = overrideBetAmount > 0 ? overrideBetAmount : (double)SlotMachine.instance._model._lastBetAmount;
 			if (betAmount <= 0)
 			{
 				return DEFAULT_COUNTUP_TIME;

@@ -33,7 +33,7 @@ public class DailyHourlyGiftController : MonoBehaviour
 
       if (_bonus != null && _bonus._IsBonusReady)
       {
-         _bonus.GetBonus(transform);
+         _bonus.GetBonus(transform, CoinSpewType.Normal);
       }
    }
 
@@ -134,7 +134,7 @@ public class DailyHourlyGiftController : MonoBehaviour
             _prizeA -= _prizeR;
          }
 
-         _bonus.GetBonus(transform);
+         _bonus.GetBonus(transform, CoinSpewType.Normal);
       }
    }
 }

@@ -572,7 +572,7 @@ public class IAPScreen : FullScreenWindow {
 
 
 	void ShowCollectChestWindow() {
-		if (SlotMachine.instance._loaded && SlotMachine.instance.CheckForOutOfCoins(fromWindow : false, fromClose : false)) {
+		if (SlotMachine.instance._loaded && SlotMachine.instance.CheckForOutOfCoins(false, false)) {
 			// only show the charge window if the collect chest is gone
 			if (!Bonus.instance._BonusChestTimerStillHasTimeLeft || DailyGiftController.instance._IsGiftReady) {
 				if(!PiggyBankWindow._triedShowingPiggyBankBeforeIapScreen)

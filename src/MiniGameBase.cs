@@ -108,7 +108,7 @@ public class MiniGameBase : MonoBehaviour , iWindow {
     protected virtual void Start () {
         // If the UI is not loaded yet, the real start waits. DelayedStart calls Start again after
         // clearing the flag, so this check is passed at most once per wait.
-        if(!_delayedStart && (UiManager.instance._state == UiManager.UiState.None || !UiManager.instance._loaded)) {
+        if(!_delayedStart && (UiManager.instance._state == UiState.None || !UiManager.instance._loaded)) {
             _delayedStart = true;
             StartCoroutine(DelayedStart());
             return;
@@ -319,7 +319,7 @@ public class MiniGameBase : MonoBehaviour , iWindow {
                 bigWinBanner.ShowFreeSpinsSummary(summary);
                 if(!_congratsHandlesPrizes) {                    
                     float countUpTime = CreditBalance.AnimationTimeForWinAmountSpew(summary._totalPayout);
-                    CreditBalance.instanceTotalCredits.AddCredits((double)summary._totalPayout, countUpTime:countUpTime, giver:CreditBalanceModel.Giver.SlotMachineWin);
+                    CreditBalance.instanceTotalCredits.AddCredits((double)summary._totalPayout, timeOverride:countUpTime, giver:CreditBalanceModel.Giver.SlotMachineWin);
                 }
                 // Waits for the banner to finish. An interrupted banner stops the coin loop so it
                 // does not keep running.

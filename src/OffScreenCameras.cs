@@ -330,7 +330,7 @@ public class OffScreenCameras : MonoBehaviour {
 		Transform midSymbol = null;
 		if (source == AnimationSource.Expanding) {
 			// Always use middle visible symbol to offset expanding symbol animations.
-			Symbol[] reelVisualSymbols = ReelManagerView.instance.GetSymbols(reelSymbol._ReelId);
+			ReelSymbol[] reelVisualSymbols = ReelManagerView.instance.GetSymbols(reelSymbol._ReelId);
 			// Expanding animations take their x from the symbol and their y from the middle
 			// visible row, e.g. row 1 of 3.
 			midSymbol = reelVisualSymbols[reelConfig._NumSymbolsVisible / 2]._SymbolRoot;

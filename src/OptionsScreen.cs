@@ -242,7 +242,7 @@ public class OptionsScreen : FullScreenWindow
         // possible; a progressive tournament takes priority over the plain one.
         PaytablePage.Layout layout = (isTournament && !GameSettings.instance._isClassic) ?
                                     (TournamentDataManager.instance.ProgressiveTournamentActive() ? PaytablePage.Layout.ProgressiveTournament : PaytablePage.Layout.Tournament) :
-                                     PaytablePage.Layout.Normal;
+                                     PaytablePage.Layout.None;
         UiManager.instance.ShowPaytable(layout);
 
         // The options window closes after the paytable is opened so the two are not on screen

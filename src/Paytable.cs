@@ -192,7 +192,7 @@ public class Paytable : FullScreenWindow
 					{
 						tallSymbols.Add(symbol);
 					}
-					else if(symbol._value <= SymbolValue.L4)
+					else if(symbol._value <= SymbolValue.Low7)
 					{
 						if(symbol._paytableHints._isMidSymbol)
 						{
@@ -203,7 +203,7 @@ public class Paytable : FullScreenWindow
 							lowSymbols.Add(symbol);
 						}
 					}
-					else if(symbol._value <= SymbolValue.H1)
+					else if(symbol._value <= SymbolValue.Mid7)
 					{
 						if(symbol._paytableHints._isLowSymbol)
 						{

@@ -963,7 +963,7 @@ public class PaytablePage : MonoBehaviour
 			case SymbolValue.Hi_Bonus:
 				
 				if (machine._themeConfig._bonusGameType == SlotMachineBonusGameType.Pachinko ||
-				    machine._themeConfig._bonusGameType == SlotMachineBonusGameType.Default)
+				    machine._themeConfig._bonusGameType == SlotMachineBonusGameType.OldBonus)
 				{
 					text += string.Format("3+ {0} awards the PACHINKO BONUS.\nLand each PACHINKO BALL in a BASKET to WIN the corresponding PRIZE!\nWatch out for pegs and other objects which may throw your Pachinko Ball off course.", symbol._name.ToUpper());
 				}

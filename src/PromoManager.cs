@@ -155,7 +155,7 @@ public class PromoManager : MonoBehaviour
 				PromoInfo.TriggerType trigger = promoInfo._triggerType;
 				// Trigger promos never go into segment lists. They are kept per trigger type and
 				// only shown through TriggerPromoType.
-				if (trigger != PromoInfo.TriggerType.AutoSegment) {
+				if (trigger != PromoInfo.TriggerType.Auto) {
 					if (!_triggerPromoInfos.ContainsKey(trigger)) {
 						_triggerPromoInfos.Add(trigger, new List<PromoInfo>());
 					}

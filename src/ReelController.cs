@@ -337,7 +337,7 @@ public class ReelController : MonoBehaviour
 
 	private SymbolSpriteData GetNextSprite()
 	{
-		SymbolSpriteData data = _scmm.GetNextSymbolSpriteIdSlotDesigner(_reelId, isBackwards: _IsSpinningBackwards);
+		SymbolSpriteData data = _scmm.GetNextSymbolSpriteIdSlotDesigner(_reelId, backwards: _IsSpinningBackwards);
 		return data;
 	}
 

@@ -93,7 +93,7 @@ public sealed class ReelController2D : ReelController
             if (v.HasReelVFX)
                 continue;
 
-            if (v._type != SymbolType.DEFAULT && v._reelEffect) {
+            if (v._type != ReelSpinVFXConfiguration.ReelSpinVfxType.None && v._reelEffect) {
                 firstEffect = v;
                 break;
             }

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -152,10 +153,10 @@ public class ReelSpinAudioAssistant : MonoBehaviour
     {
         _sfxDict = new Dictionary<ReelSpinSFX, List<FCSoundClip>>()
         {
-            {ReelSpinSFX.ReelRolling, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_SFX_Riser_1}},
+            {ReelSpinSFX.Build1, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_SFX_Riser_1}},
             {ReelSpinSFX.BonusLand, _customBonusLandSounds ?? AudioPlayer.instance._globalAudio._defaultBonusSymbolHits.ToList()},
             {ReelSpinSFX.ScatterTrigger, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_bonus_trigger}},
-            {ReelSpinSFX.NormalStop, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_normal_stop}},
+            {ReelSpinSFX.NormalReelStop, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_normal_stop}},
             {ReelSpinSFX.Shing, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_shing}},
             {ReelSpinSFX.WildLand, _customWildLandSounds ?? new List<FCSoundClip>(){AudioPlayer.instance._globalAudio._defaultWildSymbolHit} },
             {ReelSpinSFX.Nudge1, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_nudge_1}},
@@ -164,10 +165,10 @@ public class ReelSpinAudioAssistant : MonoBehaviour
             {ReelSpinSFX.Nudge4, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_nudge_4}},
             {ReelSpinSFX.Nudge5, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_nudge_5}},
             {ReelSpinSFX.Rumble, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_rumble}},
-            {ReelSpinSFX.VOCascade, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_cascade}},
-            {ReelSpinSFX.VORiserEnd, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_riser_end}},
-            {ReelSpinSFX.Rumble_v2, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_rumble_v2}},
-            {ReelSpinSFX.Rumble_v3, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_rumble_v3}},
+            {ReelSpinSFX.Cascade, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_cascade}},
+            {ReelSpinSFX.RiserEnd, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_riser_end}},
+            {ReelSpinSFX.RumbleV2, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_rumble_v2}},
+            {ReelSpinSFX.RumbleV3, new List<FCSoundClip>(){ AudioPlayer.instance._globalAudio._lights_rumble_v3}},
             {ReelSpinSFX.ScatterLand, _customScatterLandSounds ?? (AudioPlayer.instance._globalAudio._defaultScatterSymbolHits.Length > 0 
                 ? AudioPlayer.instance._globalAudio._defaultScatterSymbolHits.ToList() 
                 : new List<FCSoundClip> { AudioPlayer.instance._globalAudio._lights_nudge_1, AudioPlayer.instance._globalAudio._lights_nudge_2, AudioPlayer.instance._globalAudio._lights_nudge_3, AudioPlayer.instance._globalAudio._lights_nudge_4, AudioPlayer.instance._globalAudio._lights_nudge_5})}

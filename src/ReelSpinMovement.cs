@@ -15,5 +15,6 @@ public enum ReelSpinMovement
     ReverseSync,
     ReverseCascade,
     None,
-    ReverseBounceStop
+    ReverseBounceStop,
+    Constant
 }

@@ -44,5 +44,6 @@ public enum ReelSpinSFX
     VORandomExclamation,
     Nudge,
     ThemeReelAnimation,
-    CommonLandingSound
+    CommonLandingSound,
+    VOFreeSpins
 }

@@ -92,7 +92,7 @@ public class ReelSymbol : MonoBehaviour
     _SpriteData = data;
     // With null data the value falls back to BLANK, so callers can compare _SymbolValue without a
     // null check.
-    _SymbolValue = data == null ? SymbolValue.BLANK : data._symbolValue;
+    _SymbolValue = data == null ? SymbolValue.None : data._symbolValue;
   }
 
   public virtual void ClearData()

@@ -548,7 +548,7 @@ public class SlotMachine : MonoBehaviour
         if(_themeId != _lastThemeId) 
         {
             TrackingEvent ev = new TrackingEvent(TrackingEventCategory.play, TrackingEventType.change_machine) { previous_machine = _lastThemeId };
-            TrackingEngine.UploadEvent(ev, immediately: true);
+            TrackingEngine.UploadEvent(ev, sendToOurTrackingSystem: true);
             _lastThemeId = _themeId;
         }
     }
@@ -1211,11 +1211,11 @@ public class SlotMachine : MonoBehaviour
             {
                 if(_model._isFreeSpinningOrWonFreeSpins)
                 {
-                    _regularWinMessages.ShowWinAmount(_model._currentSpinResultSummary._totalPayout + _bonusGameWinnings, CreditBalance.instanceFreeSpin._coinTarget.position + new Vector3(0,100,0), startTime: 1.6f);
+                    _regularWinMessages.ShowWinAmount(_model._currentSpinResultSummary._totalPayout + _bonusGameWinnings, CreditBalance.instanceFreeSpin._coinTarget.position + new Vector3(0,100,0), particleDestroyTime: 1.6f);
                 }
                 else
                 {
-                    _regularWinMessages.ShowWinAmount(_model._currentSpinResultSummary._totalPayout + _bonusGameWinnings, startTime: 1.6f);
+                    _regularWinMessages.ShowWinAmount(_model._currentSpinResultSummary._totalPayout + _bonusGameWinnings, particleDestroyTime: 1.6f);
                 }
             }
 
@@ -1278,7 +1278,7 @@ public class SlotMachine : MonoBehaviour
                 UiManagerLights.instance.AnimateCreditsFor(animationTime);
             }
 
-            creditBalance.AddCredits(_model._currentSpinResultSummary._totalPayout, addCreditsImmediately, false, customAnimationTime: animationTime);
+            creditBalance.AddCredits(_model._currentSpinResultSummary._totalPayout, addCreditsImmediately, false, timeOverride: animationTime);
             if(_gameSettings._isClassic && _bonusGameWinnings > 0)
             {
                 creditBalance.AddCredits(_bonusGameWinnings, true);
@@ -1319,7 +1319,7 @@ public class SlotMachine : MonoBehaviour
                                 SpewManager.instance.LoopCoinAudio(animationTime);
                             }
                             
-                            credits.AddCredits(winAmount, customAnimationTime: animationTime);
+                            credits.AddCredits(winAmount, timeOverride: animationTime);
                             spewedCoins = true;
                         }
                         else
@@ -1458,8 +1458,8 @@ public class SlotMachine : MonoBehaviour
                     {
                         countUpTime = CreditBalance.AnimationTimeForWinAmountSpew(freeSpinPayout, 0);
                     }
-                    CreditBalance.instanceTotalCredits.AddCredits(freeSpinPayout, false, false, customAnimationTime: countUpTime);
-                    CreditBalance.instanceFreeSpin.AddCredits(-freeSpinPayout, customAnimationTime: countUpTime);
+                    CreditBalance.instanceTotalCredits.AddCredits(freeSpinPayout, false, false, timeOverride: countUpTime);
+                    CreditBalance.instanceFreeSpin.AddCredits(-freeSpinPayout, timeOverride: countUpTime);
                     
                     if (_gameSettings._isClassic && spewedCoins) 
                     {
@@ -1483,7 +1483,7 @@ public class SlotMachine : MonoBehaviour
                     TournamentDataManager.instance.AddPointsToModel(freeSpinPayout);
                     SpewManager.instance.SpewTournamentPoints(freeSpinPayout, 0.6f, CreditBalance.instanceFreeSpin._coinTarget,
                         potentiallyUpdateTournamentPoints: GameLoadingManager._tabletSlotMachine);
-                    CreditBalance.instanceFreeSpin.AddCredits(-freeSpinPayout, false, false, tmProString: "<sprite=0>");
+                    CreditBalance.instanceFreeSpin.AddCredits(-freeSpinPayout, false, false, preText: "<sprite=0>");
                 }
 
                 SpinResultSummary summary = new SpinResultSummary(freeSpinPayout);
@@ -1515,7 +1515,7 @@ public class SlotMachine : MonoBehaviour
             }
 
             // unlock autospin and normal spinning
-            _uiManagerSlotMachine.SetFreeSpinUiEnabled(false, classic: _gameSettings._isClassic);
+            _uiManagerSlotMachine.SetFreeSpinUiEnabled(false, immediate: _gameSettings._isClassic);
             
             if (_gameSettings._isClassic)
             {
@@ -1850,7 +1850,7 @@ public class SlotMachine : MonoBehaviour
             val2 = _model._freeSpinReTriggers,
             coin_source = (ulong) _model._freeSpinPayout,
             tournament_gems_source = (ulong)(TournamentDataManager.instance.GuamStyleTournamentPoints()
-                ? CreditBalance.instanceFreeSpin._actualCredits
+                ? (double)CreditBalance.instanceFreeSpin._actualCredits
                 : _model._freeSpinTournamentPoints),
             exp_source = (ulong) _model._freeSpinXp
         });
@@ -2251,7 +2251,7 @@ public class SlotMachine : MonoBehaviour
             if (TournamentDataManager.instance.GuamStyleTournamentPoints())
             {
                 CreditBalance.instanceFreeSpin.AddCredits(_model._freeSpinPayout,
-                    false, false, tmProString: "<sprite=0>");
+                    false, false, preText: "<sprite=0>");
             }
             else
             {
@@ -2365,11 +2365,11 @@ public class SlotMachine : MonoBehaviour
             FC.Debug.LogWarning("OUT OF COINS!!!");
             if (TournamentDataManager.instance.CanPlayInTournament(false))
             {
-                PromoManager.instance.TriggerPromoType(PromoInfo.TriggerType.OutOfCoinsTourney);
+                PromoManager.instance.TriggerPromoType(PromoInfo.TriggerType.OocTourney);
             }
             else
             {
-                PromoManager.instance.TriggerPromoType(PromoInfo.TriggerType.OutOfCoins);
+                PromoManager.instance.TriggerPromoType(PromoInfo.TriggerType.OocNoTourney);
             }
             
             DataPersister.instance._data.oocDate = ServerTimeManager.instance.GetServerTimeUtcNow();
@@ -2378,7 +2378,7 @@ public class SlotMachine : MonoBehaviour
             {
                 _oocEventLimiter = System.DateTime.UtcNow.AddMinutes(1);
                 DataPersister.instance.SaveData(markDataForUploading:true);
-                TrackingEngine.UploadEvent(new TrackingEvent(TrackingEventCategory.play, TrackingEventType.out_of_coin) { bet = (ulong)_model.GetBetAmount(false) }, immediately: true);
+                TrackingEngine.UploadEvent(new TrackingEvent(TrackingEventCategory.play, TrackingEventType.out_of_coin) { bet = (ulong)_model.GetBetAmount(false) }, sendToOurTrackingSystem: true);
             }
         }
         

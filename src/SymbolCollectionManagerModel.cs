@@ -1061,13 +1061,13 @@ public class SymbolCollectionManagerModel
 					}
 					break;
 				case SymbolType.Mid:
-					if (sv > SymbolValue.Low7 && sv <= SymbolValue.Hi_W1)
+					if (sv > SymbolValue.Low7 && sv <= SymbolValue.Hi_Wild)
 					{
 						foundSymbolType = true;
 					}
 					break;
 				case SymbolType.Hi:
-					if (sv > SymbolValue.Hi_W1)
+					if (sv > SymbolValue.Hi_Wild)
 					{
 						foundSymbolType = true;
 					}

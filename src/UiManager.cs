@@ -1201,7 +1201,7 @@ public class UiManager : MonoBehaviour
 
     public bool ShowPromoPopup(Promo promo, Action onCloseCallback = null, string refer = "auto", Transform clickedObject = null)
     {
-        if (promo._info.IsCoinStorePromo() && promo._info._saleType == PromoSaleType.flat) {
+        if (promo._info.IsCoinStorePromo() && promo._info._saleType == PromoInfo.SaleType.Default) {
             // Flat-sale coin store promos never open on their own; an automatic referral returns
             // false so the caller can ask the player first.
             if (refer == "auto") {
@@ -1406,7 +1406,7 @@ public class UiManager : MonoBehaviour
 
             if (!GameSettings.instance._isClassic && TournamentDataManager.instance != null && TournamentDataManager._data != null && TournamentDataManager.instance.CanPlayInTournament())
             {
-                startLayout = (TournamentDataManager.instance.ProgressiveTournamentActive()) ? PaytablePage.Layout.TournamentHitAJackpotProgressive : PaytablePage.Layout.TournamentHitAJackpot;
+                startLayout = (TournamentDataManager.instance.ProgressiveTournamentActive()) ? PaytablePage.Layout.ProgressiveTournament : PaytablePage.Layout.Tournament;
             }
 
             ShowPaytable(startLayout, 0, true);

@@ -544,7 +544,7 @@ public class UiManagerSlotMachine : MonoBehaviour
 	public void ButtonPaytable()
 	{ // doc: Handle open pay table
 		_latestButtonPressed = _payTable;
-		UiManager.instance.ShowPaytable(TournamentDataManager.instance.CanPlayInTournament(true) && !GameSettings.instance._isClassic ? (TournamentDataManager.instance.ProgressiveTournamentActive() ? PaytablePage.Layout.LOBBY_HOLIDAYS : PaytablePage.Layout.LOBBY_BASIC) : default(PaytablePage.Layout));
+		UiManager.instance.ShowPaytable(TournamentDataManager.instance.CanPlayInTournament(true) && !GameSettings.instance._isClassic ? (TournamentDataManager.instance.ProgressiveTournamentActive() ? PaytablePage.Layout.ProgressiveTournament : PaytablePage.Layout.Tournament) : default(PaytablePage.Layout));
 	}
 
 	public void AddCreditsButton(Transform btn)

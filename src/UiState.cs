@@ -5,5 +5,6 @@ public enum UiState
 {
     Lobby,
     SlotMachine,
-    FullScreenWindow
+    FullScreenWindow,
+    None
 }

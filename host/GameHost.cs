@@ -1,0 +1,128 @@
+// The start: does Unity's part for a player. It sets the save folder, creates the first scene's root
+// objects with the game's start components, runs frames, and carries out typed commands.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Host
+{
+    public class GameHost
+    {
+        // The first scene's root objects, as views in src/Resources, in the order Unity wakes them.
+        static readonly string[] _sceneRoots = { };
+
+        readonly TextWriter _out;
+
+        public GameHost(TextWriter output)
+        {
+            _out = output;
+        }
+
+        /// <summary>Sets the save folder and creates the first scene.</summary>
+        public void Boot(string saveFolder)
+        {
+            Directory.CreateDirectory(saveFolder);
+            Application.persistentDataPath = Path.GetFullPath(saveFolder);
+            new GameObject("EventSystem", typeof(EventSystem));
+            foreach (string root in _sceneRoots)
+            {
+                GameObject view = Resources.Load<GameObject>(root);
+                if (view == null) throw new InvalidOperationException("missing view " + root);
+                GameObject go = Object.Instantiate(view);
+                go.name = view.name;
+            }
+            EngineLoop.Step();
+        }
+
+        /// <summary>Carries out one typed command; false once the game has quit.</summary>
+        public bool Execute(string line)
+        {
+            string[] parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return true;
+            string arg = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0])
+            {
+                case "wait":
+                    EngineLoop.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+                    break;
+                case "key":
+                    Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+                    EngineLoop.Step();
+                    EngineLoop.Step();
+                    break;
+                case "tap":
+                    if (!Tap(arg)) _out.WriteLine("nothing to tap at " + arg);
+                    EngineLoop.Step();
+                    break;
+                case "screen":
+                    _out.Write(Screen());
+                    break;
+                case "pause":
+                    EngineLoop.Pause(true);
+                    break;
+                case "resume":
+                    EngineLoop.Pause(false);
+                    EngineLoop.Step();
+                    break;
+                case "quit":
+                    EngineLoop.Quit();
+                    break;
+                default:
+                    _out.WriteLine("commands: wait SECONDS, key KEYCODE, tap PATH, screen, pause, resume, quit");
+                    break;
+            }
+            return !EngineLoop.QuitRequested;
+        }
+
+        /// <summary>A tap on the active object at a path: its button, tk2d button, or pointer and mouse handlers.</summary>
+        public static bool Tap(string path)
+        {
+            GameObject go = GameObject.Find(path);
+            if (go == null) return false;
+            tk2dButton tk2d = go.GetComponent<tk2dButton>();
+            if (tk2d != null) return tk2d.Tap();
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = go };
+            bool handled = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler) != null;
+            handled |= ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler) != null;
+            handled |= ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler) != null;
+            if (go.GetComponent<Collider>() != null || go.GetComponent<Collider2D>() != null)
+            {
+                go.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+                go.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
+                go.SendMessage("OnMouseUpAsButton", SendMessageOptions.DontRequireReceiver);
+                handled = true;
+            }
+            return handled;
+        }
+
+        /// <summary>Every active object that shows text, with its path.</summary>
+        public static string Screen()
+        {
+            var lines = new SortedSet<string>(StringComparer.Ordinal);
+            foreach (Component c in Object.FindObjectsOfType<Component>())
+            {
+                string text = null;
+                if (c is TMPro.TMP_Text tmp && tmp.enabled) text = tmp.text;
+                else if (c is tk2dTextMesh mesh) text = mesh.text;
+                if (!string.IsNullOrEmpty(text) && c.gameObject.activeInHierarchy)
+                {
+                    lines.Add(PathOf(c.transform) + ": " + text.Replace("\n", " | "));
+                }
+            }
+            var sb = new StringBuilder();
+            foreach (string l in lines) sb.AppendLine(l);
+            return sb.ToString();
+        }
+
+        public static string PathOf(Transform t)
+        {
+            string path = t.name;
+            for (Transform p = t.parent; p != null; p = p.parent) path = p.name + "/" + path;
+            return path;
+        }
+    }
+}

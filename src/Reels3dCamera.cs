@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// The camera that shows 3D reels, for mapping a symbol's place onto the screen.
+/// </summary>
+public class Reels3dCamera : MonoBehaviour
+{
+    public static Reels3dCamera instance;
+
+    public Camera _main;
+
+    void Awake()
+    {
+        instance = this;
+        if (_main == null)
+        {
+            _main = GetComponent<Camera>();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// The lobby's rate-us button: it shows until the player has rated this version, and opens the
+/// review screen.
+/// </summary>
+public class ReviewButtonLobby : MonoBehaviour
+{
+    public bool ShouldShowButton()
+    {
+        PersistedDataLog log = PersistedDataLog.GetLog();
+        return log != null && log.stopPopUpReviewThisVersion != AppVersion._VersionNumber;
+    }
+
+    public void ButtonClicked()
+    {
+        UiManager.instance.ShowReviewScreen(false);
+    }
+}
