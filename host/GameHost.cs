@@ -7,6 +7,7 @@ using System.IO;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Object = UnityEngine.Object;
 
 namespace Host
 {
@@ -17,16 +18,24 @@ namespace Host
 
         readonly TextWriter _out;
 
+        /// <summary>The server stand-in on loopback that the game talks to.</summary>
+        public ServerStandIn.GameServer Server { get; private set; }
+
         public GameHost(TextWriter output)
         {
             _out = output;
         }
 
-        /// <summary>Sets the save folder and creates the first scene.</summary>
-        public void Boot(string saveFolder)
+        /// <summary>Sets the save folder, starts the server stand-in (on the port of the game's server
+        /// setting, or on a free one when port is 0) and creates the first scene.</summary>
+        public void Boot(string saveFolder, int port = -1)
         {
             Directory.CreateDirectory(saveFolder);
             Application.persistentDataPath = Path.GetFullPath(saveFolder);
+            if (port < 0) port = ServerStandIn.GameServer.PortFromSettings(Path.Combine(Resources.folder, "ServerSettings.txt"));
+            Server = new ServerStandIn.GameServer(ServerStandIn.GameServer.DefaultDataFolder, port, Path.Combine(saveFolder, "server"));
+            Server.Start();
+            RemoteSaves._serverUrl = Server.Url;
             new GameObject("EventSystem", typeof(EventSystem));
             foreach (string root in _sceneRoots)
             {

@@ -18,6 +18,7 @@ namespace Host
                 if (!host.Execute(line)) break;
             }
             UnityEngine.EngineLoop.Quit();
+            host.Server.Stop();
             return 0;
         }
     }

@@ -3,16 +3,15 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 
 /// <summary>
-/// A button of the admin debug pages, labelled and wired in code.
+/// A button of the admin debug pages (the Button on its object), labelled and wired in code.
 /// </summary>
 public class DebugButton : MonoBehaviour
 {
-    public Button _button;
     public TextBoxProxy _text;
 
     public void Setup(string text, UnityAction onClick)
     {
         _text.text = text;
-        _button.onClick.AddListener(onClick);
+        GetComponent<Button>().onClick.AddListener(onClick);
     }
 }

@@ -31,6 +31,12 @@ public class KeyManagerUI : MonoBehaviour, iWindow
         {
             instance = null;
         }
+
+        if (_shown)
+        {
+            _shown = false;
+            FullScreenWindow.WindowIsHidden(this);
+        }
     }
 
     public void ShowWindow(string themeId, int cost, bool showUnlockBtn, UITileNew tile)

@@ -12,7 +12,7 @@ using UnityEngine;
 /// </summary>
 public class TournamentDataManager : MonoBehaviour
 {
-    private const float SCORE_POST_INTERVAL = 10f;
+    private const float SCORE_POST_INTERVAL = 2f;
     private const float LOAD_RETRY_DELAY = 10f;
 
     public static TournamentDataManager instance = null;

@@ -4,14 +4,14 @@ using DG.Tweening;
 /// <summary>
 /// The game's wrapper over a 2D Toolkit button: Enabled turns the whole button on or off (the UI
 /// does so while windows or transitions are up), Interactable greys it out, and Show scales it in
-/// or out of view.
+/// or out of view. It wraps the tk2d button on its own object.
 /// </summary>
 public class tk2dFcButtonWrapper : MonoBehaviour
 {
-    public tk2dButton _button;
     public tk2dBaseSprite[] _greyOut;
     public Color _greyColor = new Color(0.5f, 0.5f, 0.5f, 1f);
 
+    private tk2dButton _button;
     private bool _enabled = true;
     private bool _interactable = true;
     private Vector3 _shownScale = Vector3.one;
@@ -44,6 +44,10 @@ public class tk2dFcButtonWrapper : MonoBehaviour
 
     private void Apply()
     {
+        if (_button == null)
+        {
+            _button = GetComponent<tk2dButton>();
+        }
         _button.enabled = _enabled && _interactable;
     }
 
