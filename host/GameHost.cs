@@ -14,7 +14,7 @@ namespace Host
     public class GameHost
     {
         // The first scene's root objects, as views in src/Resources, in the order Unity wakes them.
-        static readonly string[] _sceneRoots = { };
+        static readonly string[] _sceneRoots = { "Boot/Cameras", "ServerClient", "Boot/Brain", "Boot/GameSettings", "Boot/Loader", "Boot/GameLoadingManager", "Boot/Loading" };
 
         readonly TextWriter _out;
 

@@ -74,7 +74,8 @@ public class SpewManager : MonoBehaviour
     /// <summary>
     /// Tournament points fly from from to to (or the meter's coin target), more of them for a larger
     /// amount, after delay. The meter, when given, counts the points up with tmProString before them;
-    /// potentiallyUpdateTournamentPoints adds them to the tournament score shown.
+    /// with potentiallyUpdateTournamentPoints the machine's tournament panel, if there is one, shows
+    /// the score as they land.
     /// </summary>
     public void SpewTournamentPoints(double points, float amount, Transform from, Transform to = null, Action onComplete = null, CreditBalance target = null,
         float delay = 0f, bool potentiallyUpdateTournamentPoints = true, string tmProString = "")
@@ -92,9 +93,9 @@ public class SpewManager : MonoBehaviour
             {
                 target.AddCredits(points, false, false, CreditBalanceModel.Giver.Other, tmProString);
             }
-            if (potentiallyUpdateTournamentPoints && TournamentDataManager.instance.IsBettingInTournament())
+            if (potentiallyUpdateTournamentPoints && TournamentGameUiFCE.instance != null)
             {
-                TournamentDataManager.instance.AddBetScore(points);
+                TournamentGameUiFCE.instance.UpdateTexts(true);
             }
             if (onComplete != null)
             {
