@@ -45,7 +45,14 @@ public class GiftBoxWindow : FullScreenWindow
         bool given = false;
         foreach (FreeGifts gift in _gifts)
         {
-            given |= FreeGiftManager.instance.GiveGift(gift, false);
+            if (FreeGiftManager.instance.GiveGift(gift, false))
+            {
+                given = true;
+                if ((TreasurePrizeType)gift.prizeId == TreasurePrizeType.CoinVariableAmount)
+                {
+                    CreditBalance.instanceTotalCredits.AddCredits(gift.quantity, false, true, CreditBalanceModel.Giver.Other);
+                }
+            }
         }
         _gifts.Clear();
 
