@@ -1,10 +1,7 @@
-using System;
-using System.IO;
-using Host;
 using UnityEngine;
 using Xunit;
 
-// Every test drives the one engine and game in this process, whose state is static.
+// Every test drives the engine through static state; they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
@@ -12,26 +9,14 @@ namespace Tests
     public class BootTests
     {
         [Fact]
-        public void BootReachesTheLobby()
-        {
-            string save = Path.Combine(Path.GetTempPath(), "boot-test-" + Guid.NewGuid().ToString("N"));
-            var host = new GameHost(TextWriter.Null);
-            try
-            {
-                host.Boot(save, 0);
-                host.Execute("wait 5");
+        public void BootReachesTheLobby() => Domain.Run(BootReachesTheLobbyBody);
 
-                Assert.True(Brain.FullyLoaded);
-                string screen = GameHost.Screen();
-                Assert.Contains("/Scroll/Grid/ChinaSun/", screen);
-                Assert.Contains("TopBar(Clone)/Credits/Text: 100,000", screen);
-            }
-            finally
-            {
-                EngineLoop.Quit();
-                host.Server?.Stop();
-                Directory.Delete(save, true);
-            }
+        static void BootReachesTheLobbyBody()
+        {
+            using var game = new Game();
+            Assert.True(Brain.FullyLoaded);
+            Assert.Contains("/Scroll/Grid/ChinaSun/", game.Screen);
+            Assert.Contains("TopBar(Clone)/Credits/Text: 100,000", game.Screen);
         }
     }
 }

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using Host;
+using UnityEngine;
+
+namespace Tests
+{
+    /// <summary>The game started by the host on a temporary save folder and a free server port.</summary>
+    public sealed class Game : IDisposable
+    {
+        public readonly GameHost Host = new GameHost(TextWriter.Null);
+        public readonly string Save = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+        public Game(float seconds = 5)
+        {
+            Host.Boot(Save, 0);
+            Host.Execute("wait " + seconds);
+        }
+
+        public string Screen => GameHost.Screen();
+
+        public void Run(params string[] commands)
+        {
+            foreach (string c in commands) Host.Execute(c);
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Quit();
+            Host.Server?.Stop();
+            Directory.Delete(Save, true);
+        }
+    }
+}
