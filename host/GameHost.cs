@@ -17,6 +17,7 @@ namespace Host
         static readonly string[] _sceneRoots = { "Boot/Cameras", "ServerClient", "Boot/Brain", "Boot/GameSettings", "Boot/Loader", "Boot/GameLoadingManager", "Boot/Loading" };
 
         readonly TextWriter _out;
+        string _saveFolder;
 
         /// <summary>The server stand-in on loopback that the game talks to.</summary>
         public ServerStandIn.GameServer Server { get; private set; }
@@ -30,12 +31,13 @@ namespace Host
         /// setting, or on a free one when port is 0) and creates the first scene.</summary>
         public void Boot(string saveFolder, int port = -1)
         {
+            // The phone's locale: the game formats coins and prices with it.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
             Directory.CreateDirectory(saveFolder);
             Application.persistentDataPath = Path.GetFullPath(saveFolder);
             if (port < 0) port = ServerStandIn.GameServer.PortFromSettings(Path.Combine(Resources.folder, "ServerSettings.txt"));
-            Server = new ServerStandIn.GameServer(ServerStandIn.GameServer.DefaultDataFolder, port, Path.Combine(saveFolder, "server"));
-            Server.Start();
-            RemoteSaves._serverUrl = Server.Url;
+            _saveFolder = saveFolder;
+            StartServer(port);
             new GameObject("EventSystem", typeof(EventSystem));
             foreach (string root in _sceneRoots)
             {
@@ -45,6 +47,14 @@ namespace Host
                 go.name = view.name;
             }
             EngineLoop.Step();
+        }
+
+        /// <summary>Starts the server stand-in (again) on a port, keeping its saves in the save folder.</summary>
+        void StartServer(int port)
+        {
+            Server = new ServerStandIn.GameServer(ServerStandIn.GameServer.DefaultDataFolder, port, Path.Combine(_saveFolder, "server"));
+            Server.Start();
+            RemoteSaves._serverUrl = Server.Url;
         }
 
         /// <summary>Carries out one typed command; false once the game has quit.</summary>
@@ -67,6 +77,10 @@ namespace Host
                     if (!Tap(arg)) _out.WriteLine("nothing to tap at " + arg);
                     EngineLoop.Step();
                     break;
+                case "hold":
+                    int cut = arg.LastIndexOf(' ');
+                    if (cut < 0 || !Hold(arg.Substring(0, cut), float.Parse(arg.Substring(cut + 1), CultureInfo.InvariantCulture))) _out.WriteLine("nothing to hold at " + arg);
+                    break;
                 case "screen":
                     _out.Write(Screen());
                     break;
@@ -80,8 +94,12 @@ namespace Host
                 case "quit":
                     EngineLoop.Quit();
                     break;
+                case "server":
+                    if (arg == "off") Server.Stop();
+                    else if (arg == "on") StartServer(Server.Port);
+                    break;
                 default:
-                    _out.WriteLine("commands: wait SECONDS, key KEYCODE, tap PATH, screen, pause, resume, quit");
+                    _out.WriteLine("commands: wait SECONDS, key KEYCODE, tap PATH, hold PATH SECONDS, screen, pause, resume, server off|on, quit");
                     break;
             }
             return !EngineLoop.QuitRequested;
@@ -108,6 +126,21 @@ namespace Host
             return handled;
         }
 
+        /// <summary>A press held on the active object at a path for some seconds of game time, then let go:
+        /// its pointer down handlers, then its pointer up and click handlers.</summary>
+        public static bool Hold(string path, float seconds)
+        {
+            GameObject go = GameObject.Find(path);
+            if (go == null) return false;
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerPress = go };
+            if (ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler) == null) return false;
+            EngineLoop.Run(seconds);
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
+            EngineLoop.Step();
+            return true;
+        }
+
         /// <summary>Every active object that shows text, with its path.</summary>
         public static string Screen()
         {
@@ -115,7 +148,7 @@ namespace Host
             foreach (Component c in Object.FindObjectsOfType<Component>())
             {
                 string text = null;
-                if (c is TMPro.TMP_Text tmp && tmp.enabled) text = tmp.text;
+                if (c is TMPro.TMP_Text tmp && tmp.enabled && tmp.color.a > 0f) text = tmp.text;
                 else if (c is tk2dTextMesh mesh) text = mesh.text;
                 if (!string.IsNullOrEmpty(text) && c.gameObject.activeInHierarchy)
                 {

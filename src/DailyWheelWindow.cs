@@ -5,7 +5,7 @@ using TMPro;
 /// <summary>
 /// The daily wheel, shown in the daily bonus window once DailyGiftController has drawn and paid the
 /// prize: the spin button turns the wheel onto the drawn slice, the popup counts the prize up with
-/// its VIP and returning multipliers, and collect closes the window.
+/// its VIP and returning multipliers, and collect sends its coins to the meter and closes the window.
 /// Slice i sits i * 360 / slices degrees clockwise from the pointer.
 /// </summary>
 [RequireComponent(typeof(DailyHourlyWindow))]
@@ -20,6 +20,7 @@ public class DailyWheelWindow : MonoBehaviour
 
     private DailyHourlyWindow _window;
     private bool _spun;
+    private bool _collected;
 
     public void Init()
     {
@@ -63,6 +64,14 @@ public class DailyWheelWindow : MonoBehaviour
 
     void Collect()
     {
+        if (_collected)
+        {
+            return;
+        }
+        _collected = true;
+
+        // The prize went to the balance when it was drawn; its coins fly to the meter now.
+        SpewManager.instance.SpewCoinsLoop(2f, _popup._collectButton.transform, Vector3.zero, CreditBalance.instanceTotalCredits, default(Vector3), DailyGiftController.instance._totalBonus, true, true);
         _popup.Hide(0.3f);
         _window.Hide(true);
     }

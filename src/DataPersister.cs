@@ -170,12 +170,16 @@ public class DataPersister : MonoBehaviour
     /// </summary>
     public void WriteData(bool force, bool saveToCloudIfPossible, bool markDataForUploading)
     {
+        bool toServer = NextServerVersion(force || saveToCloudIfPossible || markDataForUploading);
         if (!WriteFiles())
         {
             return;
         }
 
-        SaveToServer(force || saveToCloudIfPossible || markDataForUploading, false);
+        if (toServer)
+        {
+            SendToServer();
+        }
     }
 
     /// <summary>
@@ -189,17 +193,40 @@ public class DataPersister : MonoBehaviour
             return;
         }
 
+        bool toServer = NextServerVersion(force);
         if (saveLocally)
         {
             _data.updateDate = DateTime.UtcNow;
+        }
+        if (saveLocally || toServer)
+        {
             WriteFiles();
         }
 
-        if (_data.guid.IsEmpty() || RemoteSaves.instance == null || (!force && SecondsUntilNextServerSave() > 0))
+        if (toServer)
         {
-            return;
+            SendToServer();
+        }
+    }
+
+    /// <summary>
+    /// True when the save goes to the server now; it then carries the next version number, which
+    /// the files get before it is sent, so that a save whose answer never comes (the game quits) is
+    /// not taken for a newer one from the server at the next start.
+    /// </summary>
+    private bool NextServerVersion(bool force)
+    {
+        if (_data.guid.IsEmpty() || RemoteSaves.instance == null || !RemoteSaves.instance.TakesSaves || (!force && SecondsUntilNextServerSave() > 0))
+        {
+            return false;
         }
 
+        _data.versionNumber++;
+        return true;
+    }
+
+    private void SendToServer()
+    {
         _nextServerSaveTime = Time.realtimeSinceStartup + SERVER_SAVE_SECONDS;
         RemoteSaves.instance.SaveToServer(GetSaveText(_data));
     }

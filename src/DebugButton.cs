@@ -12,6 +12,8 @@ public class DebugButton : MonoBehaviour
     public void Setup(string text, UnityAction onClick)
     {
         _text.text = text;
+        // named after its label, so that each button of a page can be told apart
+        name = text.Replace('\n', ' ');
         GetComponent<Button>().onClick.AddListener(onClick);
     }
 }

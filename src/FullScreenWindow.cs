@@ -51,6 +51,11 @@ public class FullScreenWindow : MonoBehaviour, iWindow
     public bool _useBlack = true;
     public bool _playOpenCloseSounds = true;
     public float _tabletSizeAdjustment = 1f;
+    /// <summary>
+    /// The window waits for its class to call DoneLoading; a view whose class has nothing to load
+    /// (the post-purchase dialog) turns this off, and the window shows once started.
+    /// </summary>
+    public bool _waitForLoading = true;
 
     [HideInInspector]
     public bool _shown;
@@ -249,8 +254,9 @@ public class FullScreenWindow : MonoBehaviour, iWindow
     public virtual void Start()
     {
         _started = true;
-        if (_loaded)
+        if (_loaded || !_waitForLoading)
         {
+            _loaded = true;
             StartCoroutine(ShowCor());
         }
     }

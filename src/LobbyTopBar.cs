@@ -154,6 +154,28 @@ public class LobbyTopBar : MonoBehaviour
         }
     }
 
+    // The bar's options and back buttons (wired in its view) go to the UiManager.
+    private void OptionsButtonPressed()
+    {
+        UiManager.instance.OptionsButtonPressed();
+    }
+
+    private void BackButtonPressed()
+    {
+        UiManager.instance.BackButtonPressed();
+    }
+
+    // Its VIP and buy-coins buttons open the VIP window and the coin store, grown out of the button.
+    private void VipButtonPressed()
+    {
+        UiManager.instance.ShowVIPMainWindow(_vipButton);
+    }
+
+    private void BuyCoinsButtonPressed()
+    {
+        UiManager.instance.AddCreditsButton(_creditBalance.transform);
+    }
+
     public void UpdateCustomerSupportBadgeCount()
     {
         _supportBadge.SetBadgeNumber(FCHelpshift.instance._support.getNotificationCount(true));

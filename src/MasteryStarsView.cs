@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// A machine's mastery stars: the stars of the level reached on that machine and the level's
-/// name. Copies are put on the lobby cards; the machine's own view is instance.
+/// name. Copies are put on the lobby cards; the machine's own view is instance, and shows the
+/// machine being played. Each shows a new star as soon as it is won.
 /// </summary>
 public class MasteryStarsView : MonoBehaviour
 {
@@ -32,13 +33,24 @@ public class MasteryStarsView : MonoBehaviour
         }
     }
 
+    private void OnEnable()
+    {
+        MasteryStarsModel._onNewStar += Refresh;
+        MasteryStarsModel.AddOnMasterStarsDataLoadedCallback(Refresh);
+    }
+
+    private void OnDisable()
+    {
+        MasteryStarsModel._onNewStar -= Refresh;
+        MasteryStarsModel.RemoveOnMasterStarsDataLoadedCallback(Refresh);
+    }
+
     private void OnDestroy()
     {
         if (instance == this)
         {
             instance = null;
         }
-        MasteryStarsModel.RemoveOnMasterStarsDataLoadedCallback(Refresh);
     }
 
     /// <summary>
@@ -52,13 +64,20 @@ public class MasteryStarsView : MonoBehaviour
         }
 
         _themeId = themeId;
+        MasteryStarsModel.RemoveOnMasterStarsDataLoadedCallback(Refresh);
         MasteryStarsModel.AddOnMasterStarsDataLoadedCallback(Refresh);
     }
 
     private void Refresh()
     {
-        int level = MasteryStarsModel.GetLevelForTheme(_themeId);
-        int stars = MasteryStarsModel.GetStarsInLevelForTheme(_themeId);
+        string themeId = _themeId ?? (SlotMachine.instance != null ? SlotMachine.instance._themeId : null);
+        if (themeId == null)
+        {
+            return;
+        }
+
+        int level = MasteryStarsModel.GetLevelForTheme(themeId);
+        int stars = MasteryStarsModel.GetStarsInLevelForTheme(themeId);
         for (int i = 0; i < _stars.Length; ++i)
         {
             _stars[i].SetActive(i < stars);

@@ -76,7 +76,10 @@ public class MysteryGiftWindow : FullScreenWindow
     {
         if (_gift != null)
         {
-            FreeGiftManager.instance.GiveGift(_gift);
+            if (FreeGiftManager.instance.GiveGift(_gift) && (TreasurePrizeType)_gift.prizeId == TreasurePrizeType.CoinVariableAmount)
+            {
+                CreditBalance.instanceTotalCredits.AddCredits(_gift.quantity, false, true, CreditBalanceModel.Giver.Other);
+            }
             _gift = null;
         }
         Hide();

@@ -6,7 +6,8 @@ using UnityEngine;
 /// <summary>
 /// Shows a spin's winning paylines: for a number of pulses every win is drawn and its symbols play
 /// their win animation together, then the done-showing callbacks run; when asked to loop, the wins
-/// go on one at a time until the next spin. Subclasses draw the lines.
+/// go on one at a time until the next spin. The machine's message line tells the win on show (or how
+/// many lines won, while all show together). Subclasses draw the lines.
 /// </summary>
 public class PaylineController : MonoBehaviour
 {
@@ -197,10 +198,42 @@ public class PaylineController : MonoBehaviour
             }
         }
 
+        if (state._phase == PaylineAnimationPhase.Animate && _paylines.Count > 1)
+        {
+            if (index == 0)
+            {
+                double total = 0;
+                for (int i = 0; i < _paylines.Count; i++)
+                {
+                    total += _paylines[i]._paylineResult._payOut * SlotMachine.instance._model._lastBetAmount;
+                }
+                UiManager.instance.ShowTextXPaylinesWinsY(_paylines.Count, total);
+            }
+        }
+        else
+        {
+            UiManager.instance.ShowTextXPaysY(result._count, SymbolName(result._symbol), result._payOut * SlotMachine.instance._model._lastBetAmount, result._paylineId);
+        }
+
         if (SlotMachine.instance.OnPaylineAnimate != null)
         {
             SlotMachine.instance.OnPaylineAnimate(payline, state, index);
         }
+    }
+
+    /// <summary>
+    /// The machine's name for a symbol, as its paytable shows it.
+    /// </summary>
+    private static string SymbolName(SymbolValue value)
+    {
+        foreach (Symbol symbol in SlotMachine.instance._themeConfig._symbols)
+        {
+            if (symbol != null && symbol._value == value)
+            {
+                return symbol._name;
+            }
+        }
+        return value.ToString();
     }
 
     /// <summary>
@@ -236,6 +269,13 @@ public class PaylineController : MonoBehaviour
 
         HidePayline();
         _paylines = new List<PaylineSymbolPositions>();
+
+        UiManagerSlotMachine ui = UiManager.instance != null ? UiManager.instance._slotMachineUi : null;
+        if (ui != null && ui._xPaysY != null && ui._youWonX != null)
+        {
+            ui._xPaysY.gameObject.SetActive(false);
+            ui._youWonX.gameObject.SetActive(false);
+        }
 
         for (int i = 0; i < _animatedSymbols.Count; i++)
         {

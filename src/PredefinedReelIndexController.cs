@@ -129,6 +129,7 @@ public static class PredefinedReelIndexController
                 // lazily on load.
                 if (UiManager.instance._state == UiState.SlotMachine && SlotMachine.instance._themeId == indexes[i]._themeId)
                 {
+                    _currentThemeIndexes = _reelIndexesForTheme[themeKey];
                     _reelIndexesForTheme[themeKey]._orderInList = 0;
                     var numReels = SlotMachine.instance._themeConfig._reelsConfig._NumReels;
                     _reelIndexesForTheme[themeKey]._parsedReelIndexes = ParseThemeReelIndexes(indexes[i]._rawReelIndexesArray, numReels);

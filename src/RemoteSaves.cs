@@ -12,7 +12,8 @@ using UnityEngine;
 /// test sets _serverUrl. It keeps the game connected:
 /// - the device registers and gets its guid; a save the server already keeps for it is loaded;
 /// - DataPersister's saves go to the server, one at a time; a newer save on the server, found when the
-///   game starts or when the server refuses a save, is offered through the cloud-sync dialog;
+///   game starts or when the server refuses a save, is offered through the cloud-sync dialog; a save
+///   refused because the device is not registered to its guid shows the guid-conflict dialog;
 /// - the connection check fetches the server time and shows or hides the no-internet dialog;
 /// - free gifts are fetched every few minutes, promos after a save;
 /// - receipts are verified; errors, log dumps and the user's tracking data are uploaded.
@@ -37,6 +38,8 @@ public class RemoteSaves : MonoBehaviour
     private const string SETTINGS = "ServerSettings";
     private const float RETRY_SECONDS = 10f;
     private const float GIFT_CHECK_SECONDS = 300f;
+    // The status of the server's answer to a save from a device that is not registered to its guid.
+    private const string GUID_CONFLICT = "409";
 
     public static RemoteSaves instance;
     public static ServerType _server = ServerType.Prod;
@@ -269,13 +272,22 @@ public class RemoteSaves : MonoBehaviour
     // --- saves ---
 
     /// <summary>
+    /// False while a save from the server waits to be offered or the player chooses between saves:
+    /// no save goes to the server then.
+    /// </summary>
+    public bool TakesSaves
+    {
+        get { return !_offeringSave && (UiManager.instance == null || !UiManager.instance._getNewestSave); }
+    }
+
+    /// <summary>
     /// Sends the save (DataPersister's save text: checksum and JSON) to the server. While a save is
-    /// on its way, the next one is made afresh when it is done. The server keeps it as the next
-    /// version, which the data then carries; a newer save on the server is offered instead.
+    /// on its way, the next one is made afresh when it is done. The server keeps it when its version
+    /// is ahead of the kept one; a save on the server that is not behind it is offered instead.
     /// </summary>
     public void SaveToServer(string saveText)
     {
-        if (_offeringSave || (UiManager.instance != null && UiManager.instance._getNewestSave))
+        if (!TakesSaves)
         {
             FC.Debug.Log("RemoteSaves.SaveToServer: not saving while the player chooses between saves");
             return;
@@ -291,11 +303,19 @@ public class RemoteSaves : MonoBehaviour
     private IEnumerator SaveToServerCor(PersistedData data, string saveText)
     {
         _saving = true;
-        int version = data.versionNumber;
         int rid = NewRid();
         WWW www = new WWW(string.Format("{0}save?guid={1}&device={2}&rid={3}", SAVE_HOST, data.guid, Uri.EscapeDataString(HelperMethods.DeviceId), rid), Encoding.UTF8.GetBytes(saveText));
         yield return www;
         _saving = false;
+
+        if (www.error != null && www.error.StartsWith(GUID_CONFLICT))
+        {
+            // The server keeps this device under another guid (or none): the player registers
+            // again from the guid-conflict dialog.
+            FC.Debug.LogWarning("RemoteSaves: the server refuses the save of " + data.guid + ": " + www.text);
+            StartCoroutine(ShowGuidConflictCor());
+            yield break;
+        }
 
         GuidResponse response = ReadResponse<GuidResponse>(www, rid);
         if (response == null || response.guid != data.guid)
@@ -310,18 +330,10 @@ public class RemoteSaves : MonoBehaviour
             yield break;
         }
 
-        if (DataPersister.instance._data == data)
+        if (DataPersister.instance._data == data && _saveAgain)
         {
-            data.versionNumber = version + 1;
-            if (_saveAgain)
-            {
-                _saveAgain = false;
-                DataPersister.instance.SaveToServer(true, true);
-            }
-            else
-            {
-                DataPersister.instance.WriteData(false, false, false);
-            }
+            _saveAgain = false;
+            DataPersister.instance.SaveToServer(true, true);
         }
 
         PromoManager promoManager = PromoManager.instance;
@@ -334,6 +346,15 @@ public class RemoteSaves : MonoBehaviour
                 StartCoroutine(GetPromosCor());
             }
         }
+    }
+
+    private IEnumerator ShowGuidConflictCor()
+    {
+        while (!Brain._fullyLoaded || UiManager.instance == null)
+        {
+            yield return null;
+        }
+        UiManager.instance.ShowDeviceGuidConflictScreen();
     }
 
     private IEnumerator CheckServerSaveCor(string guid)
@@ -366,6 +387,12 @@ public class RemoteSaves : MonoBehaviour
     /// </summary>
     private IEnumerator OfferServerSaveCor(string guid, string pdJson, int rid, bool autoLoad)
     {
+        // The same save can be found by the start's check and by a save the server refused: it is
+        // offered once.
+        if (!TakesSaves)
+        {
+            yield break;
+        }
         _offeringSave = true;
         while (!Brain._fullyLoaded || UiManager.instance == null)
         {

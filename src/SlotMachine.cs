@@ -2690,6 +2690,7 @@ public class SlotMachine : MonoBehaviour
             FC.Debug.Log(string.Format("SpinReelsRoutine: SPECIAL Spinning slot machine for {0}. Special Spin Count: {1} Theme: {2} ", _model._lastBetAmount.ToString("N0"), _model._specialSpinCount.ToString(), _themeConfig == null ? "null" : _themeConfig._id.ToString()));
         }
         _model.IncrementSpinCounter();
+        _model.ActivateOverridedForcedWin();
         
         _spinStartTime = Time.time;
 

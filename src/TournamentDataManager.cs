@@ -280,7 +280,8 @@ public class TournamentDataManager : MonoBehaviour
             return 0;
         }
 
-        return Math.Ceiling(betAmount * _data.betAnte);
+        // The ante is a float: rounded first, so 10% of 100 is 10 and not 11.
+        return Math.Ceiling(Math.Round(betAmount * _data.betAnte, 4));
     }
 
     public string GetProggressiveDescription()

@@ -59,10 +59,14 @@ public class TournamentLobbySideBar : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The list has come: the lobby shows the bar (the first lobby is shown before the list comes).
+    /// </summary>
     private void OnTournamentsUpdated(Tournament[] tournaments)
     {
-        if (_shown)
+        if (_shown || UiManager.instance._state == UiState.Lobby)
         {
+            _shown = true;
             Reset();
             Place(true);
         }

@@ -34,4 +34,7 @@ public class TuningData
 
     // "type, count, spins" triples of forced wins
     public string forceResults = string.Empty;
+
+    // the reel stops of each machine's spins, one string a spin, for when spins come from the server
+    public PredefinedReelIndexes[] _predefinedReelIndexes;
 }

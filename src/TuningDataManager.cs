@@ -8,7 +8,8 @@ using UnityEngine;
 /// Fetches the tuning data from the server (RemoteSaves.SAVE_HOST + "tuning") when the game starts,
 /// retrying until it comes, and again after ResetCheckTime. The last tuning is kept in the save
 /// folder: _cachedData is read from it on wake, so the settings can use it before the download.
-/// Also hands the piggy bank its level from the tuning whenever the piggy bank asks for it.
+/// Also hands the piggy bank its level from the tuning whenever the piggy bank asks for it, and the
+/// machines their reel stops from the server (fetched again when a machine has used them up).
 /// </summary>
 public class TuningDataManager : MonoBehaviour
 {
@@ -22,6 +23,7 @@ public class TuningDataManager : MonoBehaviour
     public bool _tuningDataDownloaded;
 
     private float _nextCheckTime;
+    private float _nextReelStopsTime;
     private bool _requesting;
     private readonly List<Action<TuningData>> _onGotTuningData = new List<Action<TuningData>>();
 
@@ -68,6 +70,13 @@ public class TuningDataManager : MonoBehaviour
 
     private void Update()
     {
+        // A machine that has used up the server's reel stops fetches the tuning, which brings more.
+        if (SlotMachine.instance != null && SlotMachine.instance._themeLoaded && Time.time >= _nextReelStopsTime && SlotMachine.instance._model.OutOfServerSpins())
+        {
+            _nextReelStopsTime = Time.time + RETRY_SECONDS;
+            _nextCheckTime = Time.time;
+        }
+
         if (!_requesting && Time.time >= _nextCheckTime)
         {
             StartCoroutine(Download());
@@ -107,6 +116,11 @@ public class TuningDataManager : MonoBehaviour
             Brain.instance._tuningData = data;
         }
         _tuningDataDownloaded = true;
+
+        if (data._predefinedReelIndexes != null)
+        {
+            PredefinedReelIndexController.GotPredefinedReelIndexes(data._predefinedReelIndexes);
+        }
 
         // A callback may add callbacks; those run at once, as they are added.
         List<Action<TuningData>> callbacks = new List<Action<TuningData>>(_onGotTuningData);

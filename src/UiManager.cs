@@ -905,8 +905,7 @@ public class UiManager : MonoBehaviour
 
     public void ShowIAPPostPurchase(PurchaseResult purchaseResult)
     {
-        IAPPackageData packageData = purchaseResult._package;
-        ShowIAPPostPurchase(packageData.FinalCoinAmount(Brain.instance._vipManagerModel), purchaseResult._vipPoints._points);
+        ShowIAPPostPurchase(purchaseResult._coinsAmount, purchaseResult._vipPoints._points);
     }
 
     public void ShowNewGameUnlocked(SlotMachineLobbyConfig theme)

@@ -28,7 +28,8 @@ namespace Tests
         {
             EngineLoop.Quit();
             Host.Server?.Stop();
-            Directory.Delete(Save, true);
+            // The server may still be writing the save the quit sent.
+            try { Directory.Delete(Save, true); } catch (IOException) { }
         }
     }
 }

@@ -45,11 +45,8 @@ namespace ServerStandIn
             Port = port;
         }
 
-        /// <summary>The data folder copied beside the running program (stubs/Server/data).</summary>
-        public static string DefaultDataFolder
-        {
-            get { return Path.Combine(AppContext.BaseDirectory, "ServerData"); }
-        }
+        /// <summary>The data folder copied beside the running program (stubs/Server/data); a test may set another.</summary>
+        public static string DefaultDataFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "ServerData");
 
         public string DataFolder { get; private set; }
         public string KeepFolder { get; private set; }
@@ -282,9 +279,7 @@ namespace ServerStandIn
         private byte[] Register(string device, bool newPlayer, int rid)
         {
             string devicesFile = Path.Combine(KeepFolder, "devices.json");
-            Dictionary<string, string> devices = File.Exists(devicesFile)
-                ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(devicesFile))
-                : new Dictionary<string, string>();
+            Dictionary<string, string> devices = Devices();
 
             string guid;
             if (newPlayer || device.Length == 0 || !devices.TryGetValue(device, out guid))
@@ -299,6 +294,13 @@ namespace ServerStandIn
             return GuidResponse(guid, device, ReadSave(guid), rid);
         }
 
+        /// <summary>The guid that each device is registered to.</summary>
+        private Dictionary<string, string> Devices()
+        {
+            string file = Path.Combine(KeepFolder, "devices.json");
+            return File.Exists(file) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(file)) : new Dictionary<string, string>();
+        }
+
         private string SavePath(string guid)
         {
             return Path.Combine(KeepFolder, "saves", guid + ".txt");
@@ -311,9 +313,10 @@ namespace ServerStandIn
         }
 
         /// <summary>
-        /// A save is the 12-character checksum of its JSON followed by the JSON. It is kept when its
-        /// versionNumber is not behind the kept one, and kept as the next version (the client counts
-        /// the same); else the kept, newer save is sent back for the player to choose.
+        /// A save is the 12-character checksum of its JSON followed by the JSON. It is taken only from
+        /// a device registered to its guid (else 409: the device and the guid conflict). It is kept,
+        /// as it is, when its versionNumber is ahead of the kept one (the client counts the versions);
+        /// else the kept save is sent back for the player to choose.
         /// </summary>
         private byte[] Save(string guid, string device, string saveText, int rid, ref int status)
         {
@@ -323,18 +326,21 @@ namespace ServerStandIn
                 return Text("the save does not match its checksum");
             }
 
-            JObject posted = ParseObject(saveText.Substring(CHECKSUM_LENGTH));
-            int postedVersion = Version(posted);
+            string registered;
+            if (!Devices().TryGetValue(device, out registered) || registered != guid)
+            {
+                status = 409;
+                return Text("this device is not registered to " + guid);
+            }
+
             string kept = ReadSave(guid);
-            if (kept != null && postedVersion < Version(ParseObject(kept.Substring(CHECKSUM_LENGTH))))
+            if (kept != null && Version(ParseObject(saveText.Substring(CHECKSUM_LENGTH))) <= Version(ParseObject(kept.Substring(CHECKSUM_LENGTH))))
             {
                 return GuidResponse(guid, device, kept, rid);
             }
 
-            posted["versionNumber"] = postedVersion + 1;
-            string json = posted.ToString(Formatting.None);
             Directory.CreateDirectory(Path.GetDirectoryName(SavePath(guid)));
-            File.WriteAllText(SavePath(guid), Checksum(Encoding.UTF8.GetBytes(json)) + json);
+            File.WriteAllText(SavePath(guid), saveText);
             return GuidResponse(guid, device, null, rid);
         }
 
@@ -420,6 +426,15 @@ namespace ServerStandIn
             foreach (JObject gift in AllGifts(guid, new JObject()))
             {
                 known |= (string)gift["giftGuid"] == giftGuid;
+            }
+            // a gift promo's gift is claimed by the promo's id
+            string promos = Path.Combine(DataFolder, "promos.json");
+            if (File.Exists(promos))
+            {
+                foreach (JObject promo in (JArray)ParseObject(File.ReadAllText(promos))["promos"])
+                {
+                    known |= (string)promo["_type"] == "gift" && (string)promo["_id"] == giftGuid;
+                }
             }
             List<string> claimed = Claimed(guid);
             if (!known || claimed.Contains(giftGuid))

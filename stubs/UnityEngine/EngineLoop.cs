@@ -1,6 +1,7 @@
-// Stand-in for Unity's player loop: the frame (Start, Update, coroutines, Invoke timers, LateUpdate, end-of-frame
-// coroutines, then the pending Destroys) on a fixed step of 1/30 s of game time, and the application's pause
-// and quit messages. The host and the tests drive it; it keeps the live objects the engine works on.
+// Stand-in for Unity's player loop: the frame (Start, Update, coroutines, Invoke timers, Start of what was enabled
+// meanwhile, LateUpdate, end-of-frame coroutines, then the pending Destroys) on a fixed step of 1/30 s of game
+// time, and the application's pause and quit messages. The host and the tests drive it; it keeps the live objects
+// the engine works on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -38,14 +39,7 @@ namespace UnityEngine
             Time.Advance();
             int frame = Time._frameCount;
 
-            foreach (Behaviour b in _behaviours.ToArray())
-            {
-                if (b._enabledLive && !b._started)
-                {
-                    b._started = true;
-                    if (b.FrameMethods[0] != null) Messages.Call(b, b.FrameMethods[0], null);
-                }
-            }
+            StartPending();
             SendToStarted(1);
 
             foreach (Coroutine c in _coroutines.ToArray())
@@ -67,6 +61,8 @@ namespace UnityEngine
                 else Debug.LogError("Trying to Invoke method: " + i.Owner.GetType().Name + "." + i.Method + " couldn't be called.");
             }
 
+            // Behaviours enabled during Update or a coroutine start in this frame, before LateUpdate.
+            StartPending();
             SendToStarted(2);
 
             _inEndOfFrame = true;
@@ -121,6 +117,19 @@ namespace UnityEngine
             if (QuitRequested) return;
             QuitRequested = true;
             SendToLive("OnApplicationQuit", null, false);
+        }
+
+        /// <summary>Start to every behaviour that is enabled and live and has not started yet.</summary>
+        static void StartPending()
+        {
+            foreach (Behaviour b in _behaviours.ToArray())
+            {
+                if (b._enabledLive && !b._started)
+                {
+                    b._started = true;
+                    if (b.FrameMethods[0] != null) Messages.Call(b, b.FrameMethods[0], null);
+                }
+            }
         }
 
         /// <summary>Update (1) or LateUpdate (2) to every behaviour that is enabled, live and started.</summary>

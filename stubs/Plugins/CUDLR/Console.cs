@@ -103,8 +103,12 @@ namespace CUDLR
         static Dictionary<string, CommandAttribute> FindCommands()
         {
             var found = new Dictionary<string, CommandAttribute>();
+            Assembly own = typeof(CommandAttribute).Assembly;
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
+                // only code that can use the attribute holds commands
+                if (assembly != own && Array.TrueForAll(assembly.GetReferencedAssemblies(), a => a.FullName != own.FullName))
+                    continue;
                 Type[] types;
                 try
                 {

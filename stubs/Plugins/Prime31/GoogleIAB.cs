@@ -1,11 +1,12 @@
 // Stand-in for Prime31's Google Play billing plug-in (Prime31.GoogleIAB): a store that is reachable,
-// lists every product it is asked about, holds no purchases and answers every purchase unpaid through
-// GoogleIABManager.purchaseFailedEvent. Only a test's own call to TestApprovePurchases lets purchases
-// go through.
+// lists every product it is asked about (at the price its id names: coin4_99 at $4.99), holds no
+// purchases and answers every purchase unpaid through GoogleIABManager.purchaseFailedEvent. Only a
+// test's own call to TestApprovePurchases lets purchases go through.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -19,7 +20,8 @@ namespace Prime31
 
         const string DEFAULT_PRICE = "$0.99";
 
-        /// <summary>Listed prices by product id; a product not in it is listed at DEFAULT_PRICE.</summary>
+        /// <summary>Listed prices by product id; a product not in it is listed at the price its id names
+        /// ("coin4_99" at $4.99), or at DEFAULT_PRICE when it names none.</summary>
         public static readonly Dictionary<string, string> skuPrices = new Dictionary<string, string>();
 
         static bool _logging;
@@ -56,7 +58,12 @@ namespace Prime31
             foreach (string sku in skus)
             {
                 string price;
-                listed.Add(new GoogleSkuInfo { productId = sku, price = skuPrices.TryGetValue(sku, out price) ? price : DEFAULT_PRICE });
+                if (!skuPrices.TryGetValue(sku, out price))
+                {
+                    Match named = Regex.Match(sku, @"(\d+)_(\d\d)$");
+                    price = named.Success ? "$" + named.Groups[1].Value + "." + named.Groups[2].Value : DEFAULT_PRICE;
+                }
+                listed.Add(new GoogleSkuInfo { productId = sku, price = price });
             }
             GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(_owned), listed);
         }

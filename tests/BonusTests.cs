@@ -1,0 +1,212 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The bonus games, the mini-game selector, the option pick screen and the tournaments, played through
+    /// the host's typed commands.</summary>
+    public class BonusTests
+    {
+        /// <summary>A new player in a machine, the welcome gift collected and the first spin (the tuning's forced
+        /// win) played; the tournament's bet window, where the machine has one, closed.</summary>
+        static Game InMachine(string machine)
+        {
+            var game = new Game();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1", "key Space", "wait 6");
+            CollectWinnerBonus(game);
+            return game;
+        }
+
+        /// <summary>A winner bonus won in a spin waits for its Collect before the machine spins again.</summary>
+        static void CollectWinnerBonus(Game game)
+        {
+            if (game.Screen.Contains("WinnerBonus(Clone)"))
+            {
+                game.Run("tap WinnerBonus(Clone)/Collect", "wait 3");
+            }
+        }
+
+        /// <summary>The admin panel's forced win on the next spin, as its buttons set it; a forced bonus or scatter
+        /// that finds no board in its tries is forced again.</summary>
+        static void SpinForced(Game game, ForcedWinType win, string shows)
+        {
+            for (int i = 0; i < 5 && !game.Screen.Contains(shows); i++)
+            {
+                SlotMachine.instance._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = win };
+                game.Run("key Space", "wait 8");
+                if (!game.Screen.Contains(shows))
+                {
+                    CollectWinnerBonus(game);
+                }
+            }
+            Assert.Contains(shows, game.Screen);
+        }
+
+        /// <summary>The number a text of the screen shows, found by the end of its path.</summary>
+        static double Number(Game game, string path)
+        {
+            Match m = Regex.Match(game.Screen, Regex.Escape(path) + ": ([0-9,]+)");
+            Assert.True(m.Success, path + " is not on the screen");
+            return double.Parse(m.Groups[1].Value, NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
+        }
+
+        static double Coins => DataPersister.instance._data.numCoins;
+
+        [Fact]
+        public void TheSelectorStartsTheClueChestsWhichPayTheirPrize() => Domain.Run(TheSelectorStartsTheClueChestsWhichPayTheirPrizeBody);
+
+        static void TheSelectorStartsTheClueChestsWhichPayTheirPrizeBody()
+        {
+            using var game = InMachine("JadeGarden");
+            SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME");
+            double before = Coins;
+
+            game.Run("tap Clue", "wait 1");
+            Assert.DoesNotContain("MiniGameSelector(Clone)/Panel", game.Screen);
+            Assert.Contains("Pick chests", game.Screen);
+            for (int i = 1; i <= 25 && Number(game, "MiniGameTopBar(Clone)/Coins/Text") == 0; i++)
+            {
+                game.Run("tap Pick" + i, "wait 0.3");
+            }
+            double won = Number(game, "MiniGameTopBar(Clone)/Coins/Text");
+            Assert.True(won > 0);
+            Assert.Contains("ClueChestPrize(Clone)", game.Screen);
+
+            for (int i = 0; i < 12 && game.Screen.Contains("ClueBonusGame"); i++)
+            {
+                game.Run("wait 5");
+            }
+            Assert.DoesNotContain("ClueBonusGame", game.Screen);
+            Assert.Equal(before + won, Coins);
+            Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
+        }
+
+        [Fact]
+        public void TheRunnerChasePaysItsTotal() => Domain.Run(TheRunnerChasePaysItsTotalBody);
+
+        static void TheRunnerChasePaysItsTotalBody()
+        {
+            using var game = InMachine("JadeGarden");
+            SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME");
+            double before = Coins;
+
+            game.Run("tap Runner", "wait 4");
+            Assert.Contains("RunnerBonusGame(Clone)/Ui/Multiplier: 1x", game.Screen);
+            game.Run("tap PickItem(Clone)", "wait 1.5");
+            Assert.Matches("Current Board/(Coins|Animal|Attack|SpeedBoost)\\(Clone\\)/Label", game.Screen);
+            for (int i = 0; i < 60 && !game.Screen.Contains("RunnerBonusGame(Clone)/Ui/Advance/Label"); i++)
+            {
+                game.Run("tap PickItem(Clone)", "wait 1");
+            }
+            game.Run("tap RunnerBonusGame(Clone)/Ui/Advance", "wait 1");
+            double total = Number(game, "RunnerBonusGame(Clone)/Ui/Total/Text");
+            Assert.True(total > 0);
+
+            for (int i = 0; i < 12 && game.Screen.Contains("RunnerBonusGame"); i++)
+            {
+                game.Run("wait 5");
+            }
+            Assert.DoesNotContain("RunnerBonusGame", game.Screen);
+            Assert.Equal(before + total, Coins);
+        }
+
+        [Fact]
+        public void TheOptionPickStartsTheFreeSpinsWithThePickedMultipliers() => Domain.Run(TheOptionPickStartsTheFreeSpinsWithThePickedMultipliersBody);
+
+        static void TheOptionPickStartsTheFreeSpinsWithThePickedMultipliersBody()
+        {
+            using var game = InMachine("JadeGarden");
+            SpinForced(game, ForcedWinType.Scatter, "OptionPickScreen(Clone)/Title: FREE SPINS! PICK YOUR MULTIPLIERS");
+
+            game.Run("tap Ruby", "wait 6");
+            Assert.DoesNotContain("OptionPickScreen", game.Screen);
+            string option;
+            Assert.True(Brain.instance.GetGenericKeyValueCollection().TryGetValue(PersistedDataChangeInfoCustomFreeSpinsMultiplier.BETWEEN_SPINS_OPTION_KEY, out option));
+            Assert.Equal("x3x5x8", option);
+            Assert.True(SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins);
+        }
+
+        [Fact]
+        public void TheLightsWheelSetsWhatEachStarPaysInTheFreeSpins() => Domain.Run(TheLightsWheelSetsWhatEachStarPaysInTheFreeSpinsBody);
+
+        static void TheLightsWheelSetsWhatEachStarPaysInTheFreeSpinsBody()
+        {
+            using var game = InMachine("CityLights");
+            SpinForced(game, ForcedWinType.Scatter, "LightsWheelSelection(Clone)/ClickThrough/Label: TAP TO GO ON");
+            double before = Coins;
+
+            game.Run("tap ClickThrough", "wait 1");
+            Assert.Contains("LightsWheelSelection(Clone)/Main/Wheel/P8/LightsPrizeHigh(Clone)/Amount: ", game.Screen);
+            for (int i = 0; i < 40 && !game.Screen.Contains("LightsWheelSelection(Clone)/Main/EndExplanation/Text"); i++)
+            {
+                game.Run("wait 1");
+            }
+            double total = Number(game, "LightsWheelSelection(Clone)/Main/Center/Total");
+            Assert.Equal(total, SlotMachine.instance._model.GetCustomMechanics<CustomFreeSpinSymbolReward>()._coinRewardForSymbol);
+
+            game.Run("wait 60");
+            Assert.DoesNotContain("LightsWheelSelection", game.Screen);
+            Assert.True(Coins > before);
+        }
+
+        [Fact]
+        public void ATournamentShowsInTheLobbyTakesAntesAndPoints_AndPaysItsPrizeAtItsEnd() => Domain.Run(ATournamentShowsInTheLobbyTakesAntesAndPoints_AndPaysItsPrizeAtItsEndBody);
+
+        /// <summary>The server's own data for this test: its tuning, and a tournament on the lights machine whose
+        /// end the test sets (its other players: Ann far ahead, Ben with 5 points).</summary>
+        static string TournamentData(DateTime end)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "game-test-data-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "standings"));
+            File.Copy(Path.Combine(ServerStandIn.GameServer.DefaultDataFolder, "tuning.json"), Path.Combine(folder, "tuning.json"));
+            File.WriteAllText(Path.Combine(folder, "standings", "sprint.json"), "[{\"name\": \"Ann\", \"score\": 1000000}, {\"name\": \"Ben\", \"score\": 5}]");
+            SetTournamentEnd(folder, end);
+            return folder;
+        }
+
+        static void SetTournamentEnd(string folder, DateTime end)
+        {
+            File.WriteAllText(Path.Combine(folder, "tournaments.json"), "[{\"key\": \"sprint\", \"displayName\": \"Sprint\", \"themes\": [\"CityLights\"], \"startTime\": \"2020-01-01T00:00:00Z\", \"endTime\": \""
+                + end.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture) + "\", \"prizes\": [5000, 300, 100], \"minBetAmount\": 100, \"betAnte\": 0.1, \"pointRatio\": 1, \"lockLevel\": 1}]");
+        }
+
+        static void ATournamentShowsInTheLobbyTakesAntesAndPoints_AndPaysItsPrizeAtItsEndBody()
+        {
+            string data = TournamentData(new DateTime(2100, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+            ServerStandIn.GameServer.DefaultDataFolder = data;
+            using var game = new Game(2);
+            Assert.Contains("SideBar(Clone)/Panel/Title: Sprint", game.Screen);
+            Assert.Contains("SideBar(Clone)/Panel/Rows/TournamentRow(Clone): 2nd  Ben  5", game.Screen);
+
+            game.Run("tap CityLights", "wait 3");
+            Assert.Contains("TournamentBet(Clone)/MinBet: Bet 110 or more to play for the prizes.", game.Screen);
+            game.Run("tap TournamentBet(Clone)/Close", "wait 1");
+            Assert.Contains("Tournament/Panel/Rank: 3rd", game.Screen);
+            double before = Coins;
+
+            // the first spin is the tuning's forced win: 110 paid (bet and ante), and points for the win
+            game.Run("key Space", "wait 6");
+            double won = SlotMachine.instance._model._currentSpinResultSummary._totalPayout;
+            Assert.True(won > 5);
+            Assert.Equal(before - 110 + won, Coins);
+            Assert.Contains("Tournament/Panel/Points: " + won.ToString("N0"), game.Screen);
+            Assert.Contains("Tournament/Panel/Rank: 2nd", game.Screen);
+            CollectWinnerBonus(game);
+
+            // the tournament ends; the server's prizes come with the player's gifts, shown after a spin
+            SetTournamentEnd(data, DateTime.UtcNow.AddSeconds(-1));
+            game.Run("wait 300");
+            SpinForced(game, ForcedWinType.NoWin, "TournamentResults(Clone)");
+            Assert.Contains("TournamentResults(Clone)/Rank: 2nd", game.Screen);
+            Assert.Contains("TournamentResults(Clone)/Prize: 300", game.Screen);
+            before = Coins;
+            game.Run("tap TournamentResults(Clone)/Close", "wait 2");
+            Assert.Equal(before + 300, Coins);
+            Directory.Delete(data, true);
+        }
+    }
+}

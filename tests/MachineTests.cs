@@ -1,0 +1,275 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The slot machine's jobs, played through the host's typed commands.</summary>
+    public class MachineTests
+    {
+        /// <summary>A new player in the built-in machine, the welcome gift collected.</summary>
+        static Game InMachine(Action beforeEntering = null)
+        {
+            var game = new Game();
+            beforeEntering?.Invoke();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap ChinaSun", "wait 3");
+            Assert.Equal("ChinaSun", SlotMachine.instance._themeId);
+            return game;
+        }
+
+        static SlotMachineModel Model => SlotMachine.instance._model;
+
+        static double Coins => DataPersister.instance._data.numCoins;
+
+        static void UseServerReelStops() => PredefinedReelIndexController._enableIndexes = true;
+
+        /// <summary>Back, as often as windows over the lobby or the machine take.</summary>
+        static void ToLobby(Game game)
+        {
+            for (int i = 0; i < 5 && UiManager.instance._state != UiState.Lobby; i++)
+            {
+                game.Run("key Escape", "wait 1");
+            }
+            Assert.Equal(UiState.Lobby, UiManager.instance._state);
+        }
+
+        [Fact]
+        public void SpinTakesTheBetStopsOnTheRulesBoardAndPaysTheWin() => Domain.Run(SpinBody);
+
+        static void SpinBody()
+        {
+            using var game = InMachine();
+            double before = Coins;
+            game.Run("key Space", "wait 0.5");
+            Assert.Equal(SlotMachine.State.Spinning, SlotMachine.instance._state);
+            Assert.Contains("TopBar(Clone)/Credits/Text: " + (before - 100).ToString("N0"), game.Screen);
+
+            game.Run("wait 8");
+            // The tuning data forces a new player's first spin to win.
+            Assert.Equal("Forced: Win", Model._currentSpinResultSummary._forcedResult);
+            double win = Model._currentSpinResultSummary._totalPayout;
+            Assert.True(win > 0);
+            Assert.Equal(before - 100 + win, Coins);
+            Assert.Contains("TopBar(Clone)/Credits/Text: " + (before - 100 + win).ToString("N0"), game.Screen);
+            Assert.Contains("TopBar(Clone)/Machine/Win/Text: " + win.ToString("N0"), game.Screen);
+            Assert.Matches(@"SlotMachineUi\(Clone\)/(XPaysY: \d x \w+ pays|YouWonX: \d+ paylines wins)", game.Screen);
+            for (int reel = 0; reel < 5; reel++)
+            {
+                ReelSymbol[] shown = ReelManagerView.instance.GetSymbols(reel);
+                for (int row = 0; row < 3; row++)
+                {
+                    Assert.Equal(Model._symbolCollectionManagerModel._finalBoard[reel][row]._symbolValue, shown[row]._SymbolValue);
+                }
+            }
+        }
+
+        [Fact]
+        public void SpinWithTooFewCoinsOpensTheOutOfCoinsPath() => Domain.Run(OutOfCoinsBody);
+
+        static void OutOfCoinsBody()
+        {
+            using var game = InMachine();
+            Brain.instance._credits.AddCredits(50 - Coins, true);
+            game.Run("key Space", "wait 2");
+            Assert.Equal(50, Coins);
+            Assert.Equal(SlotMachine.State.Idle, SlotMachine.instance._state);
+            Assert.Contains("YouWonX: You're out of coins. Get more now!", game.Screen);
+            Assert.Contains("CoinStore(Clone)/", game.Screen);
+        }
+
+        [Fact]
+        public void BetDownUpAndMaxBetWithItsConfirmDialog() => Domain.Run(BetsBody);
+
+        static void BetsBody()
+        {
+            using var game = InMachine();
+            game.Run("tap BetPlus", "tap BetPlus");
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 500", game.Screen);
+            game.Run("tap BetMinus");
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 200", game.Screen);
+
+            game.Run("tap MaxBet", "wait 1");
+            Assert.Contains("ConfirmMaxBet(Clone)/Body: Confirm Max Bet", game.Screen);
+            game.Run("tap ConfirmMaxBet(Clone)/Cancel", "wait 1");
+            Assert.DoesNotContain("ConfirmMaxBet(Clone)", game.Screen);
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 200", game.Screen);
+
+            game.Run("tap MaxBet", "wait 1", "tap ConfirmMaxBet(Clone)/Ok", "wait 1");
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 500", game.Screen);
+            Assert.Equal(500, (double)Model._lastBetAmount);
+            Assert.Equal(SlotMachine.State.Spinning, SlotMachine.instance._state);
+        }
+
+        [Fact]
+        public void HoldingSpinAutospinsUntilPushedAndASecondPressStopsTheReels() => Domain.Run(AutospinBody);
+
+        static void AutospinBody()
+        {
+            using var game = InMachine(UseServerReelStops);
+            game.Run("key Space", "wait 0.3", "key Space", "wait 0.8");
+            Assert.True(SlotMachine.instance._didQuickStop);
+            Assert.NotEqual(SlotMachine.State.Spinning, SlotMachine.instance._state);
+
+            game.Run("wait 6", "hold SpinButton 1.2");
+            Assert.True(SlotMachine.instance._isAutoSpinning);
+            Assert.Contains("SpinButton/AutoSpin: Push to Stop", game.Screen);
+            game.Run("wait 6");
+            Assert.True(Model._numSpins >= 3);
+
+            game.Run("hold SpinButton 0.1", "wait 6");
+            Assert.False(SlotMachine.instance._isAutoSpinning);
+            Assert.Contains("SpinButton/AutoSpin: Hold for Auto Spin", game.Screen);
+            int spins = Model._numSpins;
+            game.Run("wait 5");
+            Assert.Equal(spins, Model._numSpins);
+        }
+
+        [Fact]
+        public void ExperienceLevelsUpAndOpensAHigherBet() => Domain.Run(LevelUpBody);
+
+        static void LevelUpBody()
+        {
+            using var game = InMachine();
+            game.Run("tap BetPlus", "tap BetPlus", "tap BetPlus");
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 500", game.Screen);
+            game.Run("tap BetMinus", "tap BetMinus");
+
+            // Level 2 and experience a bet short of level 3 (2,500).
+            Model._xp.IncrementLevel();
+            Model._xp.AddExperienceRaw(2450, false);
+            game.Run("wait 3", "key Space", "wait 10");
+            Assert.Contains("TopBar(Clone)/Xp/Level: 3", game.Screen);
+            game.Run("tap BetPlus", "tap BetPlus", "tap BetPlus");
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 1,000", game.Screen);
+        }
+
+        [Fact]
+        public void BigMegaAndEpicWinsByTheWinToBetRatio() => Domain.Run(BigWinBody);
+
+        static void BigWinBody()
+        {
+            using var game = InMachine(UseServerReelStops);
+            // Reel stops that win 11.65, 29.05 and 79.5 times the bet.
+            PredefinedReelIndexController.LoadIndexesFromString("1,22,30,19,17\n0,20,29,3,17\n1,20,30,26,9");
+            foreach (string message in new[] { "BIG WIN", "MEGA WIN", "EPIC WIN" })
+            {
+                game.Run("key Space", "wait 5");
+                Assert.Contains("BigWinText(Clone)/BigWinSkin(Clone)/Message: " + message, game.Screen);
+                game.Run("tap BigWinText(Clone)");
+                Assert.Contains("BigWinSkin(Clone)/Amount: " + Model._currentSpinResultSummary._totalPayout.ToString("N0"), game.Screen);
+                game.Run("tap BigWinText(Clone)", "wait 1");
+                Assert.DoesNotContain("BigWinSkin(Clone)", game.Screen);
+                // The winner bonus, mastery stars and rate-us windows that a big win brings.
+                for (int i = 0; i < 30 && (SlotMachine.instance._state != SlotMachine.State.Idle || UiManager.instance._state != UiState.SlotMachine); i++)
+                {
+                    game.Run("tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "wait 2");
+                }
+            }
+
+            // Wins of 1,165 and 7,950 earned the machine's first two mastery stars (1,000 and 5,000).
+            Assert.Contains("SlotMachineUi(Clone)/MasteryStars/S2: *", game.Screen);
+            Assert.DoesNotContain("SlotMachineUi(Clone)/MasteryStars/S3", game.Screen);
+            game.Run("key Escape", "wait 2");
+            Assert.Contains("Grid/ChinaSun/Root/MasteryStarsCard(Clone)/S2: *", game.Screen);
+        }
+
+        [Fact]
+        public void ScattersStartFreeSpinsThatRetriggerAndEndInASummary() => Domain.Run(FreeSpinsBody);
+
+        static void FreeSpinsBody()
+        {
+            using var game = InMachine(UseServerReelStops);
+            // The server's fifth reel stops show three scatters.
+            for (int i = 0; i < 4; i++)
+            {
+                game.Run("key Space", "wait 8");
+            }
+            game.Run("key Space", "wait 5");
+            Assert.Contains("FreeSpinsStart(Clone)/Description/Title: FREE SPINS", game.Screen);
+            game.Run("tap FreeSpinsStart(Clone)/Description");
+            Assert.Contains("FreeSpinsStart(Clone)/Start/Text: START", game.Screen);
+            game.Run("tap FreeSpinsStart(Clone)/Start", "wait 5");
+            Assert.DoesNotContain("FreeSpinsStart(Clone)", game.Screen);
+            // The first free spin shows three scatters again: 4 left and 5 more.
+            Assert.Contains("SpinButton/Text: 9", game.Screen);
+            Assert.Contains("XPaysY: 3 x Gong pays 200.", game.Screen);
+
+            for (int i = 0; i < 30 && !game.Screen.Contains("Message: FREE SPINS WIN"); i++)
+            {
+                game.Run("wait 2");
+            }
+            game.Run("tap BigWinText(Clone)");
+            Assert.Contains("BigWinSkin(Clone)/Amount: " + Model._freeSpinPayout.ToString("N0"), game.Screen);
+            game.Run("tap BigWinText(Clone)", "wait 10");
+            Assert.Contains("SpinButton/Text: SPIN!", game.Screen);
+            Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
+
+            double coins = Coins;
+            game.Run("key Space", "wait 0.5");
+            Assert.Equal(coins - 100, Coins);
+        }
+
+        [Fact]
+        public void ThePaytableOpensFromTheMachineAndPagesThrough() => Domain.Run(PaytableBody);
+
+        static void PaytableBody()
+        {
+            using var game = InMachine();
+            game.Run("tap Paytable", "wait 1");
+            Assert.Contains("Paytable(Clone)/Caption: WILD SUN", game.Screen);
+            string[] pages = { "FREE SPINS", "PAY TABLE", "PAY TABLE", "30 PAY LINES", "30 PAY LINES", "30 PAY LINES", "WILD SUN" };
+            foreach (string caption in pages)
+            {
+                game.Run("tap Paytable(Clone)/Forward");
+                Assert.Contains("Paytable(Clone)/Caption: " + caption, game.Screen);
+            }
+            Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 60 | 4: 15 | 3: 2.5 | 2: 0.25", game.Screen);
+            game.Run("tap Paytable(Clone)/Back");
+            Assert.Contains("Paylines/PaytablePayline(Clone)/Number: 30", game.Screen);
+            game.Run("tap Paytable(Clone)/Close", "wait 1");
+            Assert.DoesNotContain("Paytable(Clone)", game.Screen);
+            Assert.True(SlotMachine.instance._reelsHolder.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheJackpotBarFillsWithSunsAndPaysItsJackpot() => Domain.Run(JackpotBody);
+
+        static void JackpotBody()
+        {
+            using var game = InMachine(UseServerReelStops);
+            Assert.Contains("JackpotBar(Clone)/Spins: 0/30", game.Screen);
+            PresistentJackpotMechanics jackpot = Model.GetCustomMechanics<PresistentJackpotMechanics>();
+            jackpot._data._triggerCount = 29;
+            double prize = jackpot._data._jackpotValue + 10;
+            // The server's first reel stops show a Sun: the bar fills.
+            game.Run("key Space", "wait 4");
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Model._symbolCollectionManagerModel._lastFinalBoardPositions);
+            Assert.Contains("WinnerBonus(Clone)/Amount: " + prize.ToString("N0"), game.Screen);
+            double coins = Coins;
+            game.Run("tap WinnerBonus(Clone)/Collect", "wait 2");
+            Assert.Equal(coins + prize, Coins);
+            Assert.Contains("JackpotBar(Clone)/Spins: 0/30", game.Screen);
+        }
+
+        [Fact]
+        public void BackToTheLobbyAndIntoAnotherMachineKeepsEachMachinesBet() => Domain.Run(BackBody);
+
+        static void BackBody()
+        {
+            using var game = InMachine();
+            game.Run("tap BetPlus", "key Escape", "wait 2");
+            Assert.Null(GameObject.Find("SlotMachine(Clone)"));
+            Assert.Contains("TiledLobby(Clone)/Scroll/Grid/ChinaSun/", game.Screen);
+            ToLobby(game);
+
+            game.Run("tap CityLights", "wait 3");
+            Assert.Equal("CityLights", SlotMachine.instance._themeId);
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 100", game.Screen);
+            ToLobby(game);
+
+            game.Run("tap ChinaSun", "wait 3");
+            Assert.Equal("ChinaSun", SlotMachine.instance._themeId);
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 200", game.Screen);
+        }
+    }
+}

@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The coin store, piggy bank, promos, VIP, bonuses and gifts, played through the host's typed commands.</summary>
+    public class StoreTests
+    {
+        const string WELCOME_GIFT = "GiftBox(Clone)/Gifts/GiftItem(Clone)/Amount: 25,000";
+
+        /// <summary>A new player in the lobby, the welcome gift collected (125,000 coins).</summary>
+        static Game InLobby()
+        {
+            Game game = WithWelcomeGift();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1");
+            return game;
+        }
+
+        /// <summary>
+        /// A new player in the lobby with the welcome gift showing. The gift comes from the server in
+        /// real time, which the boot's game time can outrun; then the lobby shows it at its next check
+        /// for windows to show.
+        /// </summary>
+        static Game WithWelcomeGift()
+        {
+            var game = new Game();
+            if (!WaitFor(game, WELCOME_GIFT))
+            {
+                PromoManager.instance.TryShowingLobbyPopUps();
+            }
+            Until(game, WELCOME_GIFT);
+            return game;
+        }
+
+        /// <summary>A new player back in the lobby after a first visit to the built-in machine.</summary>
+        static Game BackFromMachine()
+        {
+            Game game = InLobby();
+            game.Run("tap ChinaSun", "wait 3", "key Escape", "wait 3");
+            return game;
+        }
+
+        static double Coins => DataPersister.instance._data.numCoins;
+
+        /// <summary>
+        /// Runs frames until the screen shows the text: what waits on the server stand-in (promos,
+        /// receipts, gifts) answers in real time, which game time outruns.
+        /// </summary>
+        static void Until(Game game, string text)
+        {
+            WaitFor(game, text);
+            Assert.Contains(text, game.Screen);
+        }
+
+        static bool WaitFor(Game game, string text)
+        {
+            for (int i = 0; i < 300 && !game.Screen.Contains(text); i++)
+            {
+                System.Threading.Thread.Sleep(5);
+                game.Run("wait 0.1");
+            }
+            return game.Screen.Contains(text);
+        }
+
+        static string[] Lines(Game game, string path) => game.Screen.Split('\n').Where(l => l.StartsWith(path)).Select(l => l.Substring(l.IndexOf(": ") + 2).Trim()).ToArray();
+
+        [Fact]
+        public void StoreListsPackagesAndAPurchaseEndsUnpaid() => Domain.Run(StoreListsPackagesAndAPurchaseEndsUnpaidBody);
+
+        static void StoreListsPackagesAndAPurchaseEndsUnpaidBody()
+        {
+            using var game = InLobby();
+            game.Run("tap TopBar(Clone)/Credits/Buy", "wait 2");
+            Assert.Contains("CoinStore(Clone)/Vip/ToNext: 1,000 to next VIP level", game.Screen);
+            Assert.Equal(6, Lines(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)/Coins").Length);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Total: 75,000,000 coins", game.Screen);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Bonus: +400%", game.Screen);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Vip: +1,500 VIP POINTS", game.Screen);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy/Price: $99.99", game.Screen);
+
+            game.Run("tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy", "wait 1");
+            Assert.Contains("CoinStore(Clone)/Error: Purchase not completed: no payment was made.", game.Screen);
+            Assert.Equal(125000, Coins);
+            Assert.Contains("TopBar(Clone)/Credits/Text: 125,000", game.Screen);
+            Assert.False(IAPManager.instance.HasOwedSku("coin99_99"));
+        }
+
+        [Fact]
+        public void StoreOpensFromTheMachineAndWhenOutOfCoins() => Domain.Run(StoreOpensFromTheMachineAndWhenOutOfCoinsBody);
+
+        static void StoreOpensFromTheMachineAndWhenOutOfCoinsBody()
+        {
+            using var game = InLobby();
+            game.Run("tap ChinaSun", "wait 3", "tap BuyCredits", "wait 2");
+            Assert.Contains("CoinStore(Clone)/Banner: COIN STORE", game.Screen);
+            game.Run("tap CoinStore(Clone)/Close", "wait 1");
+            Assert.DoesNotContain("CoinStore(Clone)", game.Screen);
+
+            Brain.instance._credits.AddCredits(50 - Coins, true);
+            game.Run("key Space", "wait 2");
+            Assert.Contains("CoinStore(Clone)/Banner: COIN STORE", game.Screen);
+            Assert.Equal(50, Coins);
+        }
+
+        [Fact]
+        public void RestoreFindsNothingOwed() => Domain.Run(RestoreFindsNothingOwedBody);
+
+        static void RestoreFindsNothingOwedBody()
+        {
+            using var game = InLobby();
+            game.Run("wait 30", "tap TopBar(Clone)/Options", "wait 1", "tap Options(Clone)/Restore", "wait 1");
+            Assert.Contains("GenericDialog(Clone)/Title: Restore Purchases Failed", game.Screen);
+            Assert.Contains("GenericDialog(Clone)/Body: We couldn't find any purchases to be restored.", game.Screen);
+        }
+
+        [Fact]
+        public void APaidAndVerifiedPurchaseGivesItsCoinsAndVipPoints() => Domain.Run(APaidAndVerifiedPurchaseGivesItsCoinsAndVipPointsBody);
+
+        static void APaidAndVerifiedPurchaseGivesItsCoinsAndVipPointsBody()
+        {
+            using var game = InLobby();
+            Prime31.GoogleIAB.TestApprovePurchases(true);
+            game.Host.Server.SetReceiptsVerified(true);
+            game.Run("tap TopBar(Clone)/Credits/Buy", "wait 2", "tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy");
+            Until(game, "CoinStorePostPurchase(Clone)/Coins: 75,000,000");
+            Assert.Equal(125000 + 75000000, Coins);
+            Assert.Contains("CoinStorePostPurchase(Clone)/Vip/Awarded: +1,500 VIP POINTS", game.Screen);
+            Assert.Contains("TopBar(Clone)/Vip/Level: SILVER", game.Screen);
+            Assert.Equal(1, DataPersister.instance._data.numPurchases);
+            Assert.False(IAPManager.instance.HasOwedSku("coin99_99"));
+        }
+
+        [Fact]
+        public void AShadyPlayersPaidPurchaseIsNotGivenWithoutAVerifiedReceipt() => Domain.Run(AShadyPlayersPaidPurchaseIsNotGivenWithoutAVerifiedReceiptBody);
+
+        static void AShadyPlayersPaidPurchaseIsNotGivenWithoutAVerifiedReceiptBody()
+        {
+            using var game = InLobby();
+            Prime31.GoogleIAB.TestApprovePurchases(true);
+            DataPersister.instance._data.shady = true;
+            game.Run("tap TopBar(Clone)/Credits/Buy", "wait 2", "tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy");
+            Until(game, "CoinStore(Clone)/Error: receipt not verified:");
+            Assert.Equal(125000, Coins);
+            Assert.Equal(0, DataPersister.instance._data.numPurchases);
+        }
+
+        [Fact]
+        public void PiggyBankFillsWithBetsAndItsPurchaseEndsUnpaid() => Domain.Run(PiggyBankFillsWithBetsAndItsPurchaseEndsUnpaidBody);
+
+        static void PiggyBankFillsWithBetsAndItsPurchaseEndsUnpaidBody()
+        {
+            using var game = InLobby();
+            game.Run("tap ChinaSun", "wait 3", "key Space", "wait 6", "key Space", "wait 6", "tap TopBar(Clone)/Piggy", "wait 2");
+            // The first level starts at 10,000 coins and keeps 5% of each bet of 100.
+            Assert.Contains("PiggyBank(Clone)/Coins: 10,010", game.Screen);
+            Assert.Contains("PiggyBank(Clone)/Break/Text: BREAK NOW FOR $4.99", game.Screen);
+            Assert.Contains("PiggyBank(Clone)/Vip: +30 VIP POINTS", game.Screen);
+
+            double coins = Coins;
+            game.Run("tap PiggyBank(Clone)/Break", "wait 2");
+            Assert.Contains("PiggyBank(Clone)/Coins: 10,010", game.Screen);
+            Assert.Equal(coins, Coins);
+            Assert.Equal(0, DataPersister.instance._data.piggyBankBreaks);
+        }
+
+        [Fact]
+        public void APaidPiggyBankGivesItsCoinsAndMovesToTheNextLevel() => Domain.Run(APaidPiggyBankGivesItsCoinsAndMovesToTheNextLevelBody);
+
+        static void APaidPiggyBankGivesItsCoinsAndMovesToTheNextLevelBody()
+        {
+            using var game = InLobby();
+            Prime31.GoogleIAB.TestApprovePurchases(true);
+            game.Host.Server.SetReceiptsVerified(true);
+            game.Run("tap TopBar(Clone)/Piggy", "wait 2", "tap PiggyBank(Clone)/Break");
+            Until(game, "CoinStorePostPurchase(Clone)/Coins: 10,000");
+            Assert.Equal(125000 + 10000, Coins);
+            Assert.Equal(1, DataPersister.instance._data.piggyBankBreaks);
+            game.Run("wait 1", "tap CoinStorePostPurchase(Clone)/Collect", "wait 1", "tap TopBar(Clone)/Piggy", "wait 2");
+            Assert.Contains("PiggyBank(Clone)/Coins: 25,000", game.Screen);
+            Assert.Contains("PiggyBank(Clone)/Break/Text: BREAK NOW FOR $9.99", game.Screen);
+        }
+
+        [Fact]
+        public void ThePlayersPromoShowsAndItsBuffRaisesWinsWhileItLasts() => Domain.Run(ThePlayersPromoShowsAndItsBuffRaisesWinsWhileItLastsBody);
+
+        static void ThePlayersPromoShowsAndItsBuffRaisesWinsWhileItLastsBody()
+        {
+            using var game = BackFromMachineWithTheGiftPromo();
+            double coins = Coins;
+            game.Run("tap Window(Clone)/CollectButton", "wait 1");
+            Assert.Equal(coins + 10000, Coins);
+            Assert.Equal(10, Brain.instance._vipManagerModel.GetTotalPoints());
+            Assert.DoesNotContain("Window(Clone)", game.Screen);
+
+            game.Run("tap ChinaSun", "wait 3");
+            Assert.Equal(1.2, WinOfAForcedWinSpin(game), 6);
+            // An hour later, by the server's clock, the buff is over.
+            ServerTimeManager.instance.SetServerTime(ServerTimeManager.instance.GetServerTimeUtcNow().AddMinutes(61));
+            Assert.Equal(1.0, WinOfAForcedWinSpin(game), 6);
+        }
+
+        /// <summary>Back from a first visit to the machine, the daily wheel collected: the server's promo for the player shows.</summary>
+        static Game BackFromMachineWithTheGiftPromo()
+        {
+            Game game = BackFromMachine();
+            game.Run("tap DailyBonus(Clone)/Wheel/Spin", "wait 5", "tap DailyBonus(Clone)/Wheel/Popup/PopUp/Collect");
+            // The Gold players' gift is not for a Bronze player; the gift for all is.
+            Until(game, "Window(Clone)/Title: A GIFT FOR YOU: 10,000 COINS AND +20% ON COIN WINS FOR AN HOUR!");
+            game.Run("wait 1");
+            return game;
+        }
+
+        /// <summary>A forced win's payout over what its paylines pay at the bet.</summary>
+        static double WinOfAForcedWinSpin(Game game)
+        {
+            SlotMachineModel model = SlotMachine.instance._model;
+            model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.Win };
+            game.Run("key Space", "wait 6");
+            double paylines = model._currentPaylineResults.Sum(r => r._payOut * model._lastBetAmount);
+            Assert.True(paylines > 0);
+            return model._currentSpinResultSummary._totalPayout / paylines;
+        }
+
+        [Fact]
+        public void SalePricesShowInTheStore() => Domain.Run(SalePricesShowInTheStoreBody);
+
+        static void SalePricesShowInTheStoreBody()
+        {
+            using var game = BackFromMachineWithTheGiftPromo();
+            game.Run("tap Window(Clone)/CollectButton", "wait 1", "tap TopBar(Clone)/Credits/Buy");
+            Until(game, "Window(Clone)/Title: COIN SALE: UP TO 60% OFF EVERY COIN PACKAGE!");
+            game.Run("wait 1", "tap Window(Clone)/ShopNow");
+            Until(game, "CoinStore(Clone)/Sale/Percent: 50%");
+            Assert.Contains("CoinStore(Clone)/Sale/Type: discount", game.Screen);
+            Assert.Equal(new[] { "$0.99", "$1.99", "$19.99", "$4.99", "$49.99", "$9.99" }, Lines(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy/Price"));
+            Assert.Equal(6, Lines(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy/OldPrice").Length);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Total: 75,000,000 coins", game.Screen);
+        }
+
+        [Fact]
+        public void VipLevelAndPointsShowInTheTopBarAndTheVipWindow() => Domain.Run(VipLevelAndPointsShowInTheTopBarAndTheVipWindowBody);
+
+        static void VipLevelAndPointsShowInTheTopBarAndTheVipWindowBody()
+        {
+            using var game = InLobby();
+            Assert.Contains("TopBar(Clone)/Vip/Level: BRONZE", game.Screen);
+            game.Run("tap TopBar(Clone)/Vip", "wait 1");
+            Assert.Contains("VipMain(Clone)/ToNext: 1,000 to next VIP level", game.Screen);
+            Assert.Contains("VipMain(Clone)/Levels/VipLevelInfo(Clone)/Status: Current VIP Level", game.Screen);
+            Assert.Equal(4, Lines(game, "VipMain(Clone)/Levels/VipLevelInfo(Clone)/Name").Length);
+            game.Run("tap VipMain(Clone)/Close", "wait 1");
+
+            Brain.instance._vipManagerModel.AddPointsNoMult(1200, TrackingEventSub2.purchase, ServerTimeManager.instance.GetServerTimeUtcNow());
+            game.Run("wait 1");
+            Assert.Contains("TopBar(Clone)/Vip/Level: SILVER", game.Screen);
+            game.Run("tap TopBar(Clone)/Vip", "wait 1");
+            Assert.Contains("VipMain(Clone)/Badge/Level: SILVER", game.Screen);
+            Assert.Contains("VipMain(Clone)/ToNext: 3,800 to next VIP level", game.Screen);
+        }
+
+        [Fact]
+        public void HourlyBonusCountsDownThenPaysOnce() => Domain.Run(HourlyBonusCountsDownThenPaysOnceBody);
+
+        static void HourlyBonusCountsDownThenPaysOnceBody()
+        {
+            using var game = InLobby();
+            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Timer: 00:14:5\\d", game.Screen);
+            game.Run("tap BottomBar(Clone)/Bonus/Store", "wait 2");
+            Assert.Contains("CoinStore(Clone)/Banner: COIN STORE", game.Screen);
+            game.Run("tap CoinStore(Clone)/Close", "wait 900");
+            Assert.Contains("BottomBar(Clone)/Bonus/Text: COLLECT HOURLY BONUS!", game.Screen);
+            game.Run("tap BottomBar(Clone)/Bonus/Collect", "wait 3", "tap BottomBar(Clone)/Bonus/Collect", "wait 3");
+            Assert.Equal(125000 + 2000, Coins);
+            Assert.Contains("TopBar(Clone)/Credits/Text: 127,000", game.Screen);
+            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Timer: 00:59:5\\d", game.Screen);
+        }
+
+        [Fact]
+        public void DailyWheelPaysTheDrawnSliceOnce() => Domain.Run(DailyWheelPaysTheDrawnSliceOnceBody);
+
+        static void DailyWheelPaysTheDrawnSliceOnceBody()
+        {
+            using var game = BackFromMachine();
+            Assert.Equal(new[] { "5K", "10K", "15K", "25K", "50K", "100K" }, Lines(game, "DailyBonus(Clone)/Wheel/Wheel/Slice"));
+            double prize = DailyGiftController.instance._prizes[DailyGiftController.instance._winningIndex];
+            game.Run("tap DailyBonus(Clone)/Wheel/Spin", "wait 5");
+            Assert.Contains("DailyBonus(Clone)/Wheel/Popup/PopUp/Coins: <sprite=0>" + prize.ToString("N0"), game.Screen);
+            game.Run("tap DailyBonus(Clone)/Wheel/Popup/PopUp/Collect", "wait 3");
+            Assert.Equal(125000 + prize, Coins);
+            Assert.Contains("TopBar(Clone)/Credits/Text: " + (125000 + prize).ToString("N0"), game.Screen);
+            Assert.False(DailyGiftController.instance._IsGiftReady);
+        }
+
+        [Fact]
+        public void DailyGiftPaysItsTableOnce() => Domain.Run(DailyGiftPaysItsTableOnceBody);
+
+        static void DailyGiftPaysItsTableOnceBody()
+        {
+            using var game = InLobby();
+            GameSettings.instance._asset._useDailyWheel._value = false;
+            game.Run("tap ChinaSun", "wait 3", "key Escape", "wait 3");
+            Assert.Contains("DailyBonus(Clone)/Bonus/Title: DAILY BONUS", game.Screen);
+            Assert.Contains("DailyBonus(Clone)/Bonus/Total: 5,000", game.Screen);
+            game.Run("tap DailyBonus(Clone)/Bonus/Collect", "wait 3", "tap BottomBar(Clone)/Daily/Collect", "wait 3");
+            Assert.Equal(125000 + 5000, Coins);
+            Assert.DoesNotContain("DailyBonus(Clone)", game.Screen);
+        }
+
+        [Fact]
+        public void DailyStreakRewardPaysItsDayOnce() => Domain.Run(DailyStreakRewardPaysItsDayOnceBody);
+
+        static void DailyStreakRewardPaysItsDayOnceBody()
+        {
+            using var game = WithWelcomeGift();
+            // A three-day streak promo bought yesterday (its days as the promo validated them): today is its second day.
+            PromoInfo.ComboInfo[] days = new[] { 1000d, 2000d, 3000d }.Select(c => new PromoInfo.ComboInfo { _coinAmount = c, _actions = string.Empty }).ToArray();
+            Assert.All(days, day => Assert.True(day.ValidateActions("streak")));
+            DateTime yesterday = DateTime.UtcNow.Date.AddDays(-1);
+            DataPersister.instance._data.consecPromoInfo = new[] { new ConsecPromoInfo("streak", days) { startDate = yesterday, lastClaimedDate = yesterday } };
+            game.Run("tap GiftBox(Clone)/Collect");
+            Until(game, "DailyStreakReward(Clone)/Progress: 2/3 Days");
+            Assert.Contains("DailyStreakReward(Clone)/Prizes/GiftItem(Clone)/Amount: 2,000", game.Screen);
+            game.Run("wait 1", "tap DailyStreakReward(Clone)/Claim", "wait 2");
+            Assert.Equal(125000 + 2000, Coins);
+
+            PromoManager.instance.TryShowingLobbyPopUps();
+            game.Run("wait 1");
+            Assert.DoesNotContain("DailyStreakReward(Clone)", game.Screen);
+            Assert.Equal(125000 + 2000, Coins);
+        }
+
+        [Fact]
+        public void FreeGiftsAreClaimedOnce() => Domain.Run(FreeGiftsAreClaimedOnceBody);
+
+        static void FreeGiftsAreClaimedOnceBody()
+        {
+            using var game = WithWelcomeGift();
+            FreeGifts gift = FreeGiftManager.instance._freeGifts["welcome-gift-1"];
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1");
+            Assert.Equal(125000, Coins);
+            Assert.Contains("TopBar(Clone)/Credits/Text: 125,000", game.Screen);
+
+            Assert.False(FreeGiftManager.instance.GiveGift(gift));
+            UiManager.instance.ShowGiftBoxWindow();
+            game.Run("wait 1");
+            Assert.DoesNotContain("GiftBox(Clone)/Gifts/GiftItem(Clone)", game.Screen);
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1");
+            Assert.Equal(125000, Coins);
+        }
+
+        [Fact]
+        public void MysteryGiftIsCollectedOntoTheMeter() => Domain.Run(MysteryGiftIsCollectedOntoTheMeterBody);
+
+        static void MysteryGiftIsCollectedOntoTheMeterBody()
+        {
+            using var game = InLobby();
+            game.Run("tap ChinaSun", "wait 3");
+            FreeGiftManager.instance.GotFreeGifts(new FreeGiftResponse { freeGifts = new List<FreeGifts> {
+                new FreeGifts { giftGuid = "mystery-1", giftSource = MysteryGiftWindow.GIFT_SOURCE, prizeId = (int)TreasurePrizeType.CoinVariableAmount, quantity = 5000 } } });
+            ExpManagerModel xp = Brain.instance._xp;
+            xp.AddExperienceRaw(xp.GetExpForLevel(xp._expLevel) - xp._expAmount, false);
+            game.Run("key Space");
+            Until(game, "MysteryGift(Clone)/Prize/Amount: 5,000");
+            double coins = Coins;
+            game.Run("wait 1", "tap MysteryGift(Clone)/Collect", "wait 3");
+            Assert.Equal(coins + 5000, Coins);
+            Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
+        }
+    }
+}
