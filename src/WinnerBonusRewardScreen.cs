@@ -50,7 +50,8 @@ public class WinnerBonusRewardScreen : FullScreenWindow
 
     public void CollectButtonOnClick()
     {
-        if (_paid)
+        // Until the window is fully open it cannot close, so a tap then neither pays nor closes.
+        if (_paid || !_shown || _inStateTransition)
         {
             return;
         }
