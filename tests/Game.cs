@@ -24,6 +24,18 @@ namespace Tests
             foreach (string c in commands) Host.Execute(c);
         }
 
+        /// <summary>One spin, run until the machine is idle again (a big win takes longer); a winner bonus that the spin fills is collected.</summary>
+        public void SpinAndSettle()
+        {
+            Run("key Space", "wait 1");
+            for (int i = 0; i < 60; i++)
+            {
+                if (Screen.Contains("WinnerBonus(Clone)")) Run("tap WinnerBonus(Clone)/Collect");
+                else if (SlotMachine.instance._state == SlotMachine.State.Idle && UiManager.instance._state == UiState.SlotMachine) return;
+                Run("wait 0.5");
+            }
+        }
+
         public void Dispose()
         {
             EngineLoop.Quit();

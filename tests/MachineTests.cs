@@ -137,7 +137,8 @@ namespace Tests
             // Level 2 and experience a bet short of level 3 (2,500).
             Model._xp.IncrementLevel();
             Model._xp.AddExperienceRaw(2450, false);
-            game.Run("wait 3", "key Space", "wait 10");
+            game.Run("wait 3");
+            game.SpinAndSettle();
             Assert.Contains("TopBar(Clone)/Xp/Level: 3", game.Screen);
             game.Run("tap BetPlus", "tap BetPlus", "tap BetPlus");
             Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 1,000", game.Screen);

@@ -44,18 +44,6 @@ namespace Tests
 
         static double Coins => DataPersister.instance._data.numCoins;
 
-        /// <summary>One spin, run until the machine is idle again; a winner bonus that the spin fills is collected.</summary>
-        static void SpinAndSettle(Game game)
-        {
-            game.Run("key Space", "wait 1");
-            for (int i = 0; i < 60; i++)
-            {
-                if (game.Screen.Contains("WinnerBonus(Clone)")) game.Run("tap WinnerBonus(Clone)/Collect");
-                else if (SlotMachine.instance._state == SlotMachine.State.Idle && UiManager.instance._state == UiState.SlotMachine) return;
-                game.Run("wait 0.5");
-            }
-        }
-
         /// <summary>
         /// Runs frames until the screen shows the text: what waits on the server stand-in (promos,
         /// receipts, gifts) answers in real time, which game time outruns.
@@ -165,8 +153,8 @@ namespace Tests
         {
             using var game = InLobby();
             game.Run("tap ChinaSun", "wait 3");
-            SpinAndSettle(game);
-            SpinAndSettle(game);
+            game.SpinAndSettle();
+            game.SpinAndSettle();
             game.Run("tap TopBar(Clone)/Piggy", "wait 2");
             // The first level starts at 10,000 coins and keeps 5% of each bet of 100.
             Assert.Contains("PiggyBank(Clone)/Coins: 10,010", game.Screen);
@@ -232,7 +220,7 @@ namespace Tests
         {
             SlotMachineModel model = SlotMachine.instance._model;
             model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = ForcedWinType.Win };
-            game.Run("key Space", "wait 6");
+            game.SpinAndSettle();
             double paylines = model._currentPaylineResults.Sum(r => r._payOut * model._lastBetAmount);
             Assert.True(paylines > 0);
             return model._currentSpinResultSummary._totalPayout / paylines;

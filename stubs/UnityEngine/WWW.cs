@@ -1,6 +1,8 @@
 // Stand-in for Unity's UnityEngine.WWW: an HTTP request started when it is made and finished on a
 // background task; a coroutine that yields it waits until it is done. Only loopback hosts are
-// reached (the game's server stand-in); any other host answers an error without a request.
+// reached (the game's server stand-in); any other host answers an error without a request. Frames
+// run faster than real time, so a frame that asks whether a request is done first gives it up to
+// AnswerWait to finish, as a loopback server's answer arrives within a frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,9 +17,11 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient _client = new HttpClient();
+        static readonly TimeSpan AnswerWait = TimeSpan.FromSeconds(5);
 
         readonly string _url;
         readonly CancellationTokenSource _cancel = new CancellationTokenSource();
+        Task _sending;
         volatile bool _isDone;
         volatile float _progress;
         string _error;
@@ -66,7 +70,7 @@ namespace UnityEngine
                     }
                 }
             }
-            Task.Run(() => Send(request));
+            _sending = Task.Run(() => Send(request));
         }
 
         async Task Send(HttpRequestMessage request)
@@ -111,7 +115,7 @@ namespace UnityEngine
         }
 
         public string url { get { return _url; } }
-        public bool isDone { get { return _isDone; } }
+        public bool isDone { get { return Answered(); } }
         public float progress { get { return _progress; } }
 
         // Null on success, else what went wrong (an HTTP status above 399 included).
@@ -120,7 +124,13 @@ namespace UnityEngine
         public string text { get { return _isDone ? Encoding.UTF8.GetString(_bytes) : ""; } }
         public Dictionary<string, string> responseHeaders { get { return _isDone ? _responseHeaders : new Dictionary<string, string>(); } }
 
-        public override bool keepWaiting { get { return !_isDone; } }
+        public override bool keepWaiting { get { return !Answered(); } }
+
+        bool Answered()
+        {
+            if (!_isDone && _sending != null) _sending.Wait(AnswerWait);
+            return _isDone;
+        }
 
         public void Dispose()
         {
