@@ -127,6 +127,22 @@ public class FreeGiftManager : MonoBehaviour
     }
 
     /// <summary>
+    /// Gives the gift as GiveGift does; a gift of coins then counts up on the credits meter.
+    /// </summary>
+    public bool GiveGiftOntoMeter(FreeGifts gift, bool save = true)
+    {
+        if (!GiveGift(gift, save))
+        {
+            return false;
+        }
+        if ((TreasurePrizeType)gift.prizeId == TreasurePrizeType.CoinVariableAmount)
+        {
+            CreditBalance.instanceTotalCredits.AddCredits(gift.quantity, false, true, CreditBalanceModel.Giver.Other);
+        }
+        return true;
+    }
+
+    /// <summary>
     /// The server keeps claims by gift guid: a promo's own gift ("new") and a progressive gift's
     /// amount are claimed the same way.
     /// </summary>

@@ -45,14 +45,7 @@ public class GiftBoxWindow : FullScreenWindow
         bool given = false;
         foreach (FreeGifts gift in _gifts)
         {
-            if (FreeGiftManager.instance.GiveGift(gift, false))
-            {
-                given = true;
-                if ((TreasurePrizeType)gift.prizeId == TreasurePrizeType.CoinVariableAmount)
-                {
-                    CreditBalance.instanceTotalCredits.AddCredits(gift.quantity, false, true, CreditBalanceModel.Giver.Other);
-                }
-            }
+            given |= FreeGiftManager.instance.GiveGiftOntoMeter(gift, false);
         }
         _gifts.Clear();
 

@@ -76,10 +76,7 @@ public class MysteryGiftWindow : FullScreenWindow
     {
         if (_gift != null)
         {
-            if (FreeGiftManager.instance.GiveGift(_gift) && (TreasurePrizeType)_gift.prizeId == TreasurePrizeType.CoinVariableAmount)
-            {
-                CreditBalance.instanceTotalCredits.AddCredits(_gift.quantity, false, true, CreditBalanceModel.Giver.Other);
-            }
+            FreeGiftManager.instance.GiveGiftOntoMeter(_gift);
             _gift = null;
         }
         Hide();

@@ -535,10 +535,7 @@ public class TournamentDataManager : MonoBehaviour
 
             _results.Remove(result.Key);
             FreeGifts gift = result.Value.Value;
-            if (FreeGiftManager.instance.GiveGift(gift))
-            {
-                CreditBalance.instanceTotalCredits.AddCredits((double)gift.quantity, false, true, CreditBalanceModel.Giver.Other);
-            }
+            FreeGiftManager.instance.GiveGiftOntoMeter(gift);
             return;
         }
     }
