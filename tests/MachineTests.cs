@@ -230,6 +230,13 @@ namespace Tests
             game.Run("tap Paytable(Clone)/Close", "wait 1");
             Assert.DoesNotContain("Paytable(Clone)", game.Screen);
             Assert.True(SlotMachine.instance._reelsHolder.gameObject.activeSelf);
+
+            // every machine with a scatter symbol pays it by its own rules, which its pay table shows
+            ToLobby(game);
+            game.Run("tap JadeGarden", "wait 3", "tap Paytable", "wait 1", "tap Paytable(Clone)/Forward");
+            Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
+            game.Run("tap Paytable(Clone)/Close", "wait 1");
+            Assert.DoesNotContain("Paytable(Clone)", game.Screen);
         }
 
         [Fact]
