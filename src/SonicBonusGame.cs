@@ -714,7 +714,10 @@ public class SonicBonusGame : MiniGameBase
                 if (_isHandlingRound || _targetItems.Count == 0)
                     yield break;
 
-                JumpAtItem(_targetItems.Dequeue(), true);
+                // An item tapped again while the runner was at it is already hit and gone.
+                SonicBonusItem next = _targetItems.Dequeue();
+                if (next != null)
+                    JumpAtItem(next, true);
             }
 
             yield return null;

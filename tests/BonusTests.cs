@@ -94,9 +94,12 @@ namespace Tests
             SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME");
             double before = Coins;
 
+            var exceptions = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
             game.Run("tap Runner", "wait 4");
             Assert.Contains("RunnerBonusGame(Clone)/Ui/Multiplier: 1x", game.Screen);
-            game.Run("tap PickItem(Clone)", "wait 1.5");
+            // A second tap on the item the runner is already jumping at changes nothing.
+            game.Run("tap PickItem(Clone)", "tap PickItem(Clone)", "wait 1.5");
             Assert.Matches("Current Board/(Coins|Animal|Attack|SpeedBoost)\\(Clone\\)/Label", game.Screen);
             for (int i = 0; i < 60 && !game.Screen.Contains("RunnerBonusGame(Clone)/Ui/Advance/Label"); i++)
             {
@@ -112,6 +115,7 @@ namespace Tests
             }
             Assert.DoesNotContain("RunnerBonusGame", game.Screen);
             Assert.Equal(before + total, Coins);
+            Assert.Empty(exceptions);
         }
 
         [Fact]
