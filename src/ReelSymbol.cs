@@ -90,7 +90,7 @@ public class ReelSymbol : MonoBehaviour
   public virtual void SetSpriteData(SymbolSpriteData data, ReelSpinVFXConfiguration vfxConfig = null)
   {
     _SpriteData = data;
-    // With null data the value falls back to BLANK, so callers can compare _SymbolValue without a
+    // With null data the value falls back to None, so callers can compare _SymbolValue without a
     // null check.
     _SymbolValue = data == null ? SymbolValue.None : data._symbolValue;
   }

@@ -1040,8 +1040,8 @@ public class SymbolCollectionManagerModel
 	}
 
 	/// <summary>
-	/// Type bands come from enum order: Low is up to Low7, Mid is above Low7 up to Hi_W1, Hi is
-	/// above Hi_W1. This loops until the bag yields a matching symbol, so a bag with none of that
+	/// Type bands come from enum order: Low is up to Low7, Mid is above Low7 up to Hi_Wild, Hi is
+	/// above Hi_Wild. This loops until the bag yields a matching symbol, so a bag with none of that
 	/// type never returns.
 	/// </summary>
 	public SymbolValue GetRandomSymbolIdOfType(int reelId, SymbolType symbolTypeOverride)
