@@ -48,6 +48,21 @@ public class ExpManager : MonoBehaviour
         instance = this;
         _model = Brain.instance._xp ?? new ExpManagerModel(Brain.instance);
         _model._view = this;
+        // Loaded, replaced (a cloud save) or reset data: the bar shows it as it is, with no level-up.
+        DataPersister.instance.AddOnDataLoadedCallback(OnDataLoaded);
+    }
+
+    void OnDestroy()
+    {
+        if (DataPersister.instance != null)
+        {
+            DataPersister.instance.RemoveOnDataLoadedCallback(OnDataLoaded);
+        }
+    }
+
+    private void OnDataLoaded(PersistedData data)
+    {
+        ResetBar(true);
     }
 
     /// <summary>

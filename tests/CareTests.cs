@@ -145,7 +145,9 @@ namespace Tests
             using var game = new Start();
             game.Run("tap ChinaSun");
             UntilShown("SpinButton/Text: SPIN!");
-            game.Run("key Space", "wait 6", "pause");
+            game.Run("key Space", "wait 6");
+            Brain.instance._xp.IncrementLevel();
+            game.Run("wait 3", "pause");
             PersistedData data = DataPersister.instance._data;
             Until(() => File.Exists(ServerSave(data.guid)) && File.ReadAllText(ServerSave(data.guid)).Contains("\"versionNumber\":" + data.versionNumber + ","), "the server has the save");
             Environment.SetEnvironmentVariable("CARE_COINS", ((double)data.numCoins).ToString("N0"));
@@ -163,6 +165,10 @@ namespace Tests
             game.Run("tap CloudSync(Clone)/Yes");
             UntilShown("TopBar(Clone)/Credits/Text: " + Environment.GetEnvironmentVariable("CARE_COINS"));
             Assert.DoesNotContain("CloudSync", GameHost.Screen());
+            // the lobby is set up again for the loaded player, whose level the bar shows with no level-up
+            UntilShown("SideBar(Clone)/Panel/Title: ");
+            Assert.Contains("TopBar(Clone)/Xp/Level: 2", GameHost.Screen());
+            Assert.False(ExpManager.instance.IsLevelingUp());
         }
 
         [Fact]
