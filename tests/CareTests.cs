@@ -206,8 +206,12 @@ namespace Tests
             game.Host.Server.Stop();
             game.Run("pause", "resume");
             UntilShown("DownloadingAndError(Clone)/Title: Internet Connection Required");
-            game.Run("tap DownloadingAndError(Clone)/Two/B2", "wait 6");
+            Assert.DoesNotContain("DownloadingAndError(Clone)/All", GameHost.Screen());
+            game.Run("wait 30");
+            Assert.Contains("DownloadingAndError(Clone)/All/Two/B2: Retry", GameHost.Screen());
+            game.Run("tap DownloadingAndError(Clone)/All/Two/B2", "wait 6");
             Assert.Contains("Internet Connection Required", GameHost.Screen());
+            Assert.DoesNotContain("DownloadingAndError(Clone)/All", GameHost.Screen());
             var back = new ServerStandIn.GameServer(ServerStandIn.GameServer.DefaultDataFolder, port, Path.Combine(SaveFolder, "server"));
             back.Start();
             try
@@ -279,8 +283,8 @@ namespace Tests
             game.Run("key Escape");
             Until(() => !GameHost.Screen().Contains("Options(Clone)"), "the options close");
             // without notifications, the game asks for them back
-            UntilShown("DownloadingAndError(Clone)/Two/B1: Not Now");
-            game.Run("wait 1", "tap DownloadingAndError(Clone)/Two/B1");
+            UntilShown("DownloadingAndError(Clone)/All/Two/B1: Not Now");
+            game.Run("wait 1", "tap DownloadingAndError(Clone)/All/Two/B1");
             Until(() => !GameHost.Screen().Contains("DownloadingAndError"), "the question is answered");
         }
 
