@@ -156,6 +156,9 @@ public class DailyGiftController : MonoBehaviour
             else
             {
                var timeToNext = TimeToNextGift();
+               // A gift that is due but still waits (a first session before any machine) has no time left.
+               if (timeToNext < TimeSpan.Zero)
+                  timeToNext = TimeSpan.Zero;
                // Shows days only when needed. For example, 1 day 2h 3m 4s shows as 01:02:03:04,
                // and 2h 3m 4s shows as 02:03:04.
                if (timeToNext.Days > 0)

@@ -22,6 +22,8 @@ public class DailyHourlyGiftController : MonoBehaviour
       // Keeps the hourly bonus ticking while it is idle or while its popup is showing.
       if (!_bonus._CollectingBonus || _bonus._showingBonus)
          _bonus.BUpdate();
+
+      _dailyGiftController.BUpdate();
    }
 
    public void CollectBonuses()

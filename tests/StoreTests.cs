@@ -294,6 +294,7 @@ namespace Tests
             Assert.Equal(125000 + prize, Coins);
             Assert.Contains("TopBar(Clone)/Credits/Text: " + (125000 + prize).ToString("N0"), game.Screen);
             Assert.False(DailyGiftController.instance._IsGiftReady);
+            Assert.Matches("BottomBar\\(Clone\\)/Daily/Text: \\d\\d:\\d\\d:\\d\\d", game.Screen);
         }
 
         [Fact]
