@@ -18,6 +18,8 @@ namespace Host
 
         readonly TextWriter _out;
         string _saveFolder;
+        // The wall clock when the engine's clock stood at zero: the server's time runs on the engine's clock from there.
+        DateTime _startUtc;
 
         /// <summary>The server stand-in on loopback that the game talks to.</summary>
         public ServerStandIn.GameServer Server { get; private set; }
@@ -37,6 +39,7 @@ namespace Host
             Application.persistentDataPath = Path.GetFullPath(saveFolder);
             if (port < 0) port = ServerStandIn.GameServer.PortFromSettings(Path.Combine(Resources.folder, "ServerSettings.txt"));
             _saveFolder = saveFolder;
+            _startUtc = DateTime.UtcNow.AddSeconds(-Time.realtimeSinceStartup);
             StartServer(port);
             new GameObject("EventSystem", typeof(EventSystem));
             foreach (string root in _sceneRoots)
@@ -53,6 +56,7 @@ namespace Host
         void StartServer(int port)
         {
             Server = new ServerStandIn.GameServer(ServerStandIn.GameServer.DefaultDataFolder, port, Path.Combine(_saveFolder, "server"));
+            Server.Clock = () => _startUtc.AddSeconds(Time.realtimeSinceStartup);
             Server.Start();
             RemoteSaves._serverUrl = Server.Url;
         }

@@ -274,6 +274,11 @@ namespace Tests
             Assert.Contains("CoinStore(Clone)/Banner: COIN STORE", game.Screen);
             game.Run("tap CoinStore(Clone)/Close", "wait 900");
             Assert.Contains("BottomBar(Clone)/Bonus/Text: COLLECT HOURLY BONUS!", game.Screen);
+            // the server's time, fetched again, has moved on with the game's
+            game.Run("pause", "resume");
+            for (int i = 0; i < 100 && !ServerTimeManager.instance._hasServerTime; i++) game.Run("wait 0.1");
+            game.Run("wait 2");
+            Assert.Contains("BottomBar(Clone)/Bonus/Text: COLLECT HOURLY BONUS!", game.Screen);
             game.Run("tap BottomBar(Clone)/Bonus/Collect", "wait 3", "tap BottomBar(Clone)/Bonus/Collect", "wait 3");
             Assert.Equal(125000 + 2000, Coins);
             Assert.Contains("TopBar(Clone)/Credits/Text: 127,000", game.Screen);

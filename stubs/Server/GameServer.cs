@@ -48,6 +48,9 @@ namespace ServerStandIn
         /// <summary>The data folder copied beside the running program (stubs/Server/data); a test may set another.</summary>
         public static string DefaultDataFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "ServerData");
 
+        /// <summary>The server's clock, in UTC: the wall clock, unless whoever runs the game sets it to follow the game's own clock.</summary>
+        public Func<DateTime> Clock { get; set; } = () => DateTime.UtcNow;
+
         public string DataFolder { get; private set; }
         public string KeepFolder { get; private set; }
         public int Port { get; private set; }
@@ -200,7 +203,7 @@ namespace ServerStandIn
 
             if (path == "time")
             {
-                return Text(DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture));
+                return Text(Clock().ToString("o", CultureInfo.InvariantCulture));
             }
             if (path == "register" && post)
             {
@@ -524,7 +527,7 @@ namespace ServerStandIn
             }
 
             JObject kept = KeptScores(key);
-            if (scoreJson != null && DateTime.UtcNow < end)
+            if (scoreJson != null && Clock() < end)
             {
                 JObject score = ParseObject(scoreJson);
                 score["guid"] = guid;
@@ -549,7 +552,7 @@ namespace ServerStandIn
                 DateTime end;
                 JObject tournament = FindTournament(key, out end);
                 JObject kept = KeptScores(key);
-                if (tournament == null || DateTime.UtcNow < end || kept[guid] == null)
+                if (tournament == null || Clock() < end || kept[guid] == null)
                 {
                     continue;
                 }
