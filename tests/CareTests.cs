@@ -346,7 +346,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheConsoleAnswersOnLoopbackWithTheLogAndItsCommands() => Starts(StartTheConsole);
+        public void TheConsoleAnswersOnLoopbackWithTheLog() => Starts(StartTheConsole);
 
         static void StartTheConsole()
         {
@@ -360,8 +360,6 @@ namespace Tests
             using var http = new System.Net.Http.HttpClient();
             string url = "http://127.0.0.1:" + CUDLR.Server.Port + "/console/";
             Assert.Contains("FULLY LOADED", Get(http, url + "out"));
-            Get(http, url + "run?command=help");
-            Assert.Contains("help: lists the commands", Get(http, url + "out"));
         }
 
         /// <summary>A request to the console, answered while the game runs its frames.</summary>

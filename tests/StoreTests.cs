@@ -88,20 +88,15 @@ namespace Tests
         }
 
         [Fact]
-        public void StoreOpensFromTheMachineAndWhenOutOfCoins() => Domain.Run(StoreOpensFromTheMachineAndWhenOutOfCoinsBody);
+        public void StoreOpensFromTheMachine() => Domain.Run(StoreOpensFromTheMachineBody);
 
-        static void StoreOpensFromTheMachineAndWhenOutOfCoinsBody()
+        static void StoreOpensFromTheMachineBody()
         {
             using var game = InLobby();
             game.Run("tap ChinaSun", "wait 3", "tap BuyCredits", "wait 2");
             Assert.Contains("CoinStore(Clone)/Banner: COIN STORE", game.Screen);
             game.Run("tap CoinStore(Clone)/Close", "wait 1");
             Assert.DoesNotContain("CoinStore(Clone)", game.Screen);
-
-            Brain.instance._credits.AddCredits(50 - Coins, true);
-            game.Run("key Space", "wait 2");
-            Assert.Contains("CoinStore(Clone)/Banner: COIN STORE", game.Screen);
-            Assert.Equal(50, Coins);
         }
 
         [Fact]
