@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// Tells the player that a newer version is in the store; a required update cannot be closed.
 /// </summary>
@@ -33,15 +31,5 @@ public class NewVersionAvailableDialog : FullScreenWindow
     protected override bool Advance()
     {
         return _required;
-    }
-
-    public void UpdateButtonClicked()
-    {
-        Application.OpenURL("market://details?id=" + GameConsts.BUNDLE_ID);
-    }
-
-    public void LaterButtonClicked()
-    {
-        Hide();
     }
 }

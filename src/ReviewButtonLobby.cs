@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The lobby's rate-us button: it shows until the player has rated this version, and opens the
-/// review screen.
+/// The lobby's rate-us button: it shows until the player has rated this version.
 /// </summary>
 public class ReviewButtonLobby : MonoBehaviour
 {
@@ -10,10 +9,5 @@ public class ReviewButtonLobby : MonoBehaviour
     {
         PersistedDataLog log = PersistedDataLog.GetLog();
         return log != null && log.stopPopUpReviewThisVersion != AppVersion._VersionNumber;
-    }
-
-    public void ButtonClicked()
-    {
-        UiManager.instance.ShowReviewScreen(false);
     }
 }
