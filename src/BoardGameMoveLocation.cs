@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A location of a board mini-game; where a move lands decides the feature that is played.
+/// A location of a board mini-game; its move types name the feature a move that lands there plays.
 /// </summary>
 public class BoardGameMoveLocation : MonoBehaviour
 {
@@ -12,6 +12,4 @@ public class BoardGameMoveLocation : MonoBehaviour
         COLLECT_CANNON_BALLS,
         FREE_SPINS,
     }
-
-    public BOARD_GAME_MOVE_TYPES _moveType;
 }
