@@ -1969,7 +1969,7 @@ public class SlotMachine : MonoBehaviour
         {
             if(theme != null)
             {
-                if(theme.RequiresLevel() && _model._xp._expLevel + 1 == theme._unlockLevel)
+                if(theme.RequiresLevel() && _model._xp._expLevel == theme._unlockLevel)
                 {
                     if(theme._theme._TagType != ThemeSelectorTags.TagType.ComingSoon)
                     {

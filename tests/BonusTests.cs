@@ -16,6 +16,9 @@ namespace Tests
         static Game InMachine(string machine)
         {
             var game = new Game();
+            // Jade Garden opens at level 2.
+            Brain.instance._xp.IncrementLevel();
+            UILobby.instance.ResetTags();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1", "key Space", "wait 6");
             CollectWinnerBonus(game);
             return game;
@@ -200,6 +203,21 @@ namespace Tests
             Assert.Contains("Tournament/Panel/Points: " + won.ToString("N0"), game.Screen);
             Assert.Contains("Tournament/Panel/Rank: 2nd", game.Screen);
             CollectWinnerBonus(game);
+
+            // back while in the prizes: the tournament isn't over; Play stays, Lobby leaves
+            game.Run("key Escape", "wait 2");
+            Assert.Contains("TournamentIsntOver(Clone)/Rank: 2nd", game.Screen);
+            Assert.Contains("TournamentIsntOver(Clone)/Coins: <sprite=0>300", game.Screen);
+            game.Run("tap TournamentIsntOver(Clone)/Play", "wait 2");
+            Assert.DoesNotContain("TournamentIsntOver", game.Screen);
+            Assert.Equal(UiState.SlotMachine, UiManager.instance._state);
+            game.Run("key Escape", "wait 2", "tap TournamentIsntOver(Clone)/Lobby", "wait 3");
+            Assert.Null(GameObject.Find("SlotMachine(Clone)"));
+            for (int i = 0; i < 5 && UiManager.instance._state != UiState.Lobby; i++)
+            {
+                game.Run("key Escape", "wait 1");
+            }
+            game.Run("tap CityLights", "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
 
             // the tournament ends; the server's prizes come with the player's gifts, shown after a spin
             SetTournamentEnd(data, DateTime.UtcNow.AddSeconds(-1));

@@ -145,6 +145,32 @@ namespace Tests
         }
 
         [Fact]
+        public void LevelTwoUnlocksJadeGardenWithItsScreen() => Domain.Run(UnlockBody);
+
+        static void UnlockBody()
+        {
+            using var game = new Game();
+            Assert.Contains("Grid/JadeGarden/Root/Tag(Clone): Unlock at Level 2", game.Screen);
+            Assert.Contains("Grid/CityLights/Root/Hot(Clone): HOT", game.Screen);
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3");
+            Assert.Null(GameObject.Find("SlotMachine(Clone)"));
+
+            game.Run("tap ChinaSun", "wait 3");
+            Model._xp.AddExperienceRaw(950, false);
+            game.Run("key Space", "wait 8");
+            Assert.Contains("NewGameUnlocked(Clone)/Text: Jade Garden", game.Screen);
+            game.Run("tap NewGameUnlocked(Clone)/Cancel", "wait 1");
+            Assert.DoesNotContain("NewGameUnlocked", game.Screen);
+            game.SpinAndSettle();
+            Assert.Equal(UiState.SlotMachine, UiManager.instance._state);
+
+            ToLobby(game);
+            Assert.DoesNotContain("Grid/JadeGarden/Root/Tag(Clone)", game.Screen);
+            game.Run("tap JadeGarden", "wait 3");
+            Assert.Equal("JadeGarden", SlotMachine.instance._themeId);
+        }
+
+        [Fact]
         public void BigMegaAndEpicWinsByTheWinToBetRatio() => Domain.Run(BigWinBody);
 
         static void BigWinBody()
@@ -232,6 +258,7 @@ namespace Tests
             Assert.True(SlotMachine.instance._reelsHolder.gameObject.activeSelf);
 
             // every machine with a scatter symbol pays it by its own rules, which its pay table shows
+            Model._xp.IncrementLevel();
             ToLobby(game);
             game.Run("tap JadeGarden", "wait 3", "tap Paytable", "wait 1", "tap Paytable(Clone)/Forward");
             Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
