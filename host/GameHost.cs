@@ -30,8 +30,9 @@ namespace Host
         }
 
         /// <summary>Sets the save folder, starts the server stand-in (on the port of the game's server
-        /// setting, or on a free one when port is 0) and creates the first scene.</summary>
-        public void Boot(string saveFolder, int port = -1)
+        /// setting, or on a free one when port is 0) and creates the first scene, with the game's settings
+        /// for a generation when one is named (Classic, SlotsVacation, Lights, BBC, Sega).</summary>
+        public void Boot(string saveFolder, int port = -1, string generation = null)
         {
             // The phone's locale: the game formats coins and prices with it.
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
@@ -42,6 +43,7 @@ namespace Host
             _startUtc = DateTime.UtcNow.AddSeconds(-Time.realtimeSinceStartup);
             StartServer(port);
             new GameObject("EventSystem", typeof(EventSystem));
+            if (generation != null) Resources.Load<GameSettingsAsset>("game-settings")._generation = (GameGeneration)Enum.Parse(typeof(GameGeneration), generation, true);
             foreach (string root in _sceneRoots)
             {
                 GameObject view = Resources.Load<GameObject>(root);

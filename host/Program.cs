@@ -1,4 +1,4 @@
-// Starts the game and reads typed commands, one a line, from standard input.
+// Starts the game (arguments: the save folder, then a generation) and reads typed commands, one a line, from standard input.
 using System;
 using System.IO;
 
@@ -10,7 +10,7 @@ namespace Host
         {
             string save = args.Length > 0 ? args[0] : Path.Combine(Directory.GetCurrentDirectory(), "save");
             var host = new GameHost(Console.Out);
-            host.Boot(save);
+            host.Boot(save, -1, args.Length > 1 ? args[1] : null);
             string line;
             while ((line = Console.ReadLine()) != null)
             {

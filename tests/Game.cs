@@ -11,9 +11,10 @@ namespace Tests
         public readonly GameHost Host = new GameHost(TextWriter.Null);
         public readonly string Save = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
-        public Game(float seconds = 5)
+        /// <summary>Boots the game, with the settings for a generation when one is named (as the host's argument does).</summary>
+        public Game(float seconds = 5, string generation = null)
         {
-            Host.Boot(Save, 0);
+            Host.Boot(Save, 0, generation);
             Host.Execute("wait " + seconds);
         }
 
