@@ -17,8 +17,9 @@ public class DailyHourlyWindow : FullScreenWindow
     public TextMeshProUGUI _returnBonusText;
     public TextMeshProUGUI _totalText;
     public Transform _coinSource;
-
-    private bool _isHourly;
+    // Set by SetValues, or by the view of a window that opens with no caller to set it (the
+    // hourly bonus popup).
+    public bool _isHourly;
     private bool _collecting;
 
     public override void Awake()

@@ -259,6 +259,21 @@ namespace Tests
         }
 
         [Fact]
+        public void TheStoreClosedOutOfCoinsOffersTheDueHourlyBonus() => Domain.Run(TheStoreClosedOutOfCoinsOffersTheDueHourlyBonusBody);
+
+        static void TheStoreClosedOutOfCoinsOffersTheDueHourlyBonusBody()
+        {
+            using var game = InLobby();
+            game.Run("wait 900", "tap ChinaSun", "wait 3");
+            Brain.instance._credits.AddCredits(50 - Coins, true);
+            game.Run("tap BuyCredits", "wait 2", "tap CoinStore(Clone)/Close", "wait 2");
+            Assert.Contains("HourlyBonus(Clone)/Bonus/Title: YOUR HOURLY BONUS IS READY!", game.Screen);
+            game.Run("tap HourlyBonus(Clone)/Bonus/Collect", "wait 3");
+            Assert.Equal(50 + 2000, Coins);
+            Assert.DoesNotContain("HourlyBonus(Clone)", game.Screen);
+        }
+
+        [Fact]
         public void HourlyBonusCountsDownThenPaysOnce() => Domain.Run(HourlyBonusCountsDownThenPaysOnceBody);
 
         static void HourlyBonusCountsDownThenPaysOnceBody()
