@@ -125,6 +125,10 @@ namespace Tests
             Assert.Contains("TopBar(Clone)/Vip/Level: SILVER", game.Screen);
             Assert.Equal(1, DataPersister.instance._data.numPurchases);
             Assert.False(IAPManager.instance.HasOwedSku("coin99_99"));
+            Assert.NotNull(UnityEngine.GameObject.Find("CoinFountain(Clone)"));
+            game.Run("wait 2", "tap CoinStorePostPurchase(Clone)/Collect", "wait 2");
+            Assert.DoesNotContain("CoinStorePostPurchase(Clone)", game.Screen);
+            Assert.Null(UnityEngine.GameObject.Find("CoinFountain(Clone)"));
         }
 
         [Fact]
