@@ -398,7 +398,7 @@ public class SlotMachineModel
         set
         {
             __currentBetAmountIndex = value;
-            if (value >= 0)
+            if (value >= 0 && value < _betAmounts.Length)
             {
                 _currentUnfilteredBetAmountIndex = BetAmountManager.GetUnfilteredBetAmountIndexForBet(_betAmounts[value]);
                 _currentBetAmount = _betAmounts[value];

@@ -335,6 +335,12 @@ namespace Tests
             UntilShown("TopBar(Clone)/Xp/Level: 2");
             game.Run("tap DebugButtons(Clone)/Next");
             UntilShown(DEBUG_PAGE + "Right/Save Game Manager/Text: Save Game");
+            // the debug UI logs each sound that plays
+            int played = 0;
+            Application.logMessageReceived += (message, stack, type) => { if (message.StartsWith("<Play>")) played++; };
+            game.Run("tap Show Debug UI", "wait 1", "tap Options(Clone)/Sound", "tap Options(Clone)/Sound", "wait 1");
+            Assert.Contains("DebugUI(Clone)/Title: DEBUG: SOUNDS IN THE LOG", GameHost.Screen());
+            Assert.Equal(1, played);
             game.Run("tap Save Game Manager");
             UntilShown("SaveGame(Clone)/Guid: GUID: " + DataPersister.instance._data.guid);
             game.Run("tap SaveGame(Clone)/Save");
@@ -343,6 +349,52 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(SaveFolder, "Saves", "0", "pd.dat")));
             game.Run("tap SaveGame(Clone)/Close", "wait 1");
             Assert.DoesNotContain("SaveGame(Clone)", GameHost.Screen());
+        }
+
+        [Fact]
+        public void TheMenuOpensTheSidebarItsPagesTheOptionsAndTheWayBack() => Starts(Sidebar);
+
+        static void Sidebar()
+        {
+            using var game = new Start();
+            CollectTheWelcomeGift(game);
+            game.Run("tap UiManager(Clone)/Menu", "wait 2");
+            UntilShown("GlobalSidebar(Clone)/Menu/Settings/Text: SETTINGS");
+            Assert.DoesNotContain("GlobalSidebar(Clone)/Back", GameHost.Screen());
+            game.Run("tap GlobalSidebar(Clone)/AdminTab", "wait 1");
+            Assert.Contains("GlobalSidebar(Clone)/Admin/Title: ADMIN", GameHost.Screen());
+            Assert.DoesNotContain("GlobalSidebar(Clone)/Menu/", GameHost.Screen());
+            game.Run("tap GlobalSidebar(Clone)/MenuTab", "tap GlobalSidebar(Clone)/Menu/Settings", "wait 2");
+            UntilShown("Options(Clone)/Version");
+            Assert.DoesNotContain("GlobalSidebar(Clone)", GameHost.Screen());
+
+            game.Run("key Escape", "wait 1", "tap ChinaSun", "wait 3", "tap UiManager(Clone)/Menu", "wait 2");
+            UntilShown("GlobalSidebar(Clone)/Back/Text: LOBBY");
+            game.Run("tap GlobalSidebar(Clone)/Back", "wait 3");
+            Assert.Null(GameObject.Find("SlotMachine(Clone)"));
+        }
+
+        [Fact]
+        public void FacebookConnectFromTheOptionsAndTheBonusEndsCancelled() => Starts(Facebook);
+
+        static void Facebook()
+        {
+            using var game = new Start();
+            CollectTheWelcomeGift(game);
+            string log = string.Empty;
+            Application.logMessageReceived += (message, stack, type) => log += message + "\n";
+            game.Run("tap Options");
+            UntilShown("Options(Clone)/Facebook/Text: CONNECT TO FACEBOOK");
+            game.Run("wait 1", "tap Options(Clone)/Facebook", "wait 1");
+            Assert.DoesNotContain("Options(Clone)", GameHost.Screen());
+            Assert.Contains("SocialNetworkFacebook.Login from options", log);
+            Assert.Contains("SocialNetworkFacebook: log-in cancelled", log);
+
+            // while the hourly bonus counts down, its button takes turns with a connect button
+            UntilShown("BottomBar(Clone)/Bonus/Facebook/Text: CONNECT");
+            game.Run("tap BottomBar(Clone)/Bonus/Facebook");
+            Assert.Contains("SocialNetworkFacebook.Login from bottom bar", log);
+            Assert.False(SocialNetworkFacebook._loggedIn);
         }
 
         [Fact]

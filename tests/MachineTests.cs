@@ -87,6 +87,12 @@ namespace Tests
             Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 500", game.Screen);
             game.Run("tap BetMinus");
             Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 200", game.Screen);
+            // the cycle goes up a bet, and from the top bet back to the first
+            game.Run("tap BetCycle");
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 500", game.Screen);
+            game.Run("tap BetCycle");
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 100", game.Screen);
+            game.Run("tap BetPlus");
 
             game.Run("tap MaxBet", "wait 1");
             Assert.Contains("ConfirmMaxBet(Clone)/Body: Confirm Max Bet", game.Screen);
@@ -231,6 +237,8 @@ namespace Tests
             Assert.Contains("SpinButton/Text: SPIN!", game.Screen);
             Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
 
+            // the free spins' experience reached level 2, which unlocks a machine
+            game.Run("tap NewGameUnlocked(Clone)/Cancel", "wait 1");
             double coins = Coins;
             game.Run("key Space", "wait 0.5");
             Assert.Equal(coins - 100, Coins);

@@ -283,7 +283,8 @@ namespace Tests
         static void HourlyBonusCountsDownThenPaysOnceBody()
         {
             using var game = InLobby();
-            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Timer: 00:14:5\\d", game.Screen);
+            WhileConnectShows(game);
+            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Timer: 00:14:[45]\\d", game.Screen);
             game.Run("tap BottomBar(Clone)/Bonus/Store", "wait 2");
             Assert.Contains("CoinStore(Clone)/Banner: COIN STORE", game.Screen);
             game.Run("tap CoinStore(Clone)/Close", "wait 900");
@@ -296,7 +297,14 @@ namespace Tests
             game.Run("tap BottomBar(Clone)/Bonus/Collect", "wait 3", "tap BottomBar(Clone)/Bonus/Collect", "wait 3");
             Assert.Equal(125000 + 2000, Coins);
             Assert.Contains("TopBar(Clone)/Credits/Text: 127,000", game.Screen);
-            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Timer: 00:59:5\\d", game.Screen);
+            WhileConnectShows(game);
+            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Timer: 00:59:[45]\\d", game.Screen);
+        }
+
+        /// <summary>The bonus's connect button takes turns with its timer and store button.</summary>
+        static void WhileConnectShows(Game game)
+        {
+            for (int i = 0; i < 12 && game.Screen.Contains("BottomBar(Clone)/Bonus/Facebook"); i++) game.Run("wait 1");
         }
 
         [Fact]
