@@ -39,8 +39,9 @@ public class FreeGiftManager : MonoBehaviour
     }
 
     /// <summary>
-    /// An answer of the server's free-gift route. Gifts not yet claimed are kept; new tournament gifts
-    /// go to the tournament callbacks with the answer's tournament scores.
+    /// An answer of the server's free-gift route. Gifts not yet claimed are kept; tournament gifts not yet
+    /// claimed go to the tournament callbacks with the answer's tournament scores each time (the tournament
+    /// keeps each once), so those that came before a callback was added reach it with the next answer.
     /// </summary>
     public void GotFreeGifts(FreeGiftResponse response)
     {
@@ -52,14 +53,14 @@ public class FreeGiftManager : MonoBehaviour
         var newTournamentGifts = new List<FreeGifts>();
         foreach (FreeGifts gift in response.freeGifts)
         {
-            if (!IsGiftClaimable(gift, false) || _freeGifts.ContainsKey(gift.giftGuid) || _tournamentGifts.ContainsKey(gift.giftGuid))
+            if (!IsGiftClaimable(gift, false) || _freeGifts.ContainsKey(gift.giftGuid))
             {
                 continue;
             }
 
             if (gift.isTournament)
             {
-                _tournamentGifts.Add(gift.giftGuid, gift);
+                _tournamentGifts[gift.giftGuid] = gift;
                 newTournamentGifts.Add(gift);
             }
             else
@@ -68,7 +69,7 @@ public class FreeGiftManager : MonoBehaviour
             }
         }
 
-        FC.Debug.Log(string.Format("FreeGiftManager: {0} gifts waiting, {1} new tournament gifts", _freeGifts.Count, newTournamentGifts.Count));
+        FC.Debug.Log(string.Format("FreeGiftManager: {0} gifts waiting, {1} tournament gifts", _freeGifts.Count, newTournamentGifts.Count));
 
         if (newTournamentGifts.Count > 0 && _onGotTournamentGifts != null)
         {

@@ -12,11 +12,11 @@ namespace Tests
     public class BonusTests
     {
         /// <summary>A new player in a machine, the welcome gift collected and the first spin (the tuning's forced
-        /// win) played; the tournament's bet window, where the machine has one, closed.</summary>
+        /// win) played; the tournament's bet window, where the machine has one, closed, and the server's jackpot win, where it has one.</summary>
         static Game InMachine(string machine)
         {
             var game = new Game();
-            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1", "key Space", "wait 6");
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1", "key Space", "wait 6", "tap JackpotWinner(Clone)/Close", "wait 1");
             CollectWinnerBonus(game);
             return game;
         }
