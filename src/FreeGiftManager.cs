@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The player's free gifts from the server (admin, promo and tournament gifts): RemoteSaves hands
+/// The player's free gifts from the server (admin, promo, tournament and mystery gifts): RemoteSaves hands
 /// over each answer of the free-gift route, the gift box and the mystery gift window give them, and
 /// each is claimed once (its guid goes into PersistedData.claimedGifts and the server is told).
 /// </summary>
@@ -15,6 +15,11 @@ public class FreeGiftManager : MonoBehaviour
     /// Gifts waiting to be given, by gift guid; tournament gifts are kept apart for the tournament.
     /// </summary>
     public Dictionary<string, FreeGifts> _freeGifts = new Dictionary<string, FreeGifts>();
+
+    /// <summary>
+    /// Mystery gifts waiting, by gift guid: kept apart, for the machine offers them after a level-up (MysteryGiftWindow).
+    /// </summary>
+    public Dictionary<string, FreeGifts> _mysteryGifts = new Dictionary<string, FreeGifts>();
 
     private readonly Dictionary<string, FreeGifts> _tournamentGifts = new Dictionary<string, FreeGifts>();
     private event Action<FreeGiftResponse> _onGotTournamentGifts;
@@ -53,7 +58,7 @@ public class FreeGiftManager : MonoBehaviour
         var newTournamentGifts = new List<FreeGifts>();
         foreach (FreeGifts gift in response.freeGifts)
         {
-            if (!IsGiftClaimable(gift, false) || _freeGifts.ContainsKey(gift.giftGuid))
+            if (!IsGiftClaimable(gift, false) || _freeGifts.ContainsKey(gift.giftGuid) || _mysteryGifts.ContainsKey(gift.giftGuid))
             {
                 continue;
             }
@@ -62,6 +67,10 @@ public class FreeGiftManager : MonoBehaviour
             {
                 _tournamentGifts[gift.giftGuid] = gift;
                 newTournamentGifts.Add(gift);
+            }
+            else if (gift.giftSource == MysteryGiftWindow.GIFT_SOURCE)
+            {
+                _mysteryGifts.Add(gift.giftGuid, gift);
             }
             else
             {

@@ -25,9 +25,9 @@ public class MysteryGiftWindow : FullScreenWindow
             return null;
         }
 
-        foreach (FreeGifts gift in FreeGiftManager.instance._freeGifts.Values)
+        foreach (FreeGifts gift in FreeGiftManager.instance._mysteryGifts.Values)
         {
-            if (!gift.claimed && gift.giftSource == GIFT_SOURCE)
+            if (!gift.claimed)
             {
                 return gift;
             }

@@ -140,6 +140,7 @@ namespace Tests
             game.Run("wait 3");
             game.SpinAndSettle();
             Assert.Contains("TopBar(Clone)/Xp/Level: 3", game.Screen);
+            game.Run("tap MysteryGift(Clone)/Collect", "wait 1"); // the level-up offers the server's mystery gift
             game.Run("tap BetPlus", "tap BetPlus", "tap BetPlus");
             Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 1,000", game.Screen);
         }
@@ -202,6 +203,7 @@ namespace Tests
             game.Run("tap BigWinText(Clone)");
             Assert.Contains("BigWinSkin(Clone)/Amount: " + Model._freeSpinPayout.ToString("N0"), game.Screen);
             game.Run("tap BigWinText(Clone)", "wait 10");
+            game.Run("tap MysteryGift(Clone)/Collect", "wait 3"); // the free spins' experience levels up: the server's mystery gift shows
             Assert.Contains("SpinButton/Text: SPIN!", game.Screen);
             Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
 

@@ -365,16 +365,15 @@ namespace Tests
         static void MysteryGiftIsCollectedOntoTheMeterBody()
         {
             using var game = InLobby();
+            // the server's mystery gift is not the gift box's: it waits for a level-up in the machine
             game.Run("tap ChinaSun", "wait 3");
-            FreeGiftManager.instance.GotFreeGifts(new FreeGiftResponse { freeGifts = new List<FreeGifts> {
-                new FreeGifts { giftGuid = "mystery-1", giftSource = MysteryGiftWindow.GIFT_SOURCE, prizeId = (int)TreasurePrizeType.CoinVariableAmount, quantity = 5000 } } });
             ExpManagerModel xp = Brain.instance._xp;
             xp.AddExperienceRaw(xp.GetExpForLevel(xp._expLevel) - xp._expAmount, false);
             game.Run("key Space");
-            Until(game, "MysteryGift(Clone)/Prize/Amount: 5,000");
+            Until(game, "MysteryGift(Clone)/Prize/Amount: 50,000");
             double coins = Coins;
             game.Run("wait 1", "tap MysteryGift(Clone)/Collect", "wait 3");
-            Assert.Equal(coins + 5000, Coins);
+            Assert.Equal(coins + 50000, Coins);
             Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
         }
     }
