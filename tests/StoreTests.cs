@@ -195,7 +195,8 @@ namespace Tests
             game.Run("tap Window(Clone)/CollectButton", "wait 1");
             Assert.Equal(coins + 10000, Coins);
             Assert.Equal(10, Brain.instance._vipManagerModel.GetTotalPoints());
-            Assert.DoesNotContain("Window(Clone)", game.Screen);
+            Assert.DoesNotContain("Window(Clone)/CollectButton", game.Screen);
+            StartTheStreakPromo(game);
 
             game.Run("tap ChinaSun", "wait 3");
             Assert.Equal(1.2, WinOfAForcedWinSpin(game), 6);
@@ -215,6 +216,13 @@ namespace Tests
             return game;
         }
 
+        /// <summary>The server's daily streak promo, which shows once the gift promo is closed, started.</summary>
+        static void StartTheStreakPromo(Game game)
+        {
+            Until(game, "Window(Clone)/StartButton");
+            game.Run("wait 1", "tap Window(Clone)/StartButton", "wait 1");
+        }
+
         /// <summary>A forced win's payout over what its paylines pay at the bet.</summary>
         static double WinOfAForcedWinSpin(Game game)
         {
@@ -232,7 +240,9 @@ namespace Tests
         static void SalePricesShowInTheStoreBody()
         {
             using var game = BackFromMachineWithTheGiftPromo();
-            game.Run("tap Window(Clone)/CollectButton", "wait 1", "tap TopBar(Clone)/Credits/Buy");
+            game.Run("tap Window(Clone)/CollectButton", "wait 1");
+            StartTheStreakPromo(game);
+            game.Run("tap TopBar(Clone)/Credits/Buy");
             Until(game, "Window(Clone)/Title: COIN SALE: UP TO 60% OFF EVERY COIN PACKAGE!");
             game.Run("wait 1", "tap Window(Clone)/ShopNow");
             Until(game, "CoinStore(Clone)/Sale/Percent: 50%");
