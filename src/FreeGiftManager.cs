@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The player's free gifts from the server (admin, promo and tournament gifts): RemoteSaves hands
+/// The player's free gifts from the server (admin, promo, tournament and mystery gifts): RemoteSaves hands
 /// over each answer of the free-gift route, the gift box and the mystery gift window give them, and
 /// each is claimed once (its guid goes into PersistedData.claimedGifts and the server is told).
 /// </summary>
@@ -15,6 +15,11 @@ public class FreeGiftManager : MonoBehaviour
     /// Gifts waiting to be given, by gift guid; tournament gifts are kept apart for the tournament.
     /// </summary>
     public Dictionary<string, FreeGifts> _freeGifts = new Dictionary<string, FreeGifts>();
+
+    /// <summary>
+    /// Mystery gifts waiting, by gift guid: kept apart, for the machine offers them after a level-up (MysteryGiftWindow).
+    /// </summary>
+    public Dictionary<string, FreeGifts> _mysteryGifts = new Dictionary<string, FreeGifts>();
 
     private readonly Dictionary<string, FreeGifts> _tournamentGifts = new Dictionary<string, FreeGifts>();
     private event Action<FreeGiftResponse> _onGotTournamentGifts;
@@ -39,8 +44,9 @@ public class FreeGiftManager : MonoBehaviour
     }
 
     /// <summary>
-    /// An answer of the server's free-gift route. Gifts not yet claimed are kept; new tournament gifts
-    /// go to the tournament callbacks with the answer's tournament scores.
+    /// An answer of the server's free-gift route. Gifts not yet claimed are kept; tournament gifts not yet
+    /// claimed go to the tournament callbacks with the answer's tournament scores each time (the tournament
+    /// keeps each once), so those that came before a callback was added reach it with the next answer.
     /// </summary>
     public void GotFreeGifts(FreeGiftResponse response)
     {
@@ -52,15 +58,19 @@ public class FreeGiftManager : MonoBehaviour
         var newTournamentGifts = new List<FreeGifts>();
         foreach (FreeGifts gift in response.freeGifts)
         {
-            if (!IsGiftClaimable(gift, false) || _freeGifts.ContainsKey(gift.giftGuid) || _tournamentGifts.ContainsKey(gift.giftGuid))
+            if (!IsGiftClaimable(gift, false) || _freeGifts.ContainsKey(gift.giftGuid) || _mysteryGifts.ContainsKey(gift.giftGuid))
             {
                 continue;
             }
 
             if (gift.isTournament)
             {
-                _tournamentGifts.Add(gift.giftGuid, gift);
+                _tournamentGifts[gift.giftGuid] = gift;
                 newTournamentGifts.Add(gift);
+            }
+            else if (gift.giftSource == MysteryGiftWindow.GIFT_SOURCE)
+            {
+                _mysteryGifts.Add(gift.giftGuid, gift);
             }
             else
             {
@@ -68,7 +78,7 @@ public class FreeGiftManager : MonoBehaviour
             }
         }
 
-        FC.Debug.Log(string.Format("FreeGiftManager: {0} gifts waiting, {1} new tournament gifts", _freeGifts.Count, newTournamentGifts.Count));
+        FC.Debug.Log(string.Format("FreeGiftManager: {0} gifts waiting, {1} tournament gifts", _freeGifts.Count, newTournamentGifts.Count));
 
         if (newTournamentGifts.Count > 0 && _onGotTournamentGifts != null)
         {

@@ -146,6 +146,7 @@ namespace Tests
             game.Run("wait 3");
             game.SpinAndSettle();
             Assert.Contains("TopBar(Clone)/Xp/Level: 3", game.Screen);
+            game.Run("tap MysteryGift(Clone)/Collect", "wait 1"); // the level-up offers the server's mystery gift
             game.Run("tap BetPlus", "tap BetPlus", "tap BetPlus");
             Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 1,000", game.Screen);
         }
@@ -163,7 +164,10 @@ namespace Tests
 
             game.Run("tap ChinaSun", "wait 3");
             Model._xp.AddExperienceRaw(950, false);
-            game.Run("key Space", "wait 8");
+            // the level-up first offers the server's mystery gift
+            game.Run("key Space");
+            for (int i = 0; i < 15 && !game.Screen.Contains("MysteryGift(Clone)/Prize"); i++) game.Run("wait 1");
+            game.Run("wait 1", "tap MysteryGift(Clone)/Collect", "wait 3");
             Assert.Contains("NewGameUnlocked(Clone)/Text: Jade Garden", game.Screen);
             game.Run("tap NewGameUnlocked(Clone)/Cancel", "wait 1");
             Assert.DoesNotContain("NewGameUnlocked", game.Screen);
@@ -234,6 +238,7 @@ namespace Tests
             game.Run("tap BigWinText(Clone)");
             Assert.Contains("BigWinSkin(Clone)/Amount: " + Model._freeSpinPayout.ToString("N0"), game.Screen);
             game.Run("tap BigWinText(Clone)", "wait 10");
+            game.Run("tap MysteryGift(Clone)/Collect", "wait 3"); // the free spins' experience levels up: the server's mystery gift shows
             Assert.Contains("SpinButton/Text: SPIN!", game.Screen);
             Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
 
@@ -249,7 +254,8 @@ namespace Tests
 
         static void PaytableBody()
         {
-            using var game = InMachine();
+            // Jade Garden, whose pay table the end opens, opens at level 2.
+            using var game = InMachine(() => { Brain.instance._xp.IncrementLevel(); UILobby.instance.ResetTags(); });
             game.Run("tap Paytable", "wait 1");
             Assert.Contains("Paytable(Clone)/Caption: WILD SUN", game.Screen);
             string[] pages = { "FREE SPINS", "PAY TABLE", "PAY TABLE", "30 PAY LINES", "30 PAY LINES", "30 PAY LINES", "WILD SUN" };
@@ -266,7 +272,6 @@ namespace Tests
             Assert.True(SlotMachine.instance._reelsHolder.gameObject.activeSelf);
 
             // every machine with a scatter symbol pays it by its own rules, which its pay table shows
-            Model._xp.IncrementLevel();
             ToLobby(game);
             game.Run("tap JadeGarden", "wait 3", "tap Paytable", "wait 1", "tap Paytable(Clone)/Forward");
             Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);

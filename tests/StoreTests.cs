@@ -194,7 +194,8 @@ namespace Tests
             game.Run("tap Window(Clone)/CollectButton", "wait 1");
             Assert.Equal(coins + 10000, Coins);
             Assert.Equal(10, Brain.instance._vipManagerModel.GetTotalPoints());
-            Assert.DoesNotContain("Window(Clone)", game.Screen);
+            Assert.DoesNotContain("Window(Clone)/CollectButton", game.Screen);
+            StartTheStreakPromo(game);
 
             game.Run("tap ChinaSun", "wait 3");
             Assert.Equal(1.2, WinOfAForcedWinSpin(game), 6);
@@ -214,6 +215,13 @@ namespace Tests
             return game;
         }
 
+        /// <summary>The server's daily streak promo, which shows once the gift promo is closed, started.</summary>
+        static void StartTheStreakPromo(Game game)
+        {
+            Until(game, "Window(Clone)/StartButton");
+            game.Run("wait 1", "tap Window(Clone)/StartButton", "wait 1");
+        }
+
         /// <summary>A forced win's payout over what its paylines pay at the bet.</summary>
         static double WinOfAForcedWinSpin(Game game)
         {
@@ -231,7 +239,9 @@ namespace Tests
         static void SalePricesShowInTheStoreBody()
         {
             using var game = BackFromMachineWithTheGiftPromo();
-            game.Run("tap Window(Clone)/CollectButton", "wait 1", "tap TopBar(Clone)/Credits/Buy");
+            game.Run("tap Window(Clone)/CollectButton", "wait 1");
+            StartTheStreakPromo(game);
+            game.Run("tap TopBar(Clone)/Credits/Buy");
             Until(game, "Window(Clone)/Title: COIN SALE: UP TO 60% OFF EVERY COIN PACKAGE!");
             game.Run("wait 1", "tap Window(Clone)/ShopNow");
             Until(game, "CoinStore(Clone)/Sale/Percent: 50%");
@@ -387,16 +397,15 @@ namespace Tests
         static void MysteryGiftIsCollectedOntoTheMeterBody()
         {
             using var game = InLobby();
+            // the server's mystery gift is not the gift box's: it waits for a level-up in the machine
             game.Run("tap ChinaSun", "wait 3");
-            FreeGiftManager.instance.GotFreeGifts(new FreeGiftResponse { freeGifts = new List<FreeGifts> {
-                new FreeGifts { giftGuid = "mystery-1", giftSource = MysteryGiftWindow.GIFT_SOURCE, prizeId = (int)TreasurePrizeType.CoinVariableAmount, quantity = 5000 } } });
             ExpManagerModel xp = Brain.instance._xp;
             xp.AddExperienceRaw(xp.GetExpForLevel(xp._expLevel) - xp._expAmount, false);
             game.Run("key Space");
-            Until(game, "MysteryGift(Clone)/Prize/Amount: 5,000");
+            Until(game, "MysteryGift(Clone)/Prize/Amount: 50,000");
             double coins = Coins;
             game.Run("wait 1", "tap MysteryGift(Clone)/Collect", "wait 3");
-            Assert.Equal(coins + 5000, Coins);
+            Assert.Equal(coins + 50000, Coins);
             Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
         }
     }

@@ -1,0 +1,62 @@
+using System;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The server's progressive jackpot, daily streak promo and mystery gift, played through the host's typed commands.</summary>
+    public class ProgressiveAndGiftTests
+    {
+        static double Coins => DataPersister.instance._data.numCoins;
+
+        /// <summary>Runs frames until the screen shows the text: promos come from the server in real time, which game time outruns.</summary>
+        static void Until(Game game, string text)
+        {
+            for (int i = 0; i < 100 && !game.Screen.Contains(text); i++) game.Run("wait 2");
+            Assert.Contains(text, game.Screen);
+        }
+
+        [Fact]
+        public void TheJackpotMachineCountsThePoolAndPaysTheServersJackpotWin() => Domain.Run(JackpotBody);
+
+        static void JackpotBody()
+        {
+            using var game = new Game();
+            // Jade Garden opens at level 2.
+            Brain.instance._xp.IncrementLevel();
+            UILobby.instance.ResetTags();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3");
+            Assert.Contains("Tournament/Progressive/ProgressiveCounter(Clone)/Text: 1,000,000", game.Screen);
+
+            game.Run("key Space", "wait 6");
+            Assert.Contains("JackpotWinner(Clone)/Amount: 1,000,000", game.Screen);
+            Assert.True(Coins >= 125000 - 100 + 1000000);
+            Assert.Contains("ProgressiveCounter(Clone)/Text: 0", game.Screen);
+            game.Run("tap JackpotWinner(Clone)/Close", "wait 1");
+            Assert.DoesNotContain("JackpotWinner(Clone)", game.Screen);
+            Assert.False(JackpotWinnerDialog._blockReels);
+        }
+
+        [Fact]
+        public void TheServersStreakPromoStartsADailyStreak() => Domain.Run(StreakBody);
+
+        static void StreakBody()
+        {
+            using var game = new Game();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap ChinaSun", "wait 3", "key Escape", "wait 3",
+                "tap DailyBonus(Clone)/Wheel/Spin", "wait 5", "tap DailyBonus(Clone)/Wheel/Popup/PopUp/Collect");
+            Until(game, "Window(Clone)/CollectButton");
+            game.Run("wait 1", "tap Window(Clone)/CollectButton");
+            // the streak promo shows after the gift promo
+            Until(game, "Window(Clone)/StartButton");
+            game.Run("wait 1", "tap Window(Clone)/StartButton", "wait 1");
+            ConsecPromoInfo streak = Assert.Single(DataPersister.instance._data.consecPromoInfo);
+            Assert.Equal("daily-streak", streak._promoId);
+
+            // a day later (the save's days moved back one), the lobby offers the streak's second day
+            streak.startDate = streak.lastClaimedDate = DateTime.UtcNow.Date.AddDays(-1);
+            PromoManager.instance.TryShowingLobbyPopUps();
+            Until(game, "DailyStreakReward(Clone)/Progress: 2/3 Days");
+            Assert.Contains("DailyStreakReward(Clone)/Prizes/GiftItem(Clone)/Amount: 10,000", game.Screen);
+        }
+    }
+}
