@@ -1,0 +1,89 @@
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The machines' spin mechanics, each seen in a spin on reel stops the test sets.</summary>
+    public class MechanicsTests
+    {
+        /// <summary>A new player in a machine, the tuning's forced first win played.</summary>
+        static Game InMachine(string machine)
+        {
+            var game = new Game();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
+            Assert.Equal(machine, SlotMachine.instance._themeId);
+            game.SpinAndSettle();
+            return game;
+        }
+
+        static SlotMachineModel Model => SlotMachine.instance._model;
+
+        static SymbolSpriteData[][] Board => Model._symbolCollectionManagerModel._finalBoard;
+
+        static PaylineResult Line(int id) => Model._currentPaylineResults.Single(r => r._paylineId == id && r._match == PaylineResultMatchType.InARow);
+
+        /// <summary>Every later spin stops the reels at these strip positions.</summary>
+        static void Stops(params int[] stops)
+        {
+            Model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
+            {
+                for (int i = 0; positions != null && i < stops.Length; i++) positions[i] = stops[i];
+            };
+        }
+
+        /// <summary>The next spin is a free spin, the last of the round.</summary>
+        static void InFreeSpins()
+        {
+            Model._numFreeSpins = 1;
+            Model.EnableFreeSpinMode();
+        }
+
+        static int Count(SymbolValue symbol, params int[] reels) => reels.Sum(r => Board[r].Count(s => s._symbolValue == symbol));
+
+        [Fact]
+        public void CityLightsSunLinesPayDoubleAndAFullSunReelSpreadsSuns() => Domain.Run(CityLightsBaseBody);
+
+        static void CityLightsBaseBody()
+        {
+            using var game = InMachine("CityLights");
+            // Three Suns on the middle line: 2.5 times the bet, doubled.
+            Stops(0, 19, 12, 0, 0);
+            game.SpinAndSettle();
+            Assert.Equal(5, Line(0)._payOut);
+            Assert.Equal(2, Line(0)._multiplier);
+            Assert.Equal(1, Line(9)._payOut);
+
+            // Suns fill the centre reel: the side reels get Suns of their own.
+            Stops(0, 0, 30, 0, 0);
+            game.SpinAndSettle();
+            var changed = Model.GetCustomMechanics<CustomRandomSymbols>()._changedSymbols;
+            foreach (int[] side in new[] { new[] { 0, 1 }, new[] { 3, 4 } })
+            {
+                var cells = side.SelectMany(r => Enumerable.Range(0, 3).Where(row => changed[r][row] != null).Select(row => Board[r][row]._symbolValue)).ToList();
+                Assert.NotEmpty(cells);
+                Assert.All(cells, s => Assert.Equal(SymbolValue.Hi_Wild, s));
+            }
+        }
+
+        [Fact]
+        public void CityLightsFreeSpinStarsGoToTheTopPayCoinsAndWinsPayDouble() => Domain.Run(CityLightsFreeSpinBody);
+
+        static void CityLightsFreeSpinBody()
+        {
+            using var game = InMachine("CityLights");
+            InFreeSpins();
+            // Stars show on the first three reels, in the middle row.
+            Stops(20, 20, 20, 0, 0);
+            game.Run("key Space", "wait 1");
+            Assert.Equal(new[] { 6, 6, 6, 0, 0 }, Model._symbolCollectionManagerModel._lastFinalBoardPositions);
+            Assert.Equal(3, Count(SymbolValue.Hi_Bonus, 0, 1, 2));
+            Assert.Equal(SymbolValue.Hi_Bonus, Board[0][0]._symbolValue);
+            // Three Dragons on line 9 pay 1 times the bet, doubled in free spins.
+            Assert.Equal(2, Line(8)._payOut);
+            CustomCoinRewards coins = Model.GetCustomMechanics<CustomCoinRewards>();
+            Assert.True(coins._triggered);
+            Assert.Contains(coins._winAmount / (double)Model._lastBetAmount, new[] { 2.0, 5.0, 10.0 });
+            Assert.Equal(3.2 * Model._lastBetAmount + coins._winAmount, Model._currentSpinResultSummary._totalPayout, 6);
+        }
+    }
+}
