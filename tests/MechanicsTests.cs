@@ -12,8 +12,18 @@ namespace Tests
             var game = new Game();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
             Assert.Equal(machine, SlotMachine.instance._themeId);
-            game.SpinAndSettle();
+            Spin(game);
             return game;
+        }
+
+        /// <summary>A spin, settled, and the windows a win brings closed.</summary>
+        static void Spin(Game game)
+        {
+            game.SpinAndSettle();
+            for (int i = 0; i < 5 && new[] { "WinnerBonus(Clone)", "MasteryStars(Clone)", "RateUs(Clone)" }.Any(game.Screen.Contains); i++)
+            {
+                game.Run("tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "wait 2");
+            }
         }
 
         static SlotMachineModel Model => SlotMachine.instance._model;
@@ -48,14 +58,14 @@ namespace Tests
             using var game = InMachine("CityLights");
             // Three Suns on the middle line: 2.5 times the bet, doubled.
             Stops(0, 19, 12, 0, 0);
-            game.SpinAndSettle();
+            Spin(game);
             Assert.Equal(5, Line(0)._payOut);
             Assert.Equal(2, Line(0)._multiplier);
             Assert.Equal(1, Line(9)._payOut);
 
             // Suns fill the centre reel: the side reels get Suns of their own.
             Stops(0, 0, 30, 0, 0);
-            game.SpinAndSettle();
+            Spin(game);
             var changed = Model.GetCustomMechanics<CustomRandomSymbols>()._changedSymbols;
             foreach (int[] side in new[] { new[] { 0, 1 }, new[] { 3, 4 } })
             {
@@ -84,6 +94,45 @@ namespace Tests
             Assert.True(coins._triggered);
             Assert.Contains(coins._winAmount / (double)Model._lastBetAmount, new[] { 2.0, 5.0, 10.0 });
             Assert.Equal(3.2 * Model._lastBetAmount + coins._winAmount, Model._currentSpinResultSummary._totalPayout, 6);
+        }
+
+        [Fact]
+        public void JadeGardenPearlsGiveBonusPlaysDragonsPayADrawnRewardAndMysteriesTurnReal() => Domain.Run(JadeGardenBody);
+
+        static void JadeGardenBody()
+        {
+            using var game = InMachine("JadeGarden");
+            // Three mysteries on the first reel, and Dragons on the middle line.
+            Stops(33, 29, 11, 31, 11);
+            Spin(game);
+            SymbolValue mystery = Board[0][0]._symbolValue;
+            Assert.Contains(mystery, new[] { SymbolValue.Mid4, SymbolValue.Hi_Wild });
+            Assert.All(Board[0], s => Assert.Equal(mystery, s._symbolValue));
+            Assert.Contains(Line(0)._payOut, new[] { 2.0, 5.0 });
+
+            // Four pearls: two bonus plays (and no Koi turns a reel wild).
+            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0;
+            Stops(6, 6, 6, 8, 0);
+            game.Run("key Space", "wait 1");
+            Assert.Equal(4, Model._currentSpinResultSummary._minigamePaylines[0]._count);
+            Assert.Equal(2, Model._currentSpinResultSummary._minigamePlays);
+        }
+
+        [Fact]
+        public void JadeGardenKoiTurnsItsReelWildAndLocksIt() => Domain.Run(JadeGardenKoiBody);
+
+        static void JadeGardenKoiBody()
+        {
+            using var game = InMachine("JadeGarden");
+            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 1;
+            SonicTuning.instance._captureAnimalChance = 0;
+            // One Koi, on the centre reel.
+            Stops(36, 2, 16, 29, 14);
+            Spin(game);
+            Assert.All(Board[2], s => Assert.Equal(SymbolValue.Hi_Wild, s._symbolValue));
+            Assert.Equal(2, Model.GetCustomMechanics<CustomLockedReelSymbolSwap>()._swapReel);
+            Assert.True(Model._symbolCollectionManagerModel._lockedReels[2]);
+            Assert.All(ReelManagerView.instance.GetSymbols(2), s => Assert.Equal(SymbolValue.Hi_Wild, s._SymbolValue));
         }
     }
 }
