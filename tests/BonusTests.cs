@@ -21,12 +21,16 @@ namespace Tests
             return game;
         }
 
-        /// <summary>A winner bonus won in a spin waits for its Collect before the machine spins again.</summary>
+        /// <summary>A winner bonus or mastery star won in a spin waits for its button before the machine spins again.</summary>
         static void CollectWinnerBonus(Game game)
         {
             if (game.Screen.Contains("WinnerBonus(Clone)"))
             {
                 game.Run("tap WinnerBonus(Clone)/Collect", "wait 3");
+            }
+            if (game.Screen.Contains("MasteryStars(Clone)"))
+            {
+                game.Run("tap MasteryStars(Clone)/Ok", "wait 3", "tap WinnerBonus(Clone)/Collect", "wait 3");
             }
         }
 

@@ -97,6 +97,23 @@ namespace Tests
         }
 
         [Fact]
+        public void CityLightsFreeSpinsLockSunReels() => Domain.Run(CityLightsStickyBody);
+
+        static void CityLightsStickyBody()
+        {
+            using var game = InMachine("CityLights");
+            InFreeSpins();
+            Model._freeSpinCnt = 1;
+            // After the first free spin the draw never keeps the reels as they are.
+            Model.GetCustomMechanics<CustomStickyWildsFreeSpins>()._weightsMap[0].weight = 0;
+            Stops(0, 0, 0, 0, 0);
+            game.Run("key Space", "wait 1");
+            Assert.True(Model._symbolCollectionManagerModel._lockedReels[2]);
+            Assert.Equal(8, Model._symbolCollectionManagerModel._lastFinalBoardPositions[2]);
+            Assert.Equal(SymbolValue.Hi_Wild, Board[2][0]._symbolValue);
+        }
+
+        [Fact]
         public void JadeGardenPearlsGiveBonusPlaysDragonsPayADrawnRewardAndMysteriesTurnReal() => Domain.Run(JadeGardenBody);
 
         static void JadeGardenBody()
@@ -133,6 +150,23 @@ namespace Tests
             Assert.Equal(2, Model.GetCustomMechanics<CustomLockedReelSymbolSwap>()._swapReel);
             Assert.True(Model._symbolCollectionManagerModel._lockedReels[2]);
             Assert.All(ReelManagerView.instance.GetSymbols(2), s => Assert.Equal(SymbolValue.Hi_Wild, s._SymbolValue));
+        }
+
+        [Fact]
+        public void ChinaSunMarksEachWinsCellsAndScattersApart() => Domain.Run(ChinaSunHighlightsBody);
+
+        static void ChinaSunHighlightsBody()
+        {
+            using var game = InMachine("ChinaSun");
+            // Three Gongs, and four Tens on line 22.
+            Stops(7, 8, 23, 30, 20);
+            game.Run("key Space", "wait 1");
+            int[][] state = Model.GetCustomMechanics<CustomAnimationsBoardState>()._state;
+            Assert.Equal(new[] { 1, 0, 2 }, state[0]);
+            Assert.Equal(new[] { 1, 2, 0 }, state[1]);
+            Assert.Equal(new[] { 2, 0, 1 }, state[2]);
+            Assert.Equal(new[] { 1, 0, 0 }, state[3]);
+            Assert.Equal(new[] { 0, 0, 0 }, state[4]);
         }
     }
 }
