@@ -168,5 +168,26 @@ namespace Tests
             Assert.Equal(new[] { 1, 0, 0 }, state[3]);
             Assert.Equal(new[] { 0, 0, 0 }, state[4]);
         }
+
+        [Fact]
+        public void TwoGongsKeepTheLastReelSpinningInSuspense() => Domain.Run(AnticipationBody);
+
+        static void AnticipationBody()
+        {
+            using var game = InMachine("ChinaSun");
+            // Two Gongs on the first four reels, none on the last.
+            Stops(7, 26, 14, 11, 16);
+            game.Run("key Space", "wait 3");
+            Assert.Equal("Anticipation", ReelSpinManager.instance._currentReelSpinStatsName);
+            Assert.Equal(SlotMachine.State.Spinning, SlotMachine.instance._state);
+            game.Run("wait 3");
+            Assert.NotEqual(SlotMachine.State.Spinning, SlotMachine.instance._state);
+
+            // A spin without the two Gongs stops in the usual time.
+            Stops(0, 0, 0, 0, 0);
+            game.Run("key Space", "wait 3");
+            Assert.NotEqual("Anticipation", ReelSpinManager.instance._currentReelSpinStatsName);
+            Assert.NotEqual(SlotMachine.State.Spinning, SlotMachine.instance._state);
+        }
     }
 }
