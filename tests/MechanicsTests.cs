@@ -136,6 +136,27 @@ namespace Tests
         }
 
         [Fact]
+        public void JadeGardenSunsDoubleTheirLinesAndGongsWithPearlsPayTogether() => Domain.Run(JadeGardenTogetherBody);
+
+        static void JadeGardenTogetherBody()
+        {
+            using var game = InMachine("JadeGarden");
+            // Five Jacks on the middle line, a Sun among them: 0.8 times the bet, doubled.
+            Stops(2, 22, 28, 0, 21);
+            Spin(game);
+            Assert.Equal(1.6, Line(0)._payOut, 6);
+            Assert.Equal(0.1, Line(10)._payOut, 6);
+
+            // Two Gongs and two Pearls: too few of each, but four together pay once the bet.
+            Stops(15, 7, 10, 8, 1);
+            game.Run("key Space", "wait 1");
+            PaylineResult together = Model._currentPaylineResults.Single(r => r._groupName == "GongsAndPearls");
+            Assert.Equal(4, together._count);
+            Assert.Equal(1, together._payOut);
+            Assert.Equal(0, Model._currentSpinResultSummary._freeSpins);
+        }
+
+        [Fact]
         public void JadeGardenKoiTurnsItsReelWildAndLocksIt() => Domain.Run(JadeGardenKoiBody);
 
         static void JadeGardenKoiBody()
@@ -188,6 +209,19 @@ namespace Tests
             game.Run("key Space", "wait 3");
             Assert.NotEqual("Anticipation", ReelSpinManager.instance._currentReelSpinStatsName);
             Assert.NotEqual(SlotMachine.State.Spinning, SlotMachine.instance._state);
+        }
+
+        [Fact]
+        public void CityLightsAReelOfLanternsWinsFreeSpins() => Domain.Run(LanternsBody);
+
+        static void LanternsBody()
+        {
+            using var game = InMachine("CityLights");
+            Stops(0, 0, 0, 0, 31);
+            game.Run("key Space", "wait 1");
+            Assert.All(Board[4], s => Assert.Equal(SymbolValue.Mid1, s._symbolValue));
+            Assert.Equal(5, Model._currentSpinResultSummary._freeSpins);
+            Assert.Contains(Model._currentSpinResultSummary._freeSpinsPaylines, r => r._symbol == SymbolValue.Mid1);
         }
     }
 }
