@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -16,20 +17,23 @@ namespace Tests
         static Game InMachine(string machine)
         {
             var game = new Game();
-            // Jade Garden opens at level 2.
+            // Jade Garden opens at level 2; the server's jackpot win there, which its own test plays, was taken before.
             Brain.instance._xp.IncrementLevel();
             UILobby.instance.ResetTags();
-            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1", "key Space", "wait 6", "tap JackpotWinner(Clone)/Close", "wait 1");
+            DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1", "key Space", "wait 6");
             CollectWinnerBonus(game);
             return game;
         }
 
-        /// <summary>A winner bonus won in a spin waits for its Collect before the machine spins again.</summary>
+        /// <summary>The windows a win brings (a winner bonus, mastery stars, rate us, the server's jackpot) wait for
+        /// their buttons before the machine spins again.</summary>
         static void CollectWinnerBonus(Game game)
         {
-            if (game.Screen.Contains("WinnerBonus(Clone)"))
+            string[] windows = { "WinnerBonus(Clone)", "MasteryStars(Clone)", "RateUs(Clone)", "JackpotWinner(Clone)" };
+            for (int i = 0; i < 5 && windows.Any(game.Screen.Contains); i++)
             {
-                game.Run("tap WinnerBonus(Clone)/Collect", "wait 3");
+                game.Run("tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "tap JackpotWinner(Clone)/Close", "wait 3");
             }
         }
 

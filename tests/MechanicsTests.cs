@@ -1,0 +1,231 @@
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The machines' spin mechanics, each seen in a spin on reel stops the test sets.</summary>
+    public class MechanicsTests
+    {
+        /// <summary>A new player in a machine, the tuning's forced first win played.</summary>
+        static Game InMachine(string machine)
+        {
+            var game = new Game();
+            // Jade Garden opens at level 2; the server's jackpot win there, which its own test plays, was taken before.
+            Brain.instance._xp.IncrementLevel();
+            UILobby.instance.ResetTags();
+            DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
+            Assert.Equal(machine, SlotMachine.instance._themeId);
+            Spin(game);
+            return game;
+        }
+
+        /// <summary>A spin, settled, and the windows a win brings closed.</summary>
+        static void Spin(Game game)
+        {
+            game.SpinAndSettle();
+            for (int i = 0; i < 5 && new[] { "WinnerBonus(Clone)", "MasteryStars(Clone)", "RateUs(Clone)", "JackpotWinner(Clone)" }.Any(game.Screen.Contains); i++)
+            {
+                game.Run("tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "tap JackpotWinner(Clone)/Close", "wait 2");
+            }
+        }
+
+        static SlotMachineModel Model => SlotMachine.instance._model;
+
+        static SymbolSpriteData[][] Board => Model._symbolCollectionManagerModel._finalBoard;
+
+        static PaylineResult Line(int id) => Model._currentPaylineResults.Single(r => r._paylineId == id && r._match == PaylineResultMatchType.InARow);
+
+        /// <summary>Every later spin stops the reels at these strip positions.</summary>
+        static void Stops(params int[] stops)
+        {
+            Model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
+            {
+                for (int i = 0; positions != null && i < stops.Length; i++) positions[i] = stops[i];
+            };
+        }
+
+        /// <summary>The next spin is a free spin, the last of the round.</summary>
+        static void InFreeSpins()
+        {
+            Model._numFreeSpins = 1;
+            Model.EnableFreeSpinMode();
+        }
+
+        static int Count(SymbolValue symbol, params int[] reels) => reels.Sum(r => Board[r].Count(s => s._symbolValue == symbol));
+
+        [Fact]
+        public void CityLightsSunLinesPayDoubleAndAFullSunReelSpreadsSuns() => Domain.Run(CityLightsBaseBody);
+
+        static void CityLightsBaseBody()
+        {
+            using var game = InMachine("CityLights");
+            // Three Suns on the middle line: 2.5 times the bet, doubled.
+            Stops(0, 19, 12, 0, 0);
+            Spin(game);
+            Assert.Equal(5, Line(0)._payOut);
+            Assert.Equal(2, Line(0)._multiplier);
+            Assert.Equal(1, Line(9)._payOut);
+
+            // Suns fill the centre reel: the side reels get Suns of their own.
+            Stops(0, 0, 30, 0, 0);
+            Spin(game);
+            var changed = Model.GetCustomMechanics<CustomRandomSymbols>()._changedSymbols;
+            foreach (int[] side in new[] { new[] { 0, 1 }, new[] { 3, 4 } })
+            {
+                var cells = side.SelectMany(r => Enumerable.Range(0, 3).Where(row => changed[r][row] != null).Select(row => Board[r][row]._symbolValue)).ToList();
+                Assert.NotEmpty(cells);
+                Assert.All(cells, s => Assert.Equal(SymbolValue.Hi_Wild, s));
+            }
+        }
+
+        [Fact]
+        public void CityLightsFreeSpinStarsGoToTheTopPayCoinsAndWinsPayDouble() => Domain.Run(CityLightsFreeSpinBody);
+
+        static void CityLightsFreeSpinBody()
+        {
+            using var game = InMachine("CityLights");
+            InFreeSpins();
+            // Stars show on the first three reels, in the middle row.
+            Stops(20, 20, 20, 0, 0);
+            game.Run("key Space", "wait 1");
+            Assert.Equal(new[] { 6, 6, 6, 0, 0 }, Model._symbolCollectionManagerModel._lastFinalBoardPositions);
+            Assert.Equal(3, Count(SymbolValue.Hi_Bonus, 0, 1, 2));
+            Assert.Equal(SymbolValue.Hi_Bonus, Board[0][0]._symbolValue);
+            // Three Dragons on line 9 pay 1 times the bet, doubled in free spins.
+            Assert.Equal(2, Line(8)._payOut);
+            CustomCoinRewards coins = Model.GetCustomMechanics<CustomCoinRewards>();
+            Assert.True(coins._triggered);
+            Assert.Contains(coins._winAmount / (double)Model._lastBetAmount, new[] { 2.0, 5.0, 10.0 });
+            Assert.Equal(3.2 * Model._lastBetAmount + coins._winAmount, Model._currentSpinResultSummary._totalPayout, 6);
+        }
+
+        [Fact]
+        public void CityLightsFreeSpinsLockSunReels() => Domain.Run(CityLightsStickyBody);
+
+        static void CityLightsStickyBody()
+        {
+            using var game = InMachine("CityLights");
+            InFreeSpins();
+            Model._freeSpinCnt = 1;
+            // After the first free spin the draw never keeps the reels as they are.
+            Model.GetCustomMechanics<CustomStickyWildsFreeSpins>()._weightsMap[0].weight = 0;
+            Stops(0, 0, 0, 0, 0);
+            game.Run("key Space", "wait 1");
+            Assert.True(Model._symbolCollectionManagerModel._lockedReels[2]);
+            Assert.Equal(8, Model._symbolCollectionManagerModel._lastFinalBoardPositions[2]);
+            Assert.Equal(SymbolValue.Hi_Wild, Board[2][0]._symbolValue);
+        }
+
+        [Fact]
+        public void JadeGardenPearlsGiveBonusPlaysDragonsPayADrawnRewardAndMysteriesTurnReal() => Domain.Run(JadeGardenBody);
+
+        static void JadeGardenBody()
+        {
+            using var game = InMachine("JadeGarden");
+            // Three mysteries on the first reel, and Dragons on the middle line.
+            Stops(33, 29, 11, 31, 11);
+            Spin(game);
+            SymbolValue mystery = Board[0][0]._symbolValue;
+            Assert.Contains(mystery, new[] { SymbolValue.Mid4, SymbolValue.Hi_Wild });
+            Assert.All(Board[0], s => Assert.Equal(mystery, s._symbolValue));
+            Assert.Contains(Line(0)._payOut, new[] { 2.0, 5.0 });
+
+            // Four pearls: two bonus plays (and no Koi turns a reel wild).
+            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0;
+            Stops(6, 6, 6, 8, 0);
+            game.Run("key Space", "wait 1");
+            Assert.Equal(4, Model._currentSpinResultSummary._minigamePaylines[0]._count);
+            Assert.Equal(2, Model._currentSpinResultSummary._minigamePlays);
+        }
+
+        [Fact]
+        public void JadeGardenSunsDoubleTheirLinesAndGongsWithPearlsPayTogether() => Domain.Run(JadeGardenTogetherBody);
+
+        static void JadeGardenTogetherBody()
+        {
+            using var game = InMachine("JadeGarden");
+            // Five Jacks on the middle line, a Sun among them: 0.8 times the bet, doubled.
+            Stops(2, 22, 28, 0, 21);
+            Spin(game);
+            Assert.Equal(1.6, Line(0)._payOut, 6);
+            Assert.Equal(0.1, Line(10)._payOut, 6);
+
+            // Two Gongs and two Pearls: too few of each, but four together pay once the bet.
+            Stops(15, 7, 10, 8, 1);
+            game.Run("key Space", "wait 1");
+            PaylineResult together = Model._currentPaylineResults.Single(r => r._groupName == "GongsAndPearls");
+            Assert.Equal(4, together._count);
+            Assert.Equal(1, together._payOut);
+            Assert.Equal(0, Model._currentSpinResultSummary._freeSpins);
+        }
+
+        [Fact]
+        public void JadeGardenKoiTurnsItsReelWildAndLocksIt() => Domain.Run(JadeGardenKoiBody);
+
+        static void JadeGardenKoiBody()
+        {
+            using var game = InMachine("JadeGarden");
+            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 1;
+            SonicTuning.instance._captureAnimalChance = 0;
+            // One Koi, on the centre reel.
+            Stops(36, 2, 16, 29, 14);
+            Spin(game);
+            Assert.All(Board[2], s => Assert.Equal(SymbolValue.Hi_Wild, s._symbolValue));
+            Assert.Equal(2, Model.GetCustomMechanics<CustomLockedReelSymbolSwap>()._swapReel);
+            Assert.True(Model._symbolCollectionManagerModel._lockedReels[2]);
+            Assert.All(ReelManagerView.instance.GetSymbols(2), s => Assert.Equal(SymbolValue.Hi_Wild, s._SymbolValue));
+        }
+
+        [Fact]
+        public void ChinaSunMarksEachWinsCellsAndScattersApart() => Domain.Run(ChinaSunHighlightsBody);
+
+        static void ChinaSunHighlightsBody()
+        {
+            using var game = InMachine("ChinaSun");
+            // Three Gongs, and four Tens on line 22.
+            Stops(7, 8, 23, 30, 20);
+            game.Run("key Space", "wait 1");
+            int[][] state = Model.GetCustomMechanics<CustomAnimationsBoardState>()._state;
+            Assert.Equal(new[] { 1, 0, 2 }, state[0]);
+            Assert.Equal(new[] { 1, 2, 0 }, state[1]);
+            Assert.Equal(new[] { 2, 0, 1 }, state[2]);
+            Assert.Equal(new[] { 1, 0, 0 }, state[3]);
+            Assert.Equal(new[] { 0, 0, 0 }, state[4]);
+        }
+
+        [Fact]
+        public void TwoGongsKeepTheLastReelSpinningInSuspense() => Domain.Run(AnticipationBody);
+
+        static void AnticipationBody()
+        {
+            using var game = InMachine("ChinaSun");
+            // Two Gongs on the first four reels, none on the last.
+            Stops(7, 26, 14, 11, 16);
+            game.Run("key Space", "wait 3");
+            Assert.Equal("Anticipation", ReelSpinManager.instance._currentReelSpinStatsName);
+            Assert.Equal(SlotMachine.State.Spinning, SlotMachine.instance._state);
+            game.Run("wait 3");
+            Assert.NotEqual(SlotMachine.State.Spinning, SlotMachine.instance._state);
+
+            // A spin without the two Gongs stops in the usual time.
+            Stops(0, 0, 0, 0, 0);
+            game.Run("key Space", "wait 3");
+            Assert.NotEqual("Anticipation", ReelSpinManager.instance._currentReelSpinStatsName);
+            Assert.NotEqual(SlotMachine.State.Spinning, SlotMachine.instance._state);
+        }
+
+        [Fact]
+        public void CityLightsAReelOfLanternsWinsFreeSpins() => Domain.Run(LanternsBody);
+
+        static void LanternsBody()
+        {
+            using var game = InMachine("CityLights");
+            Stops(0, 0, 0, 0, 31);
+            game.Run("key Space", "wait 1");
+            Assert.All(Board[4], s => Assert.Equal(SymbolValue.Mid1, s._symbolValue));
+            Assert.Equal(5, Model._currentSpinResultSummary._freeSpins);
+            Assert.Contains(Model._currentSpinResultSummary._freeSpinsPaylines, r => r._symbol == SymbolValue.Mid1);
+        }
+    }
+}
