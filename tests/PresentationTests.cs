@@ -1,0 +1,142 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Each machine's presentation pieces, seen acting as the machine loads and spins.</summary>
+    public class PresentationTests
+    {
+        /// <summary>A new player in a machine (Jade Garden's level and jackpot taken before), each sound played kept.</summary>
+        static Game InMachine(string machine, List<string> sounds, System.Func<bool> whileLoading = null)
+        {
+            var game = new Game();
+            Brain.instance._xp.IncrementLevel();
+            UILobby.instance.ResetTags();
+            DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
+            AudioPlayer.instance.OnSoundPlay += p => sounds.Add(p.clipName);
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine);
+            bool seen = whileLoading == null;
+            for (int i = 0; i < 15; i++)
+            {
+                game.Run("wait 0.2");
+                seen |= whileLoading?.Invoke() == true;
+            }
+            Assert.True(seen);
+            game.Run("tap TournamentBet(Clone)/Close");
+            Assert.Equal(machine, SlotMachine.instance._themeId);
+            return game;
+        }
+
+        static SlotMachineModel Model => SlotMachine.instance._model;
+
+        /// <summary>Every later spin stops the reels at these strip positions.</summary>
+        static void Stops(params int[] stops)
+        {
+            Model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
+            {
+                for (int i = 0; positions != null && i < stops.Length; i++) positions[i] = stops[i];
+            };
+        }
+
+        static GameObject Find(string path) => GameObject.Find(path);
+
+        [Fact]
+        public void ChinaSunsBackgroundsSpinEffectLaughingHeadAndFreeSpinsTrigger() => Domain.Run(ChinaSunBody);
+
+        static void ChinaSunBody()
+        {
+            var sounds = new List<string>();
+            // The laughing head plays as the machine loads: its material set, its sparkles shown with it.
+            using var game = InMachine("ChinaSun", sounds, () =>
+            {
+                var head = Object.FindObjectOfType<SpineChangeMaterial>();
+                return head != null && head.transform.Find("Sparkles").gameObject.activeSelf && head.GetComponent<MeshRenderer>().sharedMaterial.name == "laughing-head";
+            });
+            Transform machine = SlotMachine.instance.transform;
+            Assert.True(machine.Find("bg").gameObject.activeSelf);
+            Assert.False(machine.Find("fs_bg").gameObject.activeSelf);
+            Assert.Contains("Wind", sounds);
+
+            // The first spin wins: the spin effect shows while the reels spin.
+            game.Run("key Space", "wait 0.5");
+            Assert.True(Find("SpinAnimation(Clone)").activeSelf);
+            // The winning cells light up.
+            bool highlighted = false;
+            for (int i = 0; i < 12; i++)
+            {
+                game.Run("wait 0.5");
+                highlighted |= PaylineController.instance._symbolHighlights.Any(h => h._go.activeSelf);
+            }
+            Assert.True(highlighted);
+            Assert.Null(Find("SpinAnimation(Clone)"));
+
+            // Three Gongs: the trigger effect plays with its sound, and free spins swap the background.
+            Stops(7, 8, 23, 30, 20);
+            game.Run("key Space");
+            bool triggered = false;
+            for (int i = 0; i < 12; i++)
+            {
+                game.Run("wait 0.5");
+                var trigger = Find("FreeSpinsTrigger(Clone)");
+                triggered |= trigger != null && trigger.GetComponentsInChildren<ParticleSystem>().All(p => p.startSize == 2);
+            }
+            Assert.True(triggered);
+            game.Run("tap FreeSpinsStart(Clone)/Description", "tap FreeSpinsStart(Clone)/Start", "wait 0.5");
+            Assert.True(machine.Find("fs_bg").gameObject.activeSelf);
+            Assert.False(machine.Find("bg").gameObject.activeSelf);
+            Assert.Contains("FreeSpinsTrigger", sounds);
+        }
+    
+
+        [Fact]
+        public void CityLightsPiecesByGenerationAndAspectItsReelFrameLandingsAndSunLineSounds() => Domain.Run(CityLightsBody);
+
+        static void CityLightsBody()
+        {
+            var sounds = new List<string>();
+            using var game = InMachine("CityLights", sounds);
+            Transform stage = SlotMachine.instance._themeSpecificUIObject.transform;
+            Assert.True(stage.Find("BbcSign").gameObject.activeSelf);
+            Assert.False(stage.Find("VacationSign").gameObject.activeSelf);
+            Assert.False(stage.Find("WideSkyline").gameObject.activeSelf);
+            var skyline = stage.Find("Skyline").GetComponent<tk2dSlicedSprite>();
+            Assert.Equal(1064, skyline.dimensions.x);
+            Assert.Equal(-20, skyline.transform.localPosition.x);
+            Assert.NotNull(SlotMachine.instance._reelsHolder.Find("ReelFrame(Clone)"));
+
+            // Three Suns on the middle line, doubled: the Suns land animated, and the line's win and its multiplier are voiced.
+            var landed = new List<SymbolValue>();
+            SymbolLandAnimation.instance.OnAnimationCreated += (anim, symbol) => landed.Add(symbol._SymbolValue);
+            Stops(0, 19, 12, 0, 0);
+            game.SpinAndSettle();
+            Assert.Contains(SymbolValue.Hi_Wild, landed);
+            // Lanterns land unanimated unless they win free spins.
+            Assert.Contains(Model._symbolCollectionManagerModel._finalBoard, reel => reel.Any(s => s._symbolValue == SymbolValue.Mid1));
+            Assert.DoesNotContain(SymbolValue.Mid1, landed);
+            Assert.Contains("SunLineWin", sounds);
+            Assert.Contains("TwoTimes", sounds);
+        }
+    
+
+        [Fact]
+        public void JadeGardenPearlsSoundTheWayToTheBonusGame() => Domain.Run(JadeGardenBody);
+
+        static void JadeGardenBody()
+        {
+            var sounds = new List<string>();
+            using var game = InMachine("JadeGarden", sounds);
+            // Four pearls: two bonus plays (and no Koi turns a reel wild).
+            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0;
+            Stops(6, 6, 6, 8, 0);
+            game.Run("key Space", "wait 1");
+            Assert.Equal(2, Model._currentSpinResultSummary._minigamePlays);
+            for (int i = 0; i < 16 && !sounds.Contains("ToBonusGame"); i++)
+            {
+                game.Run("wait 0.5");
+            }
+            Assert.Contains("ToBonusGame", sounds);
+        }
+    }
+}
