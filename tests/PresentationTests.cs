@@ -58,6 +58,7 @@ namespace Tests
             Assert.True(machine.Find("bg").gameObject.activeSelf);
             Assert.False(machine.Find("fs_bg").gameObject.activeSelf);
             Assert.Contains("Wind", sounds);
+            Assert.False(SliderFreeSpins.instance._go.activeSelf);
 
             // The first spin wins: the spin effect shows while the reels spin.
             game.Run("key Space", "wait 0.5");
