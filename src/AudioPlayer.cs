@@ -214,6 +214,10 @@ public class AudioPlayer : MonoBehaviour
         {
             OnSoundPlay(p);
         }
+        if (AudioPlayerStatsClient.instance != null)
+        {
+            AudioPlayerStatsClient.instance.TrackSound(p.clipName);
+        }
         if (onStart != null)
         {
             onStart(source);

@@ -68,7 +68,7 @@ public class SpewManager : MonoBehaviour
             LoopCoinAudio(time);
         }
 
-        StartSpew(SpewCor(time, from.position + startOffset, targetPos, _coinPrefab, inFrontOfWindows, true, 0f, null));
+        StartSpew(SpewCor(time, from.position + startOffset, targetPos, _coinPrefab, inFrontOfWindows, true, 0f, null, target.GetComponentInChildren<CoinHitAnimation>()));
     }
 
     /// <summary>
@@ -213,7 +213,7 @@ public class SpewManager : MonoBehaviour
         _coinAudioCor = null;
     }
 
-    private IEnumerator SpewCor(float time, Vector3 start, Func<Vector3> target, Transform prefab, bool inFrontOfWindows, bool coinHits, float delay, Action landed)
+    private IEnumerator SpewCor(float time, Vector3 start, Func<Vector3> target, Transform prefab, bool inFrontOfWindows, bool coinHits, float delay, Action landed, CoinHitAnimation hit = null)
     {
         if (delay > 0f)
         {
@@ -235,6 +235,10 @@ public class SpewManager : MonoBehaviour
                     if (coinHits)
                     {
                         AudioPlayer.instance.PlayRandomSoundEffect(AudioPlayer.instance._globalAudio._coinHit, 0f, _coinHitVolume);
+                    }
+                    if (hit != null)
+                    {
+                        hit.Play();
                     }
                 });
             }
