@@ -36,8 +36,7 @@ public class DailyHourlyWindow : FullScreenWindow
         _baseAmountText.text = baseAmount.ToString("N0");
         _vipBonusText.text = "+" + bonusAmount.ToString("N0");
         _returnBonusText.text = "+" + returnAmount.ToString("N0");
-        _totalText.text = (baseAmount + bonusAmount + returnAmount).ToString("N0");
-        _totalText.GetComponent<BonusAmountCounter>().StartCounting(baseAmount + bonusAmount + returnAmount, 0.5f, GameSettings.instance._isClassic);
+        _totalText.GetComponent<BonusAmountCounter>().StartCounting(baseAmount + bonusAmount + returnAmount, 0f, GameSettings.instance._isClassic);
         DoneLoading();
     }
 

@@ -46,5 +46,82 @@ namespace Tests
             game.Run("tap BigWinText(Clone)", "tap BigWinText(Clone)", "wait 0.3");
             Assert.True(title.localScale.x < 1f);
         }
+
+        /// <summary>Runs frames until the screen shows the text: the server stand-in answers in real time, which game time outruns.</summary>
+        static void Until(Game game, string text)
+        {
+            for (int i = 0; i < 300 && !game.Screen.Contains(text); i++)
+            {
+                System.Threading.Thread.Sleep(5);
+                game.Run("wait 0.1");
+            }
+            Assert.Contains(text, game.Screen);
+        }
+
+        [Fact]
+        public void TheDailyBonusCountsThePromosFillTheirTextsAndTheStoreTabsSwitchPages() => Domain.Run(StoreBody);
+
+        static void StoreBody()
+        {
+            using var game = new Game();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap ChinaSun", "wait 3");
+            // The daily bonus window (in place of the wheel) counts its total up with the counter sound.
+            GameSettings.instance._asset._useDailyWheel._value = false;
+            game.Run("key Escape");
+            Until(game, "DailyBonus(Clone)/Bonus/Title: DAILY BONUS");
+            game.Run("wait 1");
+            Assert.Contains("DailyBonus(Clone)/Bonus/Total: ", game.Screen);
+            Assert.DoesNotContain("DailyBonus(Clone)/Bonus/Total: 5,000", game.Screen);
+            game.Run("wait 3");
+            Assert.Contains("DailyBonus(Clone)/Bonus/Total: 5,000", game.Screen);
+            Assert.Equal(1, Played("daily-bonus-counter"));
+            game.Run("tap DailyBonus(Clone)/Bonus/Collect");
+
+            // The gift promo: its combo's amounts and the time left.
+            Until(game, "Window(Clone)/Coins: 10,000 COINS");
+            Assert.Contains("Window(Clone)/Vip: +10 VIP POINTS", game.Screen);
+            Assert.Contains("Window(Clone)/Timer: ENDS IN 59 MINUTES", game.Screen);
+            game.Run("wait 1", "tap Window(Clone)/CollectButton");
+            Until(game, "Window(Clone)/StartButton");
+            game.Run("wait 1", "tap Window(Clone)/StartButton", "wait 1");
+
+            // The sale promo slides in and shows its first package.
+            game.Run("tap TopBar(Clone)/Credits/Buy");
+            Until(game, "Window(Clone)/Deal: BEST DEAL: $49.99 FOR 75000000 COINS, 5X BONUS");
+            RectTransform panel = GameObject.Find("Window(Clone)").GetComponent<RectTransform>();
+            Assert.True(panel.anchoredPosition.y < 0f);
+            game.Run("wait 1");
+            Assert.Equal(Vector2.zero, panel.anchoredPosition);
+
+            // The store's tabs show one page at a time.
+            game.Run("tap Window(Clone)/ShopNow");
+            Until(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)");
+            foreach (var (tab, shown, hidden) in new[] { ("VipTab", "Vip/Level: ", "Packages/"), ("CoinsTab", "Packages/CoinPackage(Clone)", "Vip/") })
+            {
+                game.Run("tap CoinStore(Clone)/" + tab, "wait 1");
+                Assert.Contains("CoinStore(Clone)/" + shown, game.Screen);
+                Assert.DoesNotContain("CoinStore(Clone)/" + hidden, game.Screen);
+            }
+        }
+
+        [Fact]
+        public void TheRunnersGroundScrollsAndTheSkyTurnsWithIt() => Domain.Run(RunnerBody);
+
+        static void RunnerBody()
+        {
+            using var game = new Game();
+            // The server's jackpot win in Jade Garden was taken before; the machine opens at level 2.
+            DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
+            Brain.instance._xp.IncrementLevel();
+            UILobby.instance.ResetTags();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
+            Transform ground = Find("Track/Ground1");
+            Transform sky = Find("SkyDome");
+            float x = ground.position.x;
+            game.SpinAndSettle();
+            // The first tile passed the barrier and went round to the end, behind the third.
+            Assert.True(ground.position.x > x + 10f);
+            Assert.NotEqual(0f, sky.localEulerAngles.y);
+        }
     }
 }
