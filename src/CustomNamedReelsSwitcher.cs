@@ -22,6 +22,7 @@ public sealed class CustomNamedReelsSwitcher : CustomMechanics {
     _scmm = _model._symbolCollectionManagerModel;
     _model.OnBeforeFinalBoardGeneration += OnBeforeFinalBoardGeneration;
     _model.OnAfterFinalBoardGeneration += OnAfterFinalBoardGeneration;
+    GetComponent<CustomFreeSpinsStartScreen>().OnOptionSelect += (screen, option) => SetOption(option._pickOptionId);
   }
 
   public override void Unload() {
