@@ -60,9 +60,11 @@ public sealed class CustomNamedReelsSwitcher : CustomMechanics {
   }
 
   /// <summary>
-  /// The reel set is applied just before each final board generation.
+  /// The reel set is applied just before each final board generation, once free spinning is checked:
+  /// the spin after the last free spin is a paid one, on the normal reels.
   /// </summary>
   private void OnBeforeFinalBoardGeneration() {
+    OnAfterFinalBoardGeneration();
     if (_useSpecialReels) {
       _scmm._useSpecialReels = true;
       _scmm._specialReelsName = _specialReelsName;
