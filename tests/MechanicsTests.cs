@@ -227,5 +227,47 @@ namespace Tests
             Assert.Equal(5, Model._currentSpinResultSummary._freeSpins);
             Assert.Contains(Model._currentSpinResultSummary._freeSpinsPaylines, r => r._symbol == SymbolValue.Mid1);
         }
+
+        [Fact]
+        public void WillowBridgeFansStandInAnywhereAndKoiOnTheSecondReel() => Domain.Run(SubstitutionsBody);
+
+        static void SubstitutionsBody()
+        {
+            using var game = InMachine("WillowBridge");
+            // Ten, Koi, Fan, Ten, Lantern on the middle line: four Tens.
+            Stops(3, 4, 12, 10, 1);
+            game.Run("key Space", "wait 1");
+            Assert.Equal(SymbolValue.Low1, Line(0)._symbol);
+            Assert.Equal(4, Line(0)._count);
+            Assert.Equal(0.3, Line(0)._payOut, 6);
+        }
+
+        [Fact]
+        public void WillowBridgeFreeSpinsPlayThePickedReelsThenTheNormalOnes() => Domain.Run(PickedReelsBody);
+
+        static void PickedReelsBody()
+        {
+            using var game = InMachine("WillowBridge");
+            // Three Gongs: the pick of reels.
+            Stops(8, 8, 8, 0, 0);
+            game.Run("key Space", "wait 8", "tap FreeSpinsPick(Clone)/Options/Dragons", "wait 1");
+            Assert.Equal(10, Model._numFreeSpins);
+
+            // The round's only free spin, on the Dragons reels: Dragons fill the top and bottom lines.
+            Model._numFreeSpins = 1;
+            Stops(3, 3, 3, 3, 3);
+            game.Run("wait 8");
+            Assert.Equal(20, Line(1)._payOut);
+            Assert.Equal(20, Line(2)._payOut);
+
+            // The windows the wins bring closed, the next, paid, spin is on the normal reels.
+            for (int i = 0; i < 30 && (SlotMachine.instance._state != SlotMachine.State.Idle || UiManager.instance._state != UiState.SlotMachine || game.Screen.Contains("BigWinSkin")); i++)
+            {
+                game.Run("tap BigWinText(Clone)", "tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "wait 2");
+            }
+            Stops(0, 0, 0, 0, 0);
+            game.Run("key Space", "wait 1");
+            Assert.Equal(SymbolValue.Low3, Board[0][0]._symbolValue);
+        }
     }
 }
