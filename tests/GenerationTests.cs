@@ -49,7 +49,7 @@ namespace Tests
         static void SlotsVacationBody()
         {
             using var game = SpinIn("SlotsVacation", g =>
-                Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Image>().Count(i => i.name == "sv-generic-border(Clone)")));
+                Assert.Equal(4, UnityEngine.Object.FindObjectsOfType<Image>().Count(i => i.name == "sv-generic-border(Clone)")));
         }
 
         [Fact]
