@@ -117,10 +117,18 @@ namespace Tests
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
             Transform ground = Find("Track/Ground1");
             Transform sky = Find("SkyDome");
+            // While the reels spin the ground scrolls; the first tile passes the barrier and goes round to the end,
+            // behind the third.
+            bool wentRound = false;
             float x = ground.position.x;
-            game.SpinAndSettle();
-            // The first tile passed the barrier and went round to the end, behind the third.
-            Assert.True(ground.position.x > x + 10f);
+            game.Run("key Space");
+            for (int i = 0; i < 100 && !wentRound; i++)
+            {
+                game.Run("wait 0.1");
+                wentRound = ground.position.x > x + 10f;
+                x = ground.position.x;
+            }
+            Assert.True(wentRound);
             Assert.NotEqual(0f, sky.localEulerAngles.y);
         }
     }
