@@ -115,7 +115,10 @@ namespace Tests
             Brain.instance._xp.IncrementLevel();
             UILobby.instance.ResetTags();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
-            Transform ground = Find("Track/Ground1");
+            // The runner's track sits beside the reels, which move up and shrink to make room.
+            Assert.Equal(new Vector3(0, 150, 0), SlotMachine.instance._reelsHolder.localPosition);
+            Assert.Equal(0.8f, SlotMachine.instance._reelsHolder.localScale.x, 3);
+            Transform ground = Find("Track(Clone)/Ground1");
             Transform sky = Find("SkyDome");
             // While the reels spin the ground scrolls; the first tile passes the barrier and goes round to the end,
             // behind the third.
