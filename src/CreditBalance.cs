@@ -549,10 +549,8 @@ public class CreditBalance : MonoBehaviour
 
 	public void OnReParent()
 	{
-        // Re-parenting stops the count-up mid-way; the displayed value stays wherever it stopped
-        // until the next update.
+        // Re-parenting stops the count-up: the meter jumps to the real value, as when disabled.
         StopAllCoroutines();
-        _uiIsUpdating = false;
-        _uiUpdateForceStop = false;
+        OnDisable();
     }
 }
