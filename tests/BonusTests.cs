@@ -89,7 +89,7 @@ namespace Tests
             }
             Assert.DoesNotContain("ClueBonusGame", game.Screen);
             Assert.Equal(before + won, Coins);
-            Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
+            Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: " + Coins.ToString("N0"), game.Screen);
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace Tests
             using var game = new Game();
             Assert.True(Brain.FullyLoaded);
             Assert.Contains("/Scroll/Grid/ChinaSun/", game.Screen);
-            Assert.Contains("TopBar(Clone)/Credits/Text: 100,000", game.Screen);
+            Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: 100,000", game.Screen);
         }
     }
 }

@@ -90,7 +90,7 @@ namespace Tests
         {
             using var game = new Start();
             CollectTheWelcomeGift(game);
-            UntilShown("TopBar(Clone)/Credits/Text: 125,000");
+            UntilShown("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: 125,000");
             // The coins brought the save forward (Brain.SaveSoon) to a quarter second after the
             // server's next save is due, 60 s after the first; then it comes every 120 s.
             EngineLoop.Run(70 - Time.time);
@@ -104,7 +104,7 @@ namespace Tests
         static void StartAgain()
         {
             using var game = new Start();
-            Assert.Contains("TopBar(Clone)/Credits/Text: 125,000", GameHost.Screen());
+            Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: 125,000", GameHost.Screen());
             game.Run("wait 2");
             Assert.DoesNotContain("CloudSync", GameHost.Screen());
             Environment.SetEnvironmentVariable("CARE_GUID", DataPersister.instance._data.guid);
@@ -135,7 +135,7 @@ namespace Tests
         {
             using var game = new Start();
             CollectTheWelcomeGift(game);
-            UntilShown("TopBar(Clone)/Credits/Text: 125,000");
+            UntilShown("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: 125,000");
             game.Run("quit");
             File.Copy(PdFile, PdFile + ".old");
         }
@@ -163,11 +163,11 @@ namespace Tests
             Assert.Contains("Coins: 125,000", GameHost.Screen());
             Assert.Contains(cloud, GameHost.Screen());
             game.Run("tap CloudSync(Clone)/Yes");
-            UntilShown("TopBar(Clone)/Credits/Text: " + Environment.GetEnvironmentVariable("CARE_COINS"));
+            UntilShown("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: " + Environment.GetEnvironmentVariable("CARE_COINS"));
             Assert.DoesNotContain("CloudSync", GameHost.Screen());
             // the lobby is set up again for the loaded player, whose level the bar shows with no level-up
             UntilShown("SideBar(Clone)/Panel/Title: ");
-            Assert.Contains("TopBar(Clone)/Xp/Level: 2", GameHost.Screen());
+            Assert.Contains("TopBar(Clone)/slot-exp_manager-lobby/Xp/Level: 2", GameHost.Screen());
             Assert.False(ExpManager.instance.IsLevelingUp());
         }
 
@@ -332,7 +332,7 @@ namespace Tests
             game.Run("tap Options");
             UntilShown(DEBUG_PAGE + "Left/Level: +1/Text: Level: +1");
             game.Run("wait 1", "tap Level: +1");
-            UntilShown("TopBar(Clone)/Xp/Level: 2");
+            UntilShown("TopBar(Clone)/slot-exp_manager-lobby/Xp/Level: 2");
             game.Run("tap DebugButtons(Clone)/Next");
             UntilShown(DEBUG_PAGE + "Right/Save Game Manager/Text: Save Game");
             // the debug UI logs each sound that plays

@@ -23,7 +23,7 @@ namespace Tests
             double win = SlotMachine.instance._model._currentSpinResultSummary._totalPayout;
             Assert.True(win > 0);
             Assert.Equal(before - 100 + win, Coins);
-            Assert.Contains("TopBar(Clone)/Credits/Text: " + (before - 100 + win).ToString("N0"), game.Screen);
+            Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: " + (before - 100 + win).ToString("N0"), game.Screen);
             return game;
         }
 

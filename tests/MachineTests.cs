@@ -42,7 +42,7 @@ namespace Tests
             double before = Coins;
             game.Run("key Space", "wait 0.5");
             Assert.Equal(SlotMachine.State.Spinning, SlotMachine.instance._state);
-            Assert.Contains("TopBar(Clone)/Credits/Text: " + (before - 100).ToString("N0"), game.Screen);
+            Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: " + (before - 100).ToString("N0"), game.Screen);
 
             game.Run("wait 8");
             // The tuning data forces a new player's first spin to win.
@@ -50,7 +50,7 @@ namespace Tests
             double win = Model._currentSpinResultSummary._totalPayout;
             Assert.True(win > 0);
             Assert.Equal(before - 100 + win, Coins);
-            Assert.Contains("TopBar(Clone)/Credits/Text: " + (before - 100 + win).ToString("N0"), game.Screen);
+            Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: " + (before - 100 + win).ToString("N0"), game.Screen);
             Assert.Contains("TopBar(Clone)/Machine/Win/Text: " + win.ToString("N0"), game.Screen);
             Assert.Matches(@"SlotMachineUi\(Clone\)/(XPaysY: \d x \w+ pays|YouWonX: \d+ paylines wins)", game.Screen);
             for (int reel = 0; reel < 5; reel++)
@@ -145,7 +145,7 @@ namespace Tests
             Model._xp.AddExperienceRaw(2450, false);
             game.Run("wait 3");
             game.SpinAndSettle();
-            Assert.Contains("TopBar(Clone)/Xp/Level: 3", game.Screen);
+            Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-exp_manager-slotmachine/Xp/Level: 3", game.Screen);
             game.Run("tap MysteryGift(Clone)/Collect", "wait 1"); // the level-up offers the server's mystery gift
             game.Run("tap BetPlus", "tap BetPlus", "tap BetPlus");
             Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 1,000", game.Screen);
@@ -240,7 +240,7 @@ namespace Tests
             game.Run("tap BigWinText(Clone)", "wait 10");
             game.Run("tap MysteryGift(Clone)/Collect", "wait 3"); // the free spins' experience levels up: the server's mystery gift shows
             Assert.Contains("SpinButton/Text: SPIN!", game.Screen);
-            Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
+            Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: " + Coins.ToString("N0"), game.Screen);
 
             // the free spins' experience reached level 2, which unlocks a machine
             game.Run("tap NewGameUnlocked(Clone)/Cancel", "wait 1");

@@ -139,5 +139,24 @@ namespace Tests
             }
             Assert.Contains("ToBonusGame", sounds);
         }
+
+        [Fact]
+        public void TheMetersMoveIntoTheMachineAndBackAndTheVipButtonHidesThere() => Domain.Run(LayoutBody);
+
+        static void LayoutBody()
+        {
+            using var game = InMachine("CityLights", new List<string>());
+            Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: ", game.Screen);
+            Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-exp_manager-slotmachine/Xp/Level: 2", game.Screen);
+            Assert.DoesNotContain("TopBar(Clone)/Vip/Level", game.Screen);
+            Assert.DoesNotContain("Credits/Buy", game.Screen);
+            Assert.Equal(new Color(1, 0.84f, 0, 1), GameObject.Find("SpinButton/Text").GetComponent<TextBoxProxy>().color);
+
+            game.Run("wait 1", "key Escape", "wait 3");
+            Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy/Text: BUY", game.Screen);
+            Assert.Contains("TopBar(Clone)/slot-exp_manager-lobby/Xp/Level: 2", game.Screen);
+            Assert.Contains("TopBar(Clone)/Vip/Level: BRONZE", game.Screen);
+            Assert.NotNull(GameObject.Find("TopBar(Clone)/slot-options-lobby/Options"));
+        }
     }
 }

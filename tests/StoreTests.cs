@@ -72,7 +72,7 @@ namespace Tests
         static void StoreListsPackagesAndAPurchaseEndsUnpaidBody()
         {
             using var game = InLobby();
-            game.Run("tap TopBar(Clone)/Credits/Buy", "wait 2");
+            game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy", "wait 2");
             Assert.Contains("CoinStore(Clone)/Vip/ToNext: 1,000 to next VIP level", game.Screen);
             Assert.Equal(6, Lines(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)/Coins").Length);
             Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Total: 75,000,000 coins", game.Screen);
@@ -83,7 +83,7 @@ namespace Tests
             game.Run("tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy", "wait 1");
             Assert.Contains("CoinStore(Clone)/Error: Purchase not completed: no payment was made.", game.Screen);
             Assert.Equal(125000, Coins);
-            Assert.Contains("TopBar(Clone)/Credits/Text: 125,000", game.Screen);
+            Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: 125,000", game.Screen);
             Assert.False(IAPManager.instance.HasOwedSku("coin99_99"));
         }
 
@@ -105,7 +105,7 @@ namespace Tests
         static void RestoreFindsNothingOwedBody()
         {
             using var game = InLobby();
-            game.Run("wait 30", "tap TopBar(Clone)/Options", "wait 1", "tap Options(Clone)/Restore", "wait 1");
+            game.Run("wait 30", "tap TopBar(Clone)/slot-options-lobby/Options", "wait 1", "tap Options(Clone)/Restore", "wait 1");
             Assert.Contains("GenericDialog(Clone)/Title: Restore Purchases Failed", game.Screen);
             Assert.Contains("GenericDialog(Clone)/Body: We couldn't find any purchases to be restored.", game.Screen);
         }
@@ -118,7 +118,7 @@ namespace Tests
             using var game = InLobby();
             Prime31.GoogleIAB.TestApprovePurchases(true);
             game.Host.Server.SetReceiptsVerified(true);
-            game.Run("tap TopBar(Clone)/Credits/Buy", "wait 2", "tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy");
+            game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy", "wait 2", "tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy");
             Until(game, "CoinStorePostPurchase(Clone)/Coins: 75,000,000");
             Assert.Equal(125000 + 75000000, Coins);
             Assert.Contains("CoinStorePostPurchase(Clone)/Vip/Awarded: +1,500 VIP POINTS", game.Screen);
@@ -139,7 +139,7 @@ namespace Tests
             using var game = InLobby();
             Prime31.GoogleIAB.TestApprovePurchases(true);
             DataPersister.instance._data.shady = true;
-            game.Run("tap TopBar(Clone)/Credits/Buy", "wait 2", "tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy");
+            game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy", "wait 2", "tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy");
             Until(game, "CoinStore(Clone)/Error: receipt not verified:");
             Assert.Equal(125000, Coins);
             Assert.Equal(0, DataPersister.instance._data.numPurchases);
@@ -241,7 +241,7 @@ namespace Tests
             using var game = BackFromMachineWithTheGiftPromo();
             game.Run("tap Window(Clone)/CollectButton", "wait 1");
             StartTheStreakPromo(game);
-            game.Run("tap TopBar(Clone)/Credits/Buy");
+            game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy");
             Until(game, "Window(Clone)/Title: COIN SALE: UP TO 60% OFF EVERY COIN PACKAGE!");
             game.Run("wait 1", "tap Window(Clone)/ShopNow");
             Until(game, "CoinStore(Clone)/Sale/Percent: 50%");
@@ -306,7 +306,7 @@ namespace Tests
             Assert.Contains("BottomBar(Clone)/Bonus/Text: COLLECT HOURLY BONUS!", game.Screen);
             game.Run("tap BottomBar(Clone)/Bonus/Collect", "wait 3", "tap BottomBar(Clone)/Bonus/Collect", "wait 3");
             Assert.Equal(125000 + 2000, Coins);
-            Assert.Contains("TopBar(Clone)/Credits/Text: 127,000", game.Screen);
+            Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: 127,000", game.Screen);
             WhileConnectShows(game);
             Assert.Matches("BottomBar\\(Clone\\)/Bonus/Timer: 00:59:[45]\\d", game.Screen);
         }
@@ -329,7 +329,7 @@ namespace Tests
             Assert.Contains("DailyBonus(Clone)/Wheel/Popup/PopUp/Coins: <sprite=0>" + prize.ToString("N0"), game.Screen);
             game.Run("tap DailyBonus(Clone)/Wheel/Popup/PopUp/Collect", "wait 3");
             Assert.Equal(125000 + prize, Coins);
-            Assert.Contains("TopBar(Clone)/Credits/Text: " + (125000 + prize).ToString("N0"), game.Screen);
+            Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: " + (125000 + prize).ToString("N0"), game.Screen);
             Assert.False(DailyGiftController.instance._IsGiftReady);
             Assert.Matches("BottomBar\\(Clone\\)/Daily/Text: \\d\\d:\\d\\d:\\d\\d", game.Screen);
         }
@@ -381,7 +381,7 @@ namespace Tests
             FreeGifts gift = FreeGiftManager.instance._freeGifts["welcome-gift-1"];
             game.Run("tap GiftBox(Clone)/Collect", "wait 1");
             Assert.Equal(125000, Coins);
-            Assert.Contains("TopBar(Clone)/Credits/Text: 125,000", game.Screen);
+            Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: 125,000", game.Screen);
 
             Assert.False(FreeGiftManager.instance.GiveGift(gift));
             UiManager.instance.ShowGiftBoxWindow();
@@ -406,7 +406,7 @@ namespace Tests
             double coins = Coins;
             game.Run("wait 1", "tap MysteryGift(Clone)/Collect", "wait 3");
             Assert.Equal(coins + 50000, Coins);
-            Assert.Contains("TopBar(Clone)/Credits/Text: " + Coins.ToString("N0"), game.Screen);
+            Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: " + Coins.ToString("N0"), game.Screen);
         }
     }
 }
