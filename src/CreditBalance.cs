@@ -552,5 +552,6 @@ public class CreditBalance : MonoBehaviour
         // Re-parenting stops the count-up: the meter jumps to the real value, as when disabled.
         StopAllCoroutines();
         OnDisable();
+        UpdateUiText();
     }
 }

@@ -24,7 +24,7 @@ namespace Tests
                 seen |= whileLoading?.Invoke() == true;
             }
             Assert.True(seen);
-            game.Run("tap TournamentBet(Clone)/Close");
+            game.Run("tap TournamentBet(Clone)/Close", "wait 1");
             Assert.Equal(machine, SlotMachine.instance._themeId);
             return game;
         }
@@ -152,7 +152,7 @@ namespace Tests
             Assert.DoesNotContain("Credits/Buy", game.Screen);
             Assert.Equal(new Color(1, 0.84f, 0, 1), GameObject.Find("SpinButton/Text").GetComponent<TextBoxProxy>().color);
 
-            game.Run("wait 1", "key Escape", "wait 3");
+            game.Run("key Escape", "wait 3");
             Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy/Text: BUY", game.Screen);
             Assert.Contains("TopBar(Clone)/slot-exp_manager-lobby/Xp/Level: 2", game.Screen);
             Assert.Contains("TopBar(Clone)/Vip/Level: BRONZE", game.Screen);

@@ -379,7 +379,7 @@ namespace Tests
         {
             using var game = WithWelcomeGift();
             FreeGifts gift = FreeGiftManager.instance._freeGifts["welcome-gift-1"];
-            game.Run("tap GiftBox(Clone)/Collect", "wait 1");
+            game.Run("tap GiftBox(Clone)/Collect", "wait 3");
             Assert.Equal(125000, Coins);
             Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: 125,000", game.Screen);
 
