@@ -19,7 +19,7 @@ namespace Tests
             using var game = new Game();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap ChinaSun", "wait 3");
             // The forced first win: a short message, the amount over the credits, the small win sound, coins hitting the meter.
-            ParticleSystem coinHit = Find("TopBar(Clone)/Credits/CoinHit").GetComponent<ParticleSystem>();
+            ParticleSystem coinHit = Find("SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/CoinHit").GetComponent<ParticleSystem>();
             game.Run("key Space");
             for (int i = 0; i < 100 && !coinHit.isPlaying; i++) game.Run("wait 0.1");
             Assert.True(coinHit.isPlaying);
@@ -86,7 +86,7 @@ namespace Tests
             game.Run("wait 1", "tap Window(Clone)/StartButton", "wait 1");
 
             // The sale promo slides in and shows its first package.
-            game.Run("tap TopBar(Clone)/Credits/Buy");
+            game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy");
             Until(game, "Window(Clone)/Deal: BEST DEAL: $49.99 FOR 75000000 COINS, 5X BONUS");
             RectTransform panel = GameObject.Find("Window(Clone)").GetComponent<RectTransform>();
             Assert.True(panel.anchoredPosition.y < 0f);
