@@ -21,10 +21,26 @@ namespace Tests
             Brain.instance._xp.IncrementLevel();
             UILobby.instance.ResetTags();
             DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
-            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1", "key Space", "wait 6");
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
+            if (machine == "JadeGarden")
+            {
+                // No Koi turns a reel wild: the reel it locks makes the admin's forced win skip the next spin.
+                SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0;
+                SlotMachine.instance._model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
+                {
+                    for (int i = 0; positions != null && _stops != null && i < _stops.Length; i++) positions[i] = _stops[i];
+                };
+                // Three Tens on the middle line: a small win, no Pearl or Gong.
+                _stops = new[] { 3, 13, 11, 0, 12 };
+            }
+            game.Run("key Space", "wait 6");
+            _stops = null;
             CollectWinnerBonus(game);
             return game;
         }
+
+        /// <summary>The strip positions Jade Garden's reels stop at while set (as MechanicsTests sets them).</summary>
+        static int[] _stops;
 
         /// <summary>The windows a win brings (a winner bonus, mastery stars, rate us, the server's jackpot) wait for
         /// their buttons before the machine spins again.</summary>
@@ -38,9 +54,11 @@ namespace Tests
         }
 
         /// <summary>The admin panel's forced win on the next spin, as its buttons set it; a forced bonus or scatter
-        /// that finds no board in its tries is forced again.</summary>
-        static void SpinForced(Game game, ForcedWinType win, string shows)
+        /// that finds no board in its tries is forced again. In Jade Garden the reels stop where given, so the board
+        /// holds just the Pearls or Gongs the test needs (with both, the bonus plays and free spins come together).</summary>
+        static void SpinForced(Game game, ForcedWinType win, string shows, params int[] stops)
         {
+            _stops = stops;
             for (int i = 0; i < 5 && !game.Screen.Contains(shows); i++)
             {
                 SlotMachine.instance._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = win };
@@ -50,6 +68,7 @@ namespace Tests
                     CollectWinnerBonus(game);
                 }
             }
+            _stops = null;
             Assert.Contains(shows, game.Screen);
         }
 
@@ -69,7 +88,7 @@ namespace Tests
         static void TheSelectorStartsTheClueChestsWhichPayTheirPrizeBody()
         {
             using var game = InMachine("JadeGarden");
-            SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME");
+            SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME", 5, 7, 6, 0, 12);
             double before = Coins;
 
             game.Run("tap Clue", "wait 1");
@@ -98,7 +117,7 @@ namespace Tests
         static void TheRunnerChasePaysItsTotalBody()
         {
             using var game = InMachine("JadeGarden");
-            SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME");
+            SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME", 5, 7, 6, 0, 12);
             double before = Coins;
 
             var exceptions = new System.Collections.Generic.List<string>();
@@ -131,7 +150,7 @@ namespace Tests
         static void TheOptionPickStartsTheFreeSpinsWithThePickedMultipliersBody()
         {
             using var game = InMachine("JadeGarden");
-            SpinForced(game, ForcedWinType.Scatter, "OptionPickScreen(Clone)/Title: FREE SPINS! PICK YOUR MULTIPLIERS");
+            SpinForced(game, ForcedWinType.Scatter, "OptionPickScreen(Clone)/Title: FREE SPINS! PICK YOUR MULTIPLIERS", 15, 9, 10, 0, 12);
 
             game.Run("tap Ruby", "wait 6");
             Assert.DoesNotContain("OptionPickScreen", game.Screen);
