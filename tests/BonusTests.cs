@@ -43,10 +43,14 @@ namespace Tests
         static int[] _stops;
 
         /// <summary>The windows a win brings (a winner bonus, mastery stars, rate us, the server's jackpot) wait for
-        /// their buttons before the machine spins again.</summary>
+        /// their buttons before the machine spins again; a bigger win counts up before they show.</summary>
         static void CollectWinnerBonus(Game game)
         {
             string[] windows = { "WinnerBonus(Clone)", "MasteryStars(Clone)", "RateUs(Clone)", "JackpotWinner(Clone)" };
+            for (int i = 0; i < 20 && SlotMachine.instance._state == SlotMachine.State.HandlingResults && !windows.Any(game.Screen.Contains); i++)
+            {
+                game.Run("wait 0.5");
+            }
             for (int i = 0; i < 5 && windows.Any(game.Screen.Contains); i++)
             {
                 game.Run("tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "tap JackpotWinner(Clone)/Close", "wait 3");
