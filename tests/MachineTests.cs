@@ -39,6 +39,11 @@ namespace Tests
         static void SpinBody()
         {
             using var game = InMachine();
+            // Three Tens on the middle line: a win that has counted up when it is read.
+            Model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
+            {
+                for (int i = 0; positions != null && i < 5; i++) positions[i] = new[] { 3, 1, 1, 0, 0 }[i];
+            };
             double before = Coins;
             game.Run("key Space", "wait 0.5");
             Assert.Equal(SlotMachine.State.Spinning, SlotMachine.instance._state);
