@@ -6,7 +6,8 @@ namespace Tests
     /// <summary>The machines' spin mechanics, each seen in a spin on reel stops the test sets.</summary>
     public class MechanicsTests
     {
-        /// <summary>A new player in a machine, the tuning's forced first win played.</summary>
+        /// <summary>A new player in a machine, the tuning's forced first win played: three Tens on the middle line in
+        /// each machine (a random first win, its count-up and the windows it brings, could still hold the next spin).</summary>
         static Game InMachine(string machine)
         {
             var game = new Game();
@@ -16,6 +17,7 @@ namespace Tests
             DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
             Assert.Equal(machine, SlotMachine.instance._themeId);
+            Stops(3, 1, 1, 0, 12);
             Spin(game);
             return game;
         }
