@@ -169,10 +169,16 @@ namespace Tests
 
             game.Run("tap ChinaSun", "wait 3");
             Model._xp.AddExperienceRaw(950, false);
+            // Three Tens: a small win that brings no window of its own.
+            Model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
+            {
+                for (int i = 0; positions != null && i < 5; i++) positions[i] = new[] { 3, 1, 1, 0, 0 }[i];
+            };
             // the level-up first offers the server's mystery gift
             game.Run("key Space");
             for (int i = 0; i < 15 && !game.Screen.Contains("MysteryGift(Clone)/Prize"); i++) game.Run("wait 1");
-            game.Run("wait 1", "tap MysteryGift(Clone)/Collect", "wait 3");
+            game.Run("wait 1", "tap MysteryGift(Clone)/Collect");
+            for (int i = 0; i < 10 && !game.Screen.Contains("NewGameUnlocked(Clone)"); i++) game.Run("wait 1");
             Assert.Contains("NewGameUnlocked(Clone)/Text: Jade Garden", game.Screen);
             game.Run("tap NewGameUnlocked(Clone)/Cancel", "wait 1");
             Assert.DoesNotContain("NewGameUnlocked", game.Screen);
