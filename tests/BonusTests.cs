@@ -42,18 +42,18 @@ namespace Tests
         /// <summary>The strip positions Jade Garden's reels stop at while set (as MechanicsTests sets them).</summary>
         static int[] _stops;
 
-        /// <summary>The windows a win brings (a winner bonus, mastery stars, rate us, the server's jackpot) wait for
+        /// <summary>The windows a win brings (a big win, a winner bonus, mastery stars, rate us, the server's jackpot) wait for
         /// their buttons before the machine spins again; a bigger win counts up before they show.</summary>
         static void CollectWinnerBonus(Game game)
         {
-            string[] windows = { "WinnerBonus(Clone)", "MasteryStars(Clone)", "RateUs(Clone)", "JackpotWinner(Clone)" };
+            string[] windows = { "WinnerBonus(Clone)", "MasteryStars(Clone)", "RateUs(Clone)", "JackpotWinner(Clone)", "BigWinSkin(Clone)" };
             for (int i = 0; i < 20 && SlotMachine.instance._state == SlotMachine.State.HandlingResults && !windows.Any(game.Screen.Contains); i++)
             {
                 game.Run("wait 0.5");
             }
             for (int i = 0; i < 5 && windows.Any(game.Screen.Contains); i++)
             {
-                game.Run("tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "tap JackpotWinner(Clone)/Close", "wait 3");
+                game.Run("tap BigWinText(Clone)", "tap BigWinText(Clone)", "wait 1", "tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "tap JackpotWinner(Clone)/Close", "wait 3");
             }
         }
 
