@@ -60,7 +60,8 @@ namespace Tests
             Assert.Contains("Wind", sounds);
             Assert.False(SliderFreeSpins.instance._go.activeSelf);
 
-            // The first spin wins: the spin effect shows while the reels spin.
+            // The first spin wins (three Tens, which bring no window): the spin effect shows while the reels spin.
+            Stops(3, 1, 1, 0, 0);
             game.Run("key Space", "wait 0.5");
             Assert.True(Find("SpinAnimation(Clone)").activeSelf);
             // The winning cells light up.
