@@ -17,10 +17,7 @@ namespace Tests
         static Game InMachine(string machine)
         {
             var game = new Game();
-            // Jade Garden opens at level 2; the server's jackpot win there, which its own test plays, was taken before.
-            Brain.instance._xp.IncrementLevel();
-            UILobby.instance.ResetTags();
-            DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
+            Game.OpenJadeGarden();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
             if (machine == "JadeGarden")
             {

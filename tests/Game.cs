@@ -37,6 +37,30 @@ namespace Tests
             }
         }
 
+        /// <summary>Three Tens on the middle line in every built-in machine: a small win that brings no window.</summary>
+        public static readonly int[] THREE_TENS = { 3, 1, 1, 0, 0 };
+
+        /// <summary>Every later spin stops the reels at these strip positions, until the returned call undoes it.</summary>
+        public static Action StopReelsAt(params int[] stops)
+        {
+            SymbolCollectionManagerModel model = SlotMachine.instance._model._symbolCollectionManagerModel;
+            Action<System.Collections.Generic.List<int>, BoardGenerationPhase> set = (positions, phase) =>
+            {
+                for (int i = 0; positions != null && i < stops.Length; i++) positions[i] = stops[i];
+            };
+            model.OnBeforeBoardGeneration += set;
+            return () => model.OnBeforeBoardGeneration -= set;
+        }
+
+        /// <summary>A new player in the lobby reaches level 2, where Jade Garden opens; unless the test plays it, the
+        /// server's jackpot win there was taken before.</summary>
+        public static void OpenJadeGarden(bool keepTheJackpot = false)
+        {
+            Brain.instance._xp.IncrementLevel();
+            UILobby.instance.ResetTags();
+            if (!keepTheJackpot) DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
+        }
+
         public void Dispose()
         {
             EngineLoop.Quit();

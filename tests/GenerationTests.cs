@@ -19,10 +19,7 @@ namespace Tests
             beforeEntering?.Invoke(game);
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap ChinaSun", "wait 3");
             // Three Tens on the middle line: a win the credits count up in one step, with no winner bonus.
-            SlotMachine.instance._model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
-            {
-                for (int i = 0; positions != null && i < 5; i++) positions[i] = new[] { 3, 1, 1, 0, 0 }[i];
-            };
+            Game.StopReelsAt(Game.THREE_TENS);
             double before = Coins;
             game.SpinAndSettle();
             double win = SlotMachine.instance._model._currentSpinResultSummary._totalPayout;

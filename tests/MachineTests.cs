@@ -40,10 +40,7 @@ namespace Tests
         {
             using var game = InMachine();
             // Three Tens on the middle line: a win that has counted up when it is read.
-            Model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
-            {
-                for (int i = 0; positions != null && i < 5; i++) positions[i] = new[] { 3, 1, 1, 0, 0 }[i];
-            };
+            Game.StopReelsAt(Game.THREE_TENS);
             double before = Coins;
             game.Run("key Space", "wait 0.5");
             Assert.Equal(SlotMachine.State.Spinning, SlotMachine.instance._state);
@@ -170,10 +167,7 @@ namespace Tests
             game.Run("tap ChinaSun", "wait 3");
             Model._xp.AddExperienceRaw(950, false);
             // Three Tens: a small win that brings no window of its own.
-            Model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
-            {
-                for (int i = 0; positions != null && i < 5; i++) positions[i] = new[] { 3, 1, 1, 0, 0 }[i];
-            };
+            Game.StopReelsAt(Game.THREE_TENS);
             // the level-up first offers the server's mystery gift
             game.Run("key Space");
             for (int i = 0; i < 15 && !game.Screen.Contains("MysteryGift(Clone)/Prize"); i++) game.Run("wait 1");
@@ -266,7 +260,7 @@ namespace Tests
         static void PaytableBody()
         {
             // Jade Garden, whose pay table the end opens, opens at level 2.
-            using var game = InMachine(() => { Brain.instance._xp.IncrementLevel(); UILobby.instance.ResetTags(); });
+            using var game = InMachine(() => Game.OpenJadeGarden(keepTheJackpot: true));
             game.Run("tap Paytable", "wait 1");
             Assert.Contains("Paytable(Clone)/Caption: WILD SUN", game.Screen);
             string[] pages = { "FREE SPINS", "PAY TABLE", "PAY TABLE", "30 PAY LINES", "30 PAY LINES", "30 PAY LINES", "WILD SUN" };

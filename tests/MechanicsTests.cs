@@ -11,10 +11,7 @@ namespace Tests
         static Game InMachine(string machine)
         {
             var game = new Game();
-            // Jade Garden opens at level 2; the server's jackpot win there, which its own test plays, was taken before.
-            Brain.instance._xp.IncrementLevel();
-            UILobby.instance.ResetTags();
-            DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
+            Game.OpenJadeGarden();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
             Assert.Equal(machine, SlotMachine.instance._themeId);
             Stops(3, 1, 1, 0, 12);
@@ -39,13 +36,7 @@ namespace Tests
         static PaylineResult Line(int id) => Model._currentPaylineResults.Single(r => r._paylineId == id && r._match == PaylineResultMatchType.InARow);
 
         /// <summary>Every later spin stops the reels at these strip positions.</summary>
-        static void Stops(params int[] stops)
-        {
-            Model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
-            {
-                for (int i = 0; positions != null && i < stops.Length; i++) positions[i] = stops[i];
-            };
-        }
+        static void Stops(params int[] stops) => Game.StopReelsAt(stops);
 
         /// <summary>The next spin is a free spin, the last of the round.</summary>
         static void InFreeSpins()

@@ -12,9 +12,7 @@ namespace Tests
         static Game InMachine(string machine, List<string> sounds, System.Func<bool> whileLoading = null)
         {
             var game = new Game();
-            Brain.instance._xp.IncrementLevel();
-            UILobby.instance.ResetTags();
-            DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
+            Game.OpenJadeGarden();
             AudioPlayer.instance.OnSoundPlay += p => sounds.Add(p.clipName);
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine);
             bool seen = whileLoading == null;
@@ -32,13 +30,7 @@ namespace Tests
         static SlotMachineModel Model => SlotMachine.instance._model;
 
         /// <summary>Every later spin stops the reels at these strip positions.</summary>
-        static void Stops(params int[] stops)
-        {
-            Model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
-            {
-                for (int i = 0; positions != null && i < stops.Length; i++) positions[i] = stops[i];
-            };
-        }
+        static void Stops(params int[] stops) => Game.StopReelsAt(stops);
 
         static GameObject Find(string path) => GameObject.Find(path);
 

@@ -21,9 +21,7 @@ namespace Tests
         static void JackpotBody()
         {
             using var game = new Game();
-            // Jade Garden opens at level 2.
-            Brain.instance._xp.IncrementLevel();
-            UILobby.instance.ResetTags();
+            Game.OpenJadeGarden(keepTheJackpot: true);
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3");
             Assert.Contains("Tournament/Progressive/ProgressiveCounter(Clone)/Text: 1,000,000", game.Screen);
 

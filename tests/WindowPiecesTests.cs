@@ -20,13 +20,7 @@ namespace Tests
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap ChinaSun", "wait 3");
             // The forced first win: a short message, the amount over the credits, the small win sound, coins hitting the meter.
             ParticleSystem coinHit = Find("SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/CoinHit").GetComponent<ParticleSystem>();
-            var model = SlotMachine.instance._model._symbolCollectionManagerModel;
-            // Three Tens, a small win.
-            System.Action<System.Collections.Generic.List<int>, BoardGenerationPhase> threeTens = (positions, phase) =>
-            {
-                for (int i = 0; positions != null && i < 5; i++) positions[i] = new[] { 3, 1, 1, 0, 0 }[i];
-            };
-            model.OnBeforeBoardGeneration += threeTens;
+            System.Action undoStops = Game.StopReelsAt(Game.THREE_TENS);
             game.Run("key Space");
             for (int i = 0; i < 100 && !coinHit.isPlaying; i++) game.Run("wait 0.1");
             Assert.True(coinHit.isPlaying);
@@ -35,7 +29,7 @@ namespace Tests
             Assert.Equal(1, Played("win-small"));
             game.Run("wait 4");
             Assert.False(coinHit.isPlaying);
-            model.OnBeforeBoardGeneration -= threeTens;
+            undoStops();
 
             // A big win (11.65 times the bet): the big win sound, the haze fading in and the ornament growing; a close shrinks the title.
             PredefinedReelIndexController._enableIndexes = true;
@@ -118,10 +112,7 @@ namespace Tests
         static void RunnerBody()
         {
             using var game = new Game();
-            // The server's jackpot win in Jade Garden was taken before; the machine opens at level 2.
-            DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
-            Brain.instance._xp.IncrementLevel();
-            UILobby.instance.ResetTags();
+            Game.OpenJadeGarden();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
             // The runner's track sits beside the reels, which move up and shrink to make room.
             Assert.Equal(new Vector3(0, 150, 0), SlotMachine.instance._reelsHolder.localPosition);
