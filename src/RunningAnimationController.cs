@@ -595,6 +595,18 @@ public class RunningAnimationController : MonoBehaviour
         return (_currentGroundTiles[_endMostTileIndex]._t);
     }
 
+    /// <summary>
+    /// Puts a springboard on the end-most tile, so it scrolls in with the ground, bounces the runner
+    /// as it passes and goes once it is behind the looping barrier.
+    /// </summary>
+    public void SpawnSpringBoard()
+    {
+        Transform board = UnityEngine.Object.Instantiate<Transform>(_springBoardPrefab);
+        board.position = GetEndTile().position;
+        AttachToEndTile(board);
+        board.GetComponent<SpringBoardController>().Init(this, _loopingBarrier.position.x, _runnerT.position.x);
+    }
+
     void OnTileBecomeInvisible(TileableGround _tile)
     {
         // Places the recycled tile flush to the right of the end-most tile: the end tile's centre

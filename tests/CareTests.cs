@@ -352,6 +352,30 @@ namespace Tests
         }
 
         [Fact]
+        public void TheFinalBoardPanelShowsTheLastSpinAndFoldsAndFades() => Starts(FinalBoard);
+
+        static void FinalBoard()
+        {
+            using var game = new Start();
+            CollectTheWelcomeGift(game);
+            game.Run("tap ChinaSun");
+            UntilShown("SpinButton/Text: SPIN!");
+            game.Run("wait 1", "key Space", "wait 8");
+            DataPersister.IsAdmin = true;
+            game.Run("tap Options");
+            UntilShown(DEBUG_PAGE);
+            for (int i = 0; i < 10 && !GameHost.Screen().Contains("Final Board"); i++)
+            {
+                game.Run("tap DebugButtons(Clone)/Next", "wait 0.5");
+            }
+            game.Run("tap Debug Final Board", "wait 1");
+            UntilShown("FinalBoardDebug(Clone)/Content/FinalBoardReel(Clone)/FinalBoardSymbol(Clone): ");
+            game.Run("tap FinalBoardDebug(Clone)/Transparent", "tap FinalBoardDebug(Clone)/Expand");
+            Assert.DoesNotContain("FinalBoardDebug(Clone)/Content", GameHost.Screen());
+            Assert.Equal(0.7f, UnityEngine.Object.FindObjectOfType<FinalBoardDebug>()._canvasGroup.alpha);
+        }
+
+        [Fact]
         public void TheMenuOpensTheSidebarItsPagesTheOptionsAndTheWayBack() => Starts(Sidebar);
 
         static void Sidebar()

@@ -52,10 +52,16 @@ namespace Tests
             Assert.Contains("Wind", sounds);
             Assert.False(SliderFreeSpins.instance._go.activeSelf);
 
-            // The first spin wins (three Tens, which bring no window): the spin effect shows while the reels spin.
+            // The first spin wins (three Tens, which bring no window): the spin effect shows while the reels spin,
+            // and the pressed button glows for half a second.
             Stops(3, 1, 1, 0, 0);
-            game.Run("key Space", "wait 0.5");
+            Transform glow = Find("SlotMachine(Clone)/SlotMachineUi(Clone)/SpinButton/Glow").transform;
+            game.Run("hold SpinButton 0.1", "wait 0.2");
+            Assert.True(glow.Find("Lit").gameObject.activeSelf);
             Assert.True(Find("SpinAnimation(Clone)").activeSelf);
+            game.Run("wait 0.3");
+            Assert.False(glow.Find("Lit").gameObject.activeSelf);
+            Assert.True(glow.Find("Idle").gameObject.activeSelf);
             // The winning cells light up.
             bool highlighted = false;
             for (int i = 0; i < 12; i++)
@@ -131,6 +137,30 @@ namespace Tests
                 game.Run("wait 0.5");
             }
             Assert.Contains("ToBonusGame", sounds);
+        }
+
+        [Fact]
+        public void TheRunnersDebugSpringBoardBouncesItAndResetStopsIt() => Domain.Run(SpringBoardBody);
+
+        static void SpringBoardBody()
+        {
+            using var game = InMachine("JadeGarden", new List<string>());
+            var runner = RunningAnimationController.instance;
+            float ground = runner._runnerRoot.position.y;
+            game.Run("tap DebugUI/SpringBoard", "wait 0.2");
+            Assert.NotNull(Object.FindObjectOfType<SpringBoardController>());
+            // The board scrolls in with the ground, bounces the runner as it passes and goes behind the barrier.
+            bool jumped = false;
+            for (int i = 0; i < 200 && Object.FindObjectOfType<SpringBoardController>() != null; i++)
+            {
+                game.Run("wait 0.2");
+                jumped |= runner._runnerRoot.position.y > ground + 1;
+            }
+            Assert.True(jumped);
+            Assert.Null(Object.FindObjectOfType<SpringBoardController>());
+
+            game.Run("tap DebugUI/Reset", "wait 0.5");
+            Assert.Equal(0f, runner._runner.GetFloat("Speed"));
         }
 
         [Fact]
