@@ -117,6 +117,11 @@ namespace Tests
             Assert.DoesNotContain(SymbolValue.Mid1, landed);
             Assert.Contains("SunLineWin", sounds);
             Assert.Contains("TwoTimes", sounds);
+
+            // Three Lanterns, no Sun: the reels' stop voices one of the pack's exclamations.
+            Stops(15, 3, 29, 8, 25);
+            game.SpinAndSettle();
+            Assert.Contains(sounds, s => s.StartsWith("vo-"));
         }
     
 
