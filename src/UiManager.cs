@@ -1212,10 +1212,10 @@ public class UiManager : MonoBehaviour
         }
 
         if (UILobby.instance._startPlayingAfterJump) {
-            // While the lobby is still jumping into a theme the popup is retried after that ends;
-            // false is returned because nothing is shown yet.
+            // While the lobby is still jumping into a theme the popup is shown after that ends;
+            // true is returned so the caller counts it as shown and does not queue it again.
             StartCoroutine(ShowPromoAfterThemeEnter(() => { ShowPromoPopup(promo, onCloseCallback, refer); }));            
-            return false;
+            return true;
         }
 
         if (CacheSlotMachineButtonClick(() => { ShowPromoPopup(promo, onCloseCallback, refer); }))

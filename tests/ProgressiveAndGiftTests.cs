@@ -56,5 +56,25 @@ namespace Tests
             Until(game, "DailyStreakReward(Clone)/Progress: 2/3 Days");
             Assert.Contains("DailyStreakReward(Clone)/Prizes/GiftItem(Clone)/Amount: 10,000", game.Screen);
         }
+
+        [Fact]
+        public void TheGiftPromoShowsAndPaysOnceWhenTheLobbyIsOnItsWayIntoAMachine() => Domain.Run(GiftPromoOnceBody);
+
+        static void GiftPromoOnceBody()
+        {
+            using var game = new Game();
+            Game.OpenJadeGarden();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap ChinaSun", "wait 3");
+            // as the new machine's Play Now does, the lobby goes on to Jade Garden; the daily wheel stops it there
+            UILobby.instance.SetNextThemeToPlay("JadeGarden");
+            game.Run("key Escape", "wait 3", "tap DailyBonus(Clone)/Wheel/Spin", "wait 5", "tap DailyBonus(Clone)/Wheel/Popup/PopUp/Collect", "wait 5", "tap JadeGarden");
+            Until(game, "Window(Clone)/CollectButton");
+            double coins = Coins;
+            game.Run("wait 1", "tap Window(Clone)/CollectButton");
+            Until(game, "Window(Clone)/StartButton");
+            game.Run("wait 1", "tap Window(Clone)/StartButton", "wait 5");
+            Assert.DoesNotContain("Window(Clone)", game.Screen);
+            Assert.Equal(coins + 10000, Coins);
+        }
     }
 }
