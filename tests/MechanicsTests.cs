@@ -171,6 +171,21 @@ namespace Tests
         }
 
         [Fact]
+        public void JadeGardenAQuickStopStillTurnsTheKoisReelWild() => Domain.Run(JadeGardenQuickStopKoiBody);
+
+        static void JadeGardenQuickStopKoiBody()
+        {
+            using var game = InMachine("JadeGarden");
+            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 1;
+            SonicTuning.instance._captureAnimalChance = 0;
+            // One Koi, in the bottom row of the centre reel; a second press stops the reels early.
+            Stops(2, 0, 15, 0, 1);
+            game.Run("key Space", "wait 0.3", "key Space", "wait 3");
+            Assert.Equal(2, Model.GetCustomMechanics<CustomLockedReelSymbolSwap>()._swapSymbol);
+            Assert.All(ReelManagerView.instance.GetSymbols(2), s => Assert.Equal(SymbolValue.Hi_Wild, s._SymbolValue));
+        }
+
+        [Fact]
         public void ChinaSunMarksEachWinsCellsAndScattersApart() => Domain.Run(ChinaSunHighlightsBody);
 
         static void ChinaSunHighlightsBody()
