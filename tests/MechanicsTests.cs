@@ -171,6 +171,28 @@ namespace Tests
         }
 
         [Fact]
+        public void JadeGardenAReelLockedOnTheLastFreeSpinIsFreeOnThePaidSpin() => Domain.Run(JadeGardenLastFreeSpinLockBody);
+
+        static void JadeGardenLastFreeSpinLockBody()
+        {
+            using var game = InMachine("JadeGarden");
+            SonicTuning.instance._firstWildStackChanceFreeSpins = 1;
+            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0;
+            SonicTuning.instance._captureAnimalChance = 0;
+            InFreeSpins();
+            // One Koi, on the last reel of the free-spin strips.
+            Stops(2, 0, 2, 0, 16);
+            Spin(game);
+            Assert.Equal(4, Model.GetCustomMechanics<CustomLockedReelSymbolSwap>()._swapReel);
+            Stops(2, 0, 0, 0, -1);
+            Spin(game);
+            // The last reel shows what the board pays, on the normal strips.
+            SymbolCollectionManagerModel reels = Model._symbolCollectionManagerModel;
+            Assert.Equal(reels._lastFinalBoardPositions[4], reels.GetCurrentReelIndex(4));
+            Assert.Equal(Board[4].Select(s => s._symbolValue), ReelManagerView.instance.GetSymbols(4).Select(s => s._SymbolValue));
+        }
+
+        [Fact]
         public void JadeGardenAQuickStopStillTurnsTheKoisReelWild() => Domain.Run(JadeGardenQuickStopKoiBody);
 
         static void JadeGardenQuickStopKoiBody()
