@@ -201,7 +201,7 @@ public class CustomLockedReelSymbolSwap : CustomMechanics
 
         // Reels that are already locked are refilled with wilds on every board, along with the new
         // reel, so locks persist visually across respins.
-        if (_swapReel != -1)
+        if (_swapReel != -1 || _model._symbolCollectionManagerModel.HasLockedReels())
         {
             for (int i = 0, size = _model._symbolCollectionManagerModel._lockedReels.Length; i < size; i++)
             {

@@ -124,9 +124,10 @@ namespace Tests
             Assert.All(Board[0], s => Assert.Equal(mystery, s._symbolValue));
             Assert.Contains(Line(0)._payOut, new[] { 2.0, 5.0 });
 
-            // Four pearls: two bonus plays (and no Koi turns a reel wild).
+            // Four pearls: two bonus plays (and no Koi turns a reel wild). None on the first reel: mysteries turned
+            // into Suns lock it, and a locked reel stays wild.
             SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0;
-            Stops(6, 6, 6, 8, 0);
+            Stops(2, 6, 6, 8, 6);
             game.Run("key Space", "wait 1");
             Assert.Equal(4, Model._currentSpinResultSummary._minigamePaylines[0]._count);
             Assert.Equal(2, Model._currentSpinResultSummary._minigamePlays);
@@ -168,6 +169,25 @@ namespace Tests
             Assert.Equal(2, Model.GetCustomMechanics<CustomLockedReelSymbolSwap>()._swapReel);
             Assert.True(Model._symbolCollectionManagerModel._lockedReels[2]);
             Assert.All(ReelManagerView.instance.GetSymbols(2), s => Assert.Equal(SymbolValue.Hi_Wild, s._SymbolValue));
+        }
+
+        [Fact]
+        public void JadeGardenTwoLockedReelsStayWildOnTheSpinAfter() => Domain.Run(JadeGardenTwoLocksBody);
+
+        static void JadeGardenTwoLocksBody()
+        {
+            using var game = InMachine("JadeGarden");
+            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 1;
+            SonicTuning.instance._captureAnimalChance = 0;
+            // A Koi on the centre reel, then one on the first reel (the centre reel held): two reels locked.
+            Stops(2, 0, 16, 0, 1);
+            Spin(game);
+            Stops(7, 0, -1, 0, 1);
+            Spin(game);
+            // At the cap no Koi rolls, and both held reels are still wild.
+            Stops(-1, 0, -1, 0, 1);
+            Spin(game);
+            Assert.All(Board[0].Concat(Board[2]), s => Assert.Equal(SymbolValue.Hi_Wild, s._symbolValue));
         }
 
         [Fact]
