@@ -253,11 +253,9 @@ public class CustomLockedReelSymbolSwap : CustomMechanics
     {
         SpinResultSummary summary = _model._currentSpinResultSummary;
         int reel;
-        // A recorded reel becomes locked for the next spin, unless free spins start or end with this
-        // spin (the next spin runs on the other strips, where the held stop shows other symbols). A
-        // spin with no new full-wild reel releases all locks and ends the respin sequence.
-        if(summary.TryGetMechanicData(_mechanicDataKey, out reel)
-            && !(_model._isFreeSpinningOrWonFreeSpins && (_model._freeSpinCnt == 0 || _model._numFreeSpins + _model._numSpecialSpins <= 0)))
+        // A recorded reel becomes locked for the next spin. A spin with no new full-wild reel
+        // releases all locks and ends the respin sequence.
+        if(summary.TryGetMechanicData(_mechanicDataKey, out reel))
         {
             _model._symbolCollectionManagerModel._lockedReels[reel] = true;
         }

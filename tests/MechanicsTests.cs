@@ -191,7 +191,7 @@ namespace Tests
         }
 
         [Fact]
-        public void JadeGardenAReelLockedOnTheLastFreeSpinIsFreeOnThePaidSpin() => Domain.Run(JadeGardenLastFreeSpinLockBody);
+        public void JadeGardenAReelLockedOnTheLastFreeSpinIsHeldAsShownOnThePaidSpin() => Domain.Run(JadeGardenLastFreeSpinLockBody);
 
         static void JadeGardenLastFreeSpinLockBody()
         {
@@ -200,15 +200,16 @@ namespace Tests
             SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0;
             SonicTuning.instance._captureAnimalChance = 0;
             InFreeSpins();
-            // One Koi, on the last reel of the free-spin strips.
-            Stops(2, 0, 2, 0, 16);
+            // One Koi, on the last reel.
+            Stops(2, 0, 2, 0, 0);
             Spin(game);
             Assert.Equal(4, Model.GetCustomMechanics<CustomLockedReelSymbolSwap>()._swapReel);
             Stops(2, 0, 0, 0, -1);
             Spin(game);
-            // The last reel shows what the board pays, on the normal strips.
+            // The paid spin holds the wild last reel, and the board pays what the reel shows.
             SymbolCollectionManagerModel reels = Model._symbolCollectionManagerModel;
             Assert.Equal(reels._lastFinalBoardPositions[4], reels.GetCurrentReelIndex(4));
+            Assert.All(Board[4], s => Assert.Equal(SymbolValue.Hi_Wild, s._symbolValue));
             Assert.Equal(Board[4].Select(s => s._symbolValue), ReelManagerView.instance.GetSymbols(4).Select(s => s._SymbolValue));
         }
 
