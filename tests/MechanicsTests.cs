@@ -154,14 +154,21 @@ namespace Tests
             Assert.Equal(0, Model._currentSpinResultSummary._freeSpins);
         }
 
+        /// <summary>Jade Garden, where a Koi always turns its reel wild and the runner never catches it.</summary>
+        static Game InJadeGardenWhereEachKoiTurnsWild()
+        {
+            var game = InMachine("JadeGarden");
+            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 1;
+            SonicTuning.instance._captureAnimalChance = 0;
+            return game;
+        }
+
         [Fact]
         public void JadeGardenKoiTurnsItsReelWildAndLocksIt() => Domain.Run(JadeGardenKoiBody);
 
         static void JadeGardenKoiBody()
         {
-            using var game = InMachine("JadeGarden");
-            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 1;
-            SonicTuning.instance._captureAnimalChance = 0;
+            using var game = InJadeGardenWhereEachKoiTurnsWild();
             // One Koi, on the centre reel.
             Stops(36, 2, 16, 29, 14);
             Spin(game);
@@ -176,9 +183,7 @@ namespace Tests
 
         static void JadeGardenTwoLocksBody()
         {
-            using var game = InMachine("JadeGarden");
-            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 1;
-            SonicTuning.instance._captureAnimalChance = 0;
+            using var game = InJadeGardenWhereEachKoiTurnsWild();
             // A Koi on the centre reel, then one on the first reel (the centre reel held): two reels locked.
             Stops(2, 0, 16, 0, 1);
             Spin(game);
@@ -218,9 +223,7 @@ namespace Tests
 
         static void JadeGardenQuickStopKoiBody()
         {
-            using var game = InMachine("JadeGarden");
-            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 1;
-            SonicTuning.instance._captureAnimalChance = 0;
+            using var game = InJadeGardenWhereEachKoiTurnsWild();
             // One Koi, in the bottom row of the centre reel; a second press stops the reels early.
             Stops(2, 0, 15, 0, 1);
             game.Run("key Space", "wait 0.3", "key Space", "wait 3");
