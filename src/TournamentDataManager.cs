@@ -189,6 +189,8 @@ public class TournamentDataManager : MonoBehaviour
 
         if (_data.betAnte > 0)
         {
+            // The bet meter was set as the machine loaded, before the tournament: it shows the ante now.
+            SlotMachine.instance.ChangeBetIndex(0);
             UiManager.instance.ShowTournamentBetDialog();
         }
         else if (!_data.progressive && !log.seenTournamentIdentity && DataPersister.instance._FacebookUserId.IsEmpty())

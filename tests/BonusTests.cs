@@ -217,6 +217,7 @@ namespace Tests
             Assert.Contains("TournamentBet(Clone)/MinBet: Bet 110 or more to play for the prizes.", game.Screen);
             game.Run("tap TournamentBet(Clone)/Close", "wait 1");
             Assert.Contains("Tournament/Panel/Rank: 3rd", game.Screen);
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 110", game.Screen);
             double before = Coins;
 
             // the first spin is the tuning's forced win: 110 paid (bet and ante), and points for the win
