@@ -115,6 +115,7 @@ public class DownloadingAndErrorDialog : FullScreenWindow
     {
         base.Awake();
         _dialogState = DownloadingAndErrorDialog.DialogState.None;
+        _dialogStartedTime = Time.time;
     }
 
     /// <summary>

@@ -202,6 +202,8 @@ namespace Tests
             using var game = new Start();
             Assert.True(ServerTimeManager.instance._hasServerTime);
             Assert.True(TuningDataManager.instance._tuningDataDownloaded);
+            // the game has run for longer than the dialog's 30 s before the server goes
+            game.Run("wait 31");
             int port = game.Host.Server.Port;
             game.Host.Server.Stop();
             game.Run("pause", "resume");
