@@ -305,8 +305,8 @@ public class SlotMachineModel
         if (!_isFreeSpinningOrWonFreeSpins)
         {
             _lastBetAmount = GetBetAmount();
-            _lastBetAmount += (ObscuredDouble) TournamentDataManager.instance.GetBetAnteAmount(_lastBetAmount);
-            _creditBalance.AddCredits(-_lastBetAmount, true, CreditBalanceModel.Giver.SlotMachineWin, 0, false);
+            // The ante is paid on top of the bet; wins are not multiplied by it.
+            _creditBalance.AddCredits(-(_lastBetAmount + TournamentDataManager.instance.GetBetAnteAmount(_lastBetAmount)), true, CreditBalanceModel.Giver.SlotMachineWin, 0, false);
             if (Brain.instance._piggyBankModel != null) Brain.instance._piggyBankModel.GivePiggyBankCoinsForBet((float)_lastBetAmount);
             WinnerBonusModel.IncreaseWinnerBonusSpins();
             _spinType = SpinType.Paid;

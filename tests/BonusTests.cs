@@ -229,6 +229,13 @@ namespace Tests
             Assert.Contains("Tournament/Panel/Rank: 2nd", game.Screen);
             CollectWinnerBonus(game);
 
+            // wins are not multiplied by the ante: three Tens pay 10 on the bet of 100
+            Action undoStops = Game.StopReelsAt(Game.THREE_TENS);
+            before = Coins;
+            game.Run("key Space", "wait 6");
+            undoStops();
+            Assert.Equal(before - 110 + 10, Coins);
+
             // back while in the prizes: the tournament isn't over; Play stays, Lobby leaves
             game.Run("key Escape", "wait 2");
             Assert.Contains("TournamentIsntOver(Clone)/Rank: 2nd", game.Screen);
