@@ -122,6 +122,9 @@ public class BrainForPausing: MonoBehaviour {
       }          
       DataPersister.instance.SaveData(saveToCloudIfPossible:true);
 
+      // The reminders follow the state the player leaves the app in (bonus time, tournament, notifications option)
+      CreateLocalNotifications();
+
       // Track how long we're backgrounded for
       _backgroundedTime = DateTime.UtcNow;
 

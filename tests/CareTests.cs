@@ -288,6 +288,9 @@ namespace Tests
             UntilShown("DownloadingAndError(Clone)/All/Two/B1: Not Now");
             game.Run("wait 1", "tap DownloadingAndError(Clone)/All/Two/B1");
             Until(() => !GameHost.Screen().Contains("DownloadingAndError"), "the question is answered");
+            // leaving the app with notifications off leaves no reminders
+            game.Run("pause");
+            Assert.Empty(Pushwoosh.Instance.localNotifications);
         }
 
         static void FindItOffAndQuit()
