@@ -661,9 +661,10 @@ public class SonicBonusGame : MiniGameBase
 
         System.Action hitCallback = () =>
         {
-            if (_state == State.Stage1)
+            // An item that a second jump reaches (tapped while the board was dealt, then again) is
+            // already off the board, and its prize already out.
+            if (_state == State.Stage1 && _items.Remove(item))
             {
-                _items.Remove(item);
                 Destroy(item.gameObject);
                 SpawnRandomPrize(itemPos);
             }

@@ -123,7 +123,8 @@ namespace Tests
 
             var exceptions = new System.Collections.Generic.List<string>();
             Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
-            game.Run("tap Runner", "wait 4");
+            // An item tapped while the board is still dealt is taken once the board is in place.
+            game.Run("tap Runner", "wait 2", "tap PickItem(Clone)", "wait 2");
             Assert.Contains("RunnerBonusGame(Clone)/Ui/Multiplier: 1x", game.Screen);
             // A second tap on the item the runner is already jumping at changes nothing.
             game.Run("tap PickItem(Clone)", "tap PickItem(Clone)", "wait 1.5");
