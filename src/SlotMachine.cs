@@ -2465,6 +2465,13 @@ public class SlotMachine : MonoBehaviour
             yield return new WaitForSeconds(delay);
         }
 
+        // A count-up still running (a free spins total, a jackpot) makes the try fail, and nothing
+        // tries again after it: autospin would stay on without spinning.
+        while (IsCountingUp())
+        {
+            yield return null;
+        }
+
         TrySpinAgain();
     }
 

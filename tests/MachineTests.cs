@@ -255,6 +255,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AutospinGoesOnAfterTheFreeSpinsItPlayedInto() => Domain.Run(AutospinFreeSpinsBody);
+
+        static void AutospinFreeSpinsBody()
+        {
+            using var game = InMachine(UseServerReelStops);
+            // The server's fifth reel stops show three scatters; the windows on the way wait for their buttons.
+            game.Run("hold SpinButton 1.2");
+            for (int i = 0; i < 90 && Model._numSpins < 17; i++)
+            {
+                game.Run("wait 1", "tap FreeSpinsStart(Clone)/Description", "tap FreeSpinsStart(Clone)/Start", "tap BigWinText(Clone)",
+                    "tap MysteryGift(Clone)/Collect", "tap NewGameUnlocked(Clone)/Cancel", "tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok");
+            }
+            // Five spins and ten free spins (five won again), then the autospin goes on.
+            Assert.True(Model._numSpins >= 17);
+            Assert.True(SlotMachine.instance._isAutoSpinning);
+        }
+
+        [Fact]
         public void ThePaytableOpensFromTheMachineAndPagesThrough() => Domain.Run(PaytableBody);
 
         static void PaytableBody()
