@@ -116,12 +116,12 @@ public class PaytableSymbol : MonoBehaviour
             payouts = resolver._payoutTable.GetPayout(symbol._value)._payouts;
         }
 
-        CustomScatterPayout scatter = symbol._value == SymbolValue.Hi_Scatter ? SlotMachine.instance._model.GetCustomMechanics<CustomScatterPayout>() : null;
-        if (scatter != null)
+        if (symbol._value == SymbolValue.Hi_Scatter)
         {
-            // Scatter payouts come from the scatter mechanic, where the machine has one (Willow
-            // Bridge's Gongs pay from its table), and override any custom or table payouts; index 0
-            // stays 0 so a single scatter never pays.
+            CustomScatterPayout scatter = SlotMachine.instance._model.GetCustomMechanics<CustomScatterPayout>();
+
+            // Scatter payouts always come from the scatter mechanic and override any custom or
+            // table payouts; index 0 stays 0 so a single scatter never pays.
             payouts = new float[10]
                       {
                           0,
