@@ -255,6 +255,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AutospinGoesOnAfterTheFreeSpinsItPlayedInto() => Domain.Run(AutospinFreeSpinsBody);
+
+        static void AutospinFreeSpinsBody()
+        {
+            using var game = InMachine(UseServerReelStops);
+            // The server's fifth reel stops show three scatters; the windows on the way wait for their buttons.
+            game.Run("hold SpinButton 1.2");
+            for (int i = 0; i < 90 && Model._numSpins < 17; i++)
+            {
+                game.Run("wait 1", "tap FreeSpinsStart(Clone)/Description", "tap FreeSpinsStart(Clone)/Start", "tap BigWinText(Clone)",
+                    "tap MysteryGift(Clone)/Collect", "tap NewGameUnlocked(Clone)/Cancel", "tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok");
+            }
+            // Five spins and ten free spins (five won again), then the autospin goes on.
+            Assert.True(Model._numSpins >= 17);
+            Assert.True(SlotMachine.instance._isAutoSpinning);
+        }
+
+        [Fact]
         public void ThePaytableOpensFromTheMachineAndPagesThrough() => Domain.Run(PaytableBody);
 
         static void PaytableBody()
@@ -279,6 +297,13 @@ namespace Tests
             // every machine with a scatter symbol pays it by its own rules, which its pay table shows
             ToLobby(game);
             game.Run("tap JadeGarden", "wait 3", "tap Paytable", "wait 1", "tap Paytable(Clone)/Forward");
+            Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
+            game.Run("tap Paytable(Clone)/Close", "wait 1");
+            Assert.DoesNotContain("Paytable(Clone)", game.Screen);
+
+            // Willow Bridge carries the scatter payout too
+            ToLobby(game);
+            game.Run("tap WillowBridge", "wait 3", "tap Paytable", "wait 1");
             Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
             game.Run("tap Paytable(Clone)/Close", "wait 1");
             Assert.DoesNotContain("Paytable(Clone)", game.Screen);
