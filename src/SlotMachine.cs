@@ -808,7 +808,7 @@ public class SlotMachine : MonoBehaviour
             return;
         }
         
-        if(_model._numFreeSpins > 0)//do not allow changing the bet amount if you are free spinning
+        if(_model._numFreeSpins > 0 && amt != 0)//do not allow changing the bet amount if you are free spinning
         {
             return;
         }

@@ -302,7 +302,7 @@ public class SlotMachineModel
             _specialSpinXp = 0;
         }
         _view._prevNumFreeSpins = _numFreeSpins;
-        if (!_isFreeSpinningOrWonFreeSpins)
+        if (!_isFreeSpinningOrWonFreeSpins && _numFreeSpins <= 0)
         {
             _lastBetAmount = GetBetAmount();
             _lastBetAmount += (ObscuredDouble) TournamentDataManager.instance.GetBetAnteAmount(_lastBetAmount);
@@ -313,6 +313,11 @@ public class SlotMachineModel
         }
         else
         {
+            // Free spins kept in the save from a game that quit during them go on at the machine's bet.
+            if (!_isFreeSpinningOrWonFreeSpins)
+            {
+                _lastBetAmount = GetBetAmount() + TournamentDataManager.instance.GetBetAnteAmount(GetBetAmount());
+            }
             _numFreeSpins--;
             _freeSpinCnt++;
             _spinType = SpinType.FreeSpin;

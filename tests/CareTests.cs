@@ -122,6 +122,33 @@ namespace Tests
             Assert.DoesNotContain("99,999,999", GameHost.Screen());
         }
 
+        [Fact]
+        public void FreeSpinsLeftWhenTheGameQuitGoOnFreeAtTheNextStart() => Starts(WinFreeSpinsAndQuit, PlayTheKeptFreeSpins);
+
+        static void WinFreeSpinsAndQuit()
+        {
+            using var game = new Start();
+            CollectTheWelcomeGift(game);
+            game.Run("tap ChinaSun");
+            UntilShown("SpinButton/Text: SPIN!");
+            Game.StopReelsAt(8, 8, 8, 0, 0); // three Gongs
+            game.Run("key Space", "wait 8");
+            Assert.True(SlotMachine.instance._model._numFreeSpins > 0);
+            game.Run("quit");
+        }
+
+        static void PlayTheKeptFreeSpins()
+        {
+            using var game = new Start();
+            game.Run("tap ChinaSun");
+            UntilShown("SpinButton/Text: SPIN!");
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 100", GameHost.Screen());
+            double coins = DataPersister.instance._data.numCoins;
+            game.Run("key Space", "wait 0.1");
+            Assert.Equal(SlotMachineModel.SpinType.FreeSpin, SlotMachine.instance._model._spinType);
+            Assert.True(DataPersister.instance._data.numCoins >= coins, "the free spin is not paid for");
+        }
+
         // --- the device's guid, saves on the server, the cloud-sync and guid-conflict dialogs ---
 
         static string ServerSave(string guid) => Path.Combine(SaveFolder, "server", "saves", guid + ".txt");
