@@ -34,6 +34,14 @@ public class DailyWheelWindow : MonoBehaviour
 
         _wheelPanel.SetActive(true);
         _popup._collectOnClick = Collect;
+        // Closed by Back before its collect, the window still shows the drawn prize on the meter.
+        _window.AddOnCloseCallback(delegate
+        {
+            if (!_collected)
+            {
+                CreditBalance.instanceTotalCredits.AddCredits(DailyGiftController.instance._totalBonus, true);
+            }
+        });
         _window.DoneLoading();
     }
 

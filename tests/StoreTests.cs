@@ -335,6 +335,19 @@ namespace Tests
         }
 
         [Fact]
+        public void DailyWheelClosedByBackShowsItsPrizeOnTheMeter() => Domain.Run(DailyWheelClosedByBackShowsItsPrizeOnTheMeterBody);
+
+        static void DailyWheelClosedByBackShowsItsPrizeOnTheMeterBody()
+        {
+            using var game = BackFromMachine();
+            double prize = DailyGiftController.instance._totalBonus;
+            game.Run("key Escape", "wait 3");
+            Assert.DoesNotContain("DailyBonus(Clone)", game.Screen);
+            Assert.Equal(125000 + prize, Coins);
+            Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: " + (125000 + prize).ToString("N0"), game.Screen);
+        }
+
+        [Fact]
         public void DailyGiftPaysItsTableOnce() => Domain.Run(DailyGiftPaysItsTableOnceBody);
 
         static void DailyGiftPaysItsTableOnceBody()
