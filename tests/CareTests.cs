@@ -338,6 +338,19 @@ namespace Tests
             Assert.True(EngineLoop.QuitRequested);
         }
 
+        [Fact]
+        public void TheSupportBadgeHidesWithNoRepliesToCount() => Starts(NoReplies);
+
+        static void NoReplies()
+        {
+            using var game = new Start();
+            CollectTheWelcomeGift(game);
+            Assert.DoesNotContain("TopBar(Clone)/Badge", GameHost.Screen());
+            game.Run("tap Options");
+            UntilShown("Options(Clone)/Version");
+            Assert.DoesNotContain("Options(Clone)/Badge", GameHost.Screen());
+        }
+
         // --- the admin tools ---
 
         const string DEBUG_PAGE = "Options(Clone)/Debug/DebugButtons(Clone)/DebugPage(Clone)/";
