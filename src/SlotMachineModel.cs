@@ -316,7 +316,7 @@ public class SlotMachineModel
             // Free spins kept in the save from a game that quit during them go on at the machine's bet.
             if (!_isFreeSpinningOrWonFreeSpins)
             {
-                _lastBetAmount = GetBetAmount() + TournamentDataManager.instance.GetBetAnteAmount(GetBetAmount());
+                _lastBetAmount = GetBetAmount();
             }
             _numFreeSpins--;
             _freeSpinCnt++;
