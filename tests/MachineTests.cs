@@ -342,7 +342,8 @@ namespace Tests
 
             game.Run("tap CityLights", "wait 3");
             Assert.Equal("CityLights", SlotMachine.instance._themeId);
-            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 100", game.Screen);
+            // its bet of 100 shows with the ante of its tournament
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 110", game.Screen);
             ToLobby(game);
 
             game.Run("tap ChinaSun", "wait 3");
