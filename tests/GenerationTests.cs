@@ -55,6 +55,19 @@ namespace Tests
         }
 
         [Fact]
+        public void SlotsVacationStorePackagesReadTimes() => Domain.Run(SlotsVacationStoreBody);
+
+        static void SlotsVacationStoreBody()
+        {
+            using var game = new Game(5, "SlotsVacation");
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy", "wait 2");
+            // 15,000,000 coins X 500% make the package's 75,000,000.
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Symbol: X", game.Screen);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Bonus: 500%", game.Screen);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Total: 75,000,000 coins", game.Screen);
+        }
+
+        [Fact]
         public void LightsMachineUiSetsUpTheThemeAndLightsTheCredits() => Domain.Run(LightsBody);
 
         static void LightsBody()

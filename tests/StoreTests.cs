@@ -76,7 +76,8 @@ namespace Tests
             Assert.Contains("CoinStore(Clone)/Vip/ToNext: 1,000 to next VIP level", game.Screen);
             Assert.Equal(6, Lines(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)/Coins").Length);
             Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Total: 75,000,000 coins", game.Screen);
-            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Bonus: +400%", game.Screen);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Symbol: +", game.Screen);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Bonus: 400%", game.Screen);
             Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Vip: +1,500 VIP POINTS", game.Screen);
             Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy/Price: $99.99", game.Screen);
 
