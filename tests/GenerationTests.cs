@@ -68,6 +68,19 @@ namespace Tests
         }
 
         [Fact]
+        public void LightsPaytableReadsTheJackpotInDollars() => Domain.Run(LightsPaytableBody);
+
+        static void LightsPaytableBody()
+        {
+            using var game = new Game(5, "Lights");
+            Game.OpenJadeGarden();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3", "tap Paytable", "wait 1", "tap Paytable(Clone)/Back");
+            // The last page is the progressive jackpot's, with its pool.
+            Assert.Contains("Paytable(Clone)/Caption: Progressive Jackpot", game.Screen);
+            Assert.Contains("Paytable(Clone)/Pages/PaytablePage(Clone)/Progressive/Prize: $1,000,000", game.Screen);
+        }
+
+        [Fact]
         public void LightsMachineUiSetsUpTheThemeAndLightsTheCredits() => Domain.Run(LightsBody);
 
         static void LightsBody()

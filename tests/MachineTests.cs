@@ -278,7 +278,10 @@ namespace Tests
 
             // every machine with a scatter symbol pays it by its own rules, which its pay table shows
             ToLobby(game);
-            game.Run("tap JadeGarden", "wait 3", "tap Paytable", "wait 1", "tap Paytable(Clone)/Forward");
+            game.Run("tap JadeGarden", "wait 3", "tap Paytable", "wait 1");
+            // it opens on its last page, the progressive jackpot's
+            Assert.Contains("Paytable(Clone)/Pages/PaytablePage(Clone)/Progressive/Prize: 1,000,000", game.Screen);
+            game.Run("tap Paytable(Clone)/Forward", "tap Paytable(Clone)/Forward");
             Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
             game.Run("tap Paytable(Clone)/Close", "wait 1");
             Assert.DoesNotContain("Paytable(Clone)", game.Screen);
