@@ -22,7 +22,7 @@ public class TreasurePrize : MonoBehaviour
 
     /// <summary>
     /// Gives the prize: into the player's data when syncType has Model, onto the meters when it has
-    /// View (the credits count up, or at once with immediately).
+    /// View (the credits, or in free spins their meter, count up, or at once with immediately).
     /// </summary>
     public void GivePrize(Transform from, SyncType syncType, CreditBalanceModel.Giver giver, bool immediately, bool playSounds)
     {
@@ -40,7 +40,9 @@ public class TreasurePrize : MonoBehaviour
             }
             if (view && CreditBalance.instanceTotalCredits != null)
             {
-                CreditBalance.instanceTotalCredits.AddCredits(coins, immediately, playSounds, giver);
+                // In free spins the coins join their meter, whose total the credits take when they end.
+                CreditBalance meter = brain._slotMachineModel._isFreeSpinningOrWonFreeSpins ? CreditBalance.instanceFreeSpin : CreditBalance.instanceTotalCredits;
+                meter.AddCredits(coins, immediately, playSounds, giver);
             }
         }
         else if (_type == TreasurePrizeType.ExperienceVariableAmount && model)
