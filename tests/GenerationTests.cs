@@ -55,6 +55,32 @@ namespace Tests
         }
 
         [Fact]
+        public void SlotsVacationStorePackagesReadTimes() => Domain.Run(SlotsVacationStoreBody);
+
+        static void SlotsVacationStoreBody()
+        {
+            using var game = new Game(5, "SlotsVacation");
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy", "wait 2");
+            // 15,000,000 coins X 500% make the package's 75,000,000.
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Symbol: X", game.Screen);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Bonus: 500%", game.Screen);
+            Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Total: 75,000,000 coins", game.Screen);
+        }
+
+        [Fact]
+        public void LightsPaytableReadsTheJackpotInDollars() => Domain.Run(LightsPaytableBody);
+
+        static void LightsPaytableBody()
+        {
+            using var game = new Game(5, "Lights");
+            Game.OpenJadeGarden();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3", "tap Paytable", "wait 1", "tap Paytable(Clone)/Back");
+            // The last page is the progressive jackpot's, with its pool.
+            Assert.Contains("Paytable(Clone)/Caption: Progressive Jackpot", game.Screen);
+            Assert.Contains("Paytable(Clone)/Pages/PaytablePage(Clone)/Progressive/Prize: $1,000,000", game.Screen);
+        }
+
+        [Fact]
         public void LightsMachineUiSetsUpTheThemeAndLightsTheCredits() => Domain.Run(LightsBody);
 
         static void LightsBody()
