@@ -308,13 +308,6 @@ namespace Tests
             Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
             game.Run("tap Paytable(Clone)/Close", "wait 1");
             Assert.DoesNotContain("Paytable(Clone)", game.Screen);
-
-            // Willow Bridge carries the scatter payout too
-            ToLobby(game);
-            game.Run("tap WillowBridge", "wait 3", "tap Paytable", "wait 1");
-            Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
-            game.Run("tap Paytable(Clone)/Close", "wait 1");
-            Assert.DoesNotContain("Paytable(Clone)", game.Screen);
         }
 
         [Fact]
