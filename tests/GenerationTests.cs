@@ -38,11 +38,14 @@ namespace Tests
         }
 
         [Fact]
-        public void SegaSpins() => Domain.Run(SegaBody);
+        public void SegaReelsBreatheUpBeforeTheySpin() => Domain.Run(SegaBody);
 
         static void SegaBody()
         {
             using var game = SpinIn("Sega");
+            // the spin sequence's breathe-up blocks, which the other generations drop
+            game.Run("key Space");
+            Assert.Equal(ReelSpinMovement.BreatheUp, ReelSpinManager.instance._reelSpinInfos[0][0]._movement);
         }
 
         [Fact]
