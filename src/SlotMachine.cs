@@ -1596,6 +1596,11 @@ public class SlotMachine : MonoBehaviour
                 }
                 
                 _themeUnlocked = GetThemeUnlocked();
+                // The buttons were set for the bets before the level-up; the new level may open more.
+                if (_model._numFreeSpins <= 0)
+                {
+                    SetBetButtonsNormal();
+                }
 
                 while(ExpManager.instance.IsLevelingUp())
                 {

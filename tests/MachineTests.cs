@@ -140,16 +140,16 @@ namespace Tests
             using var game = InMachine();
             game.Run("tap BetPlus", "tap BetPlus", "tap BetPlus");
             Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 500", game.Screen);
-            game.Run("tap BetMinus", "tap BetMinus");
 
-            // Level 2 and experience a bet short of level 3 (2,500).
-            Model._xp.IncrementLevel();
-            Model._xp.AddExperienceRaw(2450, false);
-            game.Run("wait 3");
+            // Level 1's top bet spins into level 2, which offers the server's mystery gift and Jade Garden.
+            Model._xp.AddExperienceRaw(950, false);
+            game.SpinAndSettle();
+            game.Run("tap MysteryGift(Clone)/Collect", "wait 1", "tap NewGameUnlocked(Clone)/Cancel", "wait 1");
+            // Experience a bet short of level 3 (2,500): the spin that reaches it opens the next bet at once.
+            Model._xp.AddExperienceRaw(2000 - Model._xp._expAmount, false);
             game.SpinAndSettle();
             Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-exp_manager-slotmachine/Xp/Level: 3", game.Screen);
-            game.Run("tap MysteryGift(Clone)/Collect", "wait 1"); // the level-up offers the server's mystery gift
-            game.Run("tap BetPlus", "tap BetPlus", "tap BetPlus");
+            game.Run("tap BetPlus");
             Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 1,000", game.Screen);
         }
 
