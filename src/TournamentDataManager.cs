@@ -282,8 +282,9 @@ public class TournamentDataManager : MonoBehaviour
             return 0;
         }
 
-        // The ante is a float: rounded first, so 10% of 100 is 10 and not 11.
-        return Math.Ceiling(Math.Round(betAmount * _data.betAnte, 4));
+        // The ante is a float: taken at its decimal value and rounded first, so 10% of 100 is 10 and
+        // not 11, and of 100,000 is 10,000 and not 10,001.
+        return Math.Ceiling(Math.Round(betAmount * (double)(decimal)_data.betAnte, 4));
     }
 
     public string GetProggressiveDescription()

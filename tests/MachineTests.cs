@@ -154,6 +154,22 @@ namespace Tests
         }
 
         [Fact]
+        public void CityLightsTopBetTakesATenthOfItAsAnte() => Domain.Run(TopBetAnteBody);
+
+        static void TopBetAnteBody()
+        {
+            using var game = new Game();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1");
+            // level 25 opens the top bet, 100,000
+            for (int level = 1; level < 25; level++) Brain.instance._xp.IncrementLevel();
+            game.Run("tap CityLights", "wait 3", "tap TournamentBet(Clone)/Close", "wait 1", "tap MaxBet", "wait 1");
+            double before = Coins;
+            game.Run("tap ConfirmMaxBet(Clone)/Ok", "wait 8");
+            Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 110,000", game.Screen);
+            Assert.Equal(before - 110000 + Model._currentSpinResultSummary._totalPayout, Coins);
+        }
+
+        [Fact]
         public void LevelTwoUnlocksJadeGardenWithItsScreen() => Domain.Run(UnlockBody);
 
         static void UnlockBody()
