@@ -289,6 +289,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AutospinHeldOnASpinThatWinsFreeSpinsShowsPushToStopAfterThem() => Domain.Run(AutospinLabelBody);
+
+        static void AutospinLabelBody()
+        {
+            using var game = InMachine();
+            // Three Gongs on the spin the hold starts: autospin comes on while its free spins are already won.
+            Action undoStops = Game.StopReelsAt(8, 8, 8, 0, 0);
+            game.Run("hold SpinButton 1.2");
+            undoStops();
+            bool freeSpun = false;
+            for (int i = 0; i < 60 && !(freeSpun && Model._spinType == SlotMachineModel.SpinType.Paid); i++)
+            {
+                game.Run("wait 1", "tap FreeSpinsStart(Clone)/Description", "tap FreeSpinsStart(Clone)/Start", "tap BigWinText(Clone)", "tap WinnerBonus(Clone)/Collect");
+                freeSpun |= Model._spinType == SlotMachineModel.SpinType.FreeSpin;
+            }
+            Assert.True(freeSpun && SlotMachine.instance._isAutoSpinning);
+            Assert.Contains("SpinButton/AutoSpin: Push to Stop", game.Screen);
+        }
+
+        [Fact]
         public void ThePaytableOpensFromTheMachineAndPagesThrough() => Domain.Run(PaytableBody);
 
         static void PaytableBody()
