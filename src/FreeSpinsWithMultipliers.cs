@@ -41,7 +41,8 @@ public sealed class FreeSpinsWithMultipliers : CustomMechanics
 
     private void OnBeforeDetermineBestResultOnPayline(SymbolSpriteData[][] board, SlotMachineSpinResolverModel.RawSpinResults rawSpinResults)
     {
-        if (!_model._isFreeSpinningOrWonFreeSpins || _model._freeSpinCnt == 0)
+        // A free spin kept in the save from a game that quit during them is played before the free-spin mode is on again.
+        if ((!_model._isFreeSpinningOrWonFreeSpins && _model._spinType != SlotMachineModel.SpinType.FreeSpin) || _model._freeSpinCnt == 0)
         {
             return;
         }

@@ -149,6 +149,38 @@ namespace Tests
             Assert.True(DataPersister.instance._data.numCoins >= coins, "the free spin is not paid for");
         }
 
+        [Fact]
+        public void KeptFreeSpinsPayWithThePickedMultipliersAtTheNextStart() => Starts(PickGoldAndQuit, PlayAKeptGoldSpin);
+
+        static void InJadeGarden(Start game)
+        {
+            game.Run("tap JadeGarden", "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
+            UntilShown("SpinButton/Text: SPIN!");
+            SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0; // no Koi wild
+        }
+
+        static void PickGoldAndQuit()
+        {
+            using var game = new Start();
+            CollectTheWelcomeGift(game);
+            Game.OpenJadeGarden();
+            InJadeGarden(game);
+            Game.StopReelsAt(15, 9, 10, 0, 12); // three Gongs
+            game.Run("key Space", "wait 8", "tap Gold", "wait 6");
+            Assert.True(SlotMachine.instance._model._numFreeSpins > 0);
+            game.Run("quit");
+        }
+
+        static void PlayAKeptGoldSpin()
+        {
+            using var game = new Start();
+            InJadeGarden(game);
+            Game.StopReelsAt(3, 13, 11, 0, 12); // three Tens on the middle line
+            game.Run("key Space", "wait 1");
+            Assert.Equal(SlotMachineModel.SpinType.FreeSpin, SlotMachine.instance._model._spinType);
+            Assert.Contains(SlotMachine.instance._model._currentPaylineResults, r => r._multiplier >= 5);
+        }
+
         // --- the device's guid, saves on the server, the cloud-sync and guid-conflict dialogs ---
 
         static string ServerSave(string guid) => Path.Combine(SaveFolder, "server", "saves", guid + ".txt");
