@@ -301,7 +301,7 @@ namespace Tests
             bool freeSpun = false;
             for (int i = 0; i < 60 && !(freeSpun && Model._spinType == SlotMachineModel.SpinType.Paid); i++)
             {
-                game.Run("wait 1", "tap FreeSpinsStart(Clone)/Description", "tap FreeSpinsStart(Clone)/Start", "tap BigWinText(Clone)", "tap WinnerBonus(Clone)/Collect");
+                game.Run("wait 1", "tap FreeSpinsStart(Clone)/Description", "tap FreeSpinsStart(Clone)/Start", "tap BigWinText(Clone)", "tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok");
                 freeSpun |= Model._spinType == SlotMachineModel.SpinType.FreeSpin;
             }
             Assert.True(freeSpun && SlotMachine.instance._isAutoSpinning);
