@@ -41,8 +41,7 @@ public sealed class FreeSpinsWithMultipliers : CustomMechanics
 
     private void OnBeforeDetermineBestResultOnPayline(SymbolSpriteData[][] board, SlotMachineSpinResolverModel.RawSpinResults rawSpinResults)
     {
-        // A free spin kept in the save from a game that quit during them is played before the free-spin mode is on again.
-        if ((!_model._isFreeSpinningOrWonFreeSpins && _model._spinType != SlotMachineModel.SpinType.FreeSpin) || _model._freeSpinCnt == 0)
+        if (!_model._isFreeSpinningOrWonFreeSpins || _model._freeSpinCnt == 0)
         {
             return;
         }

@@ -2677,6 +2677,12 @@ public class SlotMachine : MonoBehaviour
         _doneFreeSpinning = false;
         ResetSymbolsAndPaylineForSpin();
         _model.DisableFreeSpinMode();
+        // Free spins kept in the save from a game that quit during them: their mode is on again
+        // before the spin is paid and drawn.
+        if (_model.EnableFreeSpinMode())
+        {
+            ActivateFreeSpinMode();
+        }
 
         UiManager.instance.SetSlotMachineButtonStatusForSpin(false);
 

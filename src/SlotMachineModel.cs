@@ -272,6 +272,9 @@ public class SlotMachineModel
             _freeSpinTournamentPoints = 0;
             _freeSpinCnt = 0;
             _freeSpinReTriggers = 0;
+            // Free spins kept from a game that quit during them start before any spin of this one.
+            if (_currentSpinResultSummary == null)
+                _currentSpinResultSummary = new SpinResultSummary();
             _freeSpinPayout = _currentSpinResultSummary._totalPayout;
             if (TournamentDataManager.instance.GuamStyleTournamentPoints())
                 _freeSpinPayout *= TournamentDataManager.instance.GetTournamentPointsRatioGuam();
@@ -302,7 +305,7 @@ public class SlotMachineModel
             _specialSpinXp = 0;
         }
         _view._prevNumFreeSpins = _numFreeSpins;
-        if (!_isFreeSpinningOrWonFreeSpins && _numFreeSpins <= 0)
+        if (!_isFreeSpinningOrWonFreeSpins)
         {
             _lastBetAmount = GetBetAmount();
             // The ante is paid on top of the bet; wins are not multiplied by it.
@@ -313,11 +316,6 @@ public class SlotMachineModel
         }
         else
         {
-            // Free spins kept in the save from a game that quit during them go on at the machine's bet.
-            if (!_isFreeSpinningOrWonFreeSpins)
-            {
-                _lastBetAmount = GetBetAmount();
-            }
             _numFreeSpins--;
             _freeSpinCnt++;
             _spinType = SpinType.FreeSpin;
