@@ -163,6 +163,34 @@ namespace Tests
         }
 
         [Fact]
+        public void ABonusGameInFreeSpinsIsCountedOnceOnTheCredits() => Domain.Run(ABonusGameInFreeSpinsIsCountedOnceOnTheCreditsBody);
+
+        static void ABonusGameInFreeSpinsIsCountedOnceOnTheCreditsBody()
+        {
+            using var game = InMachine("JadeGarden");
+            SpinForced(game, ForcedWinType.Scatter, "OptionPickScreen(Clone)/Title: FREE SPINS! PICK YOUR MULTIPLIERS", 15, 9, 10, 0, 12);
+            game.Run("tap Ruby", "wait 6");
+            SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME", 5, 7, 6, 0, 12);
+            game.Run("tap Clue", "wait 1");
+            for (int i = 1; i <= 25 && Number(game, "MiniGameTopBar(Clone)/Coins/Text") == 0; i++)
+            {
+                game.Run("tap Pick" + i, "wait 0.3");
+            }
+            // The bonus win joins the free spins' total, which the credits take when the free spins end
+            // (the rest stop on three Tens).
+            _stops = new[] { 3, 13, 11, 0, 12 };
+            for (int i = 0; i < 40 && (game.Screen.Contains("ClueBonusGame") || SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins); i++)
+            {
+                game.Run("key Space", "wait 5");
+                CollectWinnerBonus(game);
+            }
+            _stops = null;
+            for (int i = 0; i < 60 && SlotMachine.instance.IsCountingUp(); i++) game.Run("wait 0.5");
+            Assert.False(SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins);
+            Assert.Equal(Coins, Number(game, "SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text"));
+        }
+
+        [Fact]
         public void TheLightsWheelSetsWhatEachStarPaysInTheFreeSpins() => Domain.Run(TheLightsWheelSetsWhatEachStarPaysInTheFreeSpinsBody);
 
         static void TheLightsWheelSetsWhatEachStarPaysInTheFreeSpinsBody()
