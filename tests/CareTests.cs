@@ -224,10 +224,12 @@ namespace Tests
             game.Run("tap CloudSync(Clone)/Yes");
             UntilShown("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: " + Environment.GetEnvironmentVariable("CARE_COINS"));
             Assert.DoesNotContain("CloudSync", GameHost.Screen());
-            // the lobby is set up again for the loaded player, whose level the bar shows with no level-up
+            // the lobby is set up again for the loaded player, whose level the bar shows with no level-up,
             UntilShown("SideBar(Clone)/Panel/Title: ");
             Assert.Contains("TopBar(Clone)/slot-exp_manager-lobby/Xp/Level: 2", GameHost.Screen());
             Assert.False(ExpManager.instance.IsLevelingUp());
+            // and the machine that level opens is unlocked in the lobby
+            Assert.DoesNotContain("Unlock at Level 2", GameHost.Screen());
         }
 
         [Fact]
