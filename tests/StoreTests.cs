@@ -73,7 +73,7 @@ namespace Tests
         {
             using var game = InLobby();
             game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy", "wait 2");
-            Assert.Contains("CoinStore(Clone)/Vip/ToNext: 1,000 to next VIP level", game.Screen);
+            Assert.DoesNotContain("CoinStore(Clone)/Vip/", game.Screen);
             Assert.Equal(6, Lines(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)/Coins").Length);
             Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Total: 75,000,000 coins", game.Screen);
             Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Symbol: +", game.Screen);

@@ -95,9 +95,10 @@ namespace Tests
             game.Run("wait 1");
             Assert.Equal(Vector2.zero, panel.anchoredPosition);
 
-            // The store's tabs show one page at a time.
+            // The store's tabs show one page at a time, the coins' first.
             game.Run("tap Window(Clone)/ShopNow");
             Until(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)");
+            Assert.DoesNotContain("CoinStore(Clone)/Vip/", game.Screen);
             foreach (var (tab, shown, hidden) in new[] { ("VipTab", "Vip/Level: ", "Packages/"), ("CoinsTab", "Packages/CoinPackage(Clone)", "Vip/") })
             {
                 game.Run("tap CoinStore(Clone)/" + tab, "wait 1");
