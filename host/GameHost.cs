@@ -41,6 +41,9 @@ namespace Host
             if (port < 0) port = ServerStandIn.GameServer.PortFromSettings(Path.Combine(Resources.folder, "ServerSettings.txt"));
             _saveFolder = saveFolder;
             _startUtc = DateTime.UtcNow.AddSeconds(-Time.realtimeSinceStartup);
+            // Time does not run back at a new start: it goes on from where the last start's waits took it.
+            if (File.Exists(ClockFile) && DateTime.TryParse(File.ReadAllText(ClockFile), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime last) && last > DateTime.UtcNow)
+                _startUtc = last.AddSeconds(-Time.realtimeSinceStartup);
             StartServer(port);
             new GameObject("EventSystem", typeof(EventSystem));
             if (generation != null) Resources.Load<GameSettingsAsset>("game-settings")._generation = (GameGeneration)Enum.Parse(typeof(GameGeneration), generation, true);
@@ -53,6 +56,9 @@ namespace Host
             }
             EngineLoop.Step();
         }
+
+        /// <summary>The time that the waits took the clock to, kept beside the server's saves.</summary>
+        string ClockFile => Path.Combine(_saveFolder, "server", "clock.txt");
 
         /// <summary>Starts the server stand-in (again) on a port, keeping its saves in the save folder.</summary>
         void StartServer(int port)
@@ -73,6 +79,7 @@ namespace Host
             {
                 case "wait":
                     EngineLoop.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+                    File.WriteAllText(ClockFile, Server.Clock().ToString("o", CultureInfo.InvariantCulture));
                     break;
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
@@ -90,6 +97,9 @@ namespace Host
                 case "screen":
                     _out.Write(Screen());
                     break;
+                case "look":
+                    _out.Write(Look(arg));
+                    break;
                 case "pause":
                     EngineLoop.Pause(true);
                     break;
@@ -105,7 +115,7 @@ namespace Host
                     else if (arg == "on") StartServer(Server.Port);
                     break;
                 default:
-                    _out.WriteLine("commands: wait SECONDS, key KEYCODE, tap PATH, hold PATH SECONDS, screen, pause, resume, server off|on, quit");
+                    _out.WriteLine("commands: wait SECONDS, key KEYCODE, tap PATH, hold PATH SECONDS, screen, look PATH, pause, resume, server off|on, quit");
                     break;
             }
             return !EngineLoop.QuitRequested;
@@ -163,6 +173,16 @@ namespace Host
             }
             var sb = new StringBuilder();
             foreach (string l in lines) sb.AppendLine(l);
+            return sb.ToString();
+        }
+
+        /// <summary>Every active object at and under a path, with its path: what shows there besides text.</summary>
+        public static string Look(string path)
+        {
+            GameObject go = GameObject.Find(path);
+            if (go == null) return "nothing shows at " + path + "\n";
+            var sb = new StringBuilder();
+            foreach (Transform t in go.GetComponentsInChildren<Transform>()) sb.AppendLine(PathOf(t));
             return sb.ToString();
         }
 
