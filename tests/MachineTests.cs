@@ -229,6 +229,9 @@ namespace Tests
             Assert.DoesNotContain("SlotMachineUi(Clone)/MasteryStars/S3", game.Screen);
             game.Run("key Escape", "wait 2");
             Assert.Contains("Grid/ChinaSun/Root/MasteryStarsCard(Clone)/S2: *", game.Screen);
+            // The epic win's banner has gone after its few seconds.
+            game.Run("wait 4");
+            Assert.DoesNotContain("WinNotifications(Clone)/Banner", game.Screen);
         }
 
         [Fact]
