@@ -243,7 +243,7 @@ namespace Tests
             game.Run("tap Window(Clone)/CollectButton", "wait 1");
             StartTheStreakPromo(game);
             game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy");
-            Until(game, "Window(Clone)/Title: COIN SALE: UP TO 60% OFF EVERY COIN PACKAGE!");
+            Until(game, "Window(Clone)/Title: COIN SALE: 50% OFF EVERY COIN PACKAGE!");
             game.Run("wait 1", "tap Window(Clone)/ShopNow");
             Until(game, "CoinStore(Clone)/Sale/Percent: 50%");
             Assert.Contains("CoinStore(Clone)/Sale/Type: discount", game.Screen);
@@ -295,21 +295,21 @@ namespace Tests
         {
             using var game = InLobby();
             WhileConnectShows(game);
-            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Timer: 00:14:[45]\\d", game.Screen);
+            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Store/Timer: 00:14:[45]\\d", game.Screen);
             game.Run("tap BottomBar(Clone)/Bonus/Store", "wait 2");
             Assert.Contains("CoinStore(Clone)/Banner: COIN STORE", game.Screen);
             game.Run("tap CoinStore(Clone)/Close", "wait 900");
-            Assert.Contains("BottomBar(Clone)/Bonus/Text: COLLECT HOURLY BONUS!", game.Screen);
+            Assert.Contains("BottomBar(Clone)/Bonus/Collect/Text: COLLECT HOURLY BONUS!", game.Screen);
             // the server's time, fetched again, has moved on with the game's
             game.Run("pause", "resume");
             for (int i = 0; i < 100 && !ServerTimeManager.instance._hasServerTime; i++) game.Run("wait 0.1");
             game.Run("wait 2");
-            Assert.Contains("BottomBar(Clone)/Bonus/Text: COLLECT HOURLY BONUS!", game.Screen);
+            Assert.Contains("BottomBar(Clone)/Bonus/Collect/Text: COLLECT HOURLY BONUS!", game.Screen);
             game.Run("tap BottomBar(Clone)/Bonus/Collect", "wait 3", "tap BottomBar(Clone)/Bonus/Collect", "wait 3");
             Assert.Equal(125000 + 2000, Coins);
             Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: 127,000", game.Screen);
             WhileConnectShows(game);
-            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Timer: 00:59:[45]\\d", game.Screen);
+            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Store/Timer: 00:59:[45]\\d", game.Screen);
         }
 
         /// <summary>The bonus's connect button takes turns with its timer and store button.</summary>
