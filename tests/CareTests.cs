@@ -465,7 +465,8 @@ namespace Tests
             UntilShown("GlobalSidebar(Clone)/Menu/Settings/Text: SETTINGS");
             Assert.DoesNotContain("GlobalSidebar(Clone)/Back", GameHost.Screen());
             game.Run("tap GlobalSidebar(Clone)/AdminTab", "wait 1");
-            Assert.Contains("GlobalSidebar(Clone)/Admin/Title: ADMIN", GameHost.Screen());
+            // the admin page shows its debug buttons to an admin only
+            Assert.DoesNotContain("GlobalSidebar(Clone)/Admin/", GameHost.Screen());
             Assert.DoesNotContain("GlobalSidebar(Clone)/Menu/", GameHost.Screen());
             game.Run("tap GlobalSidebar(Clone)/MenuTab", "tap GlobalSidebar(Clone)/Menu/Settings", "wait 2");
             UntilShown("Options(Clone)/Version");
