@@ -305,7 +305,8 @@ public class MiniGameBase : MonoBehaviour , iWindow {
             if (UiManager.instance != null && UiManager.instance._slotMachineUi != null && UiManager.instance._slotMachineUi._spinButtonCanvas != null) {
                 _genericCoinPrize.transform.position = UiManager.instance._slotMachineUi._spinButtonCanvas.transform.position;
             }
-            SlotMachine.instance._bonusGameWinnings = _genericCoinPrize._quantity;
+            // Added to, not set: a selector ends after the game that it started, with no prize of its own.
+            SlotMachine.instance._bonusGameWinnings += _genericCoinPrize._quantity;
         }
         //fire an event so that info gets written into trigger
         if (SlotMachine.instance.OnEndMinigame != null) {            

@@ -110,6 +110,8 @@ namespace Tests
             Assert.DoesNotContain("ClueBonusGame", game.Screen);
             Assert.Equal(before + won, Coins);
             Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: " + Coins.ToString("N0"), game.Screen);
+            // the spin's win, which the winner bonus, mastery stars and big-win check read, holds the game's prize
+            Assert.Equal(won, SlotMachine.instance._bonusGameWinnings);
         }
 
         [Fact]
