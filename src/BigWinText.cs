@@ -78,6 +78,7 @@ public class BigWinText : MonoBehaviour
         Show(summary._totalPayout, false);
     }
 
+    /// <summary>The total of the free spins, or of a bonus game (MiniGameBase shows its prize here too).</summary>
     public void ShowFreeSpinsSummary(SpinResultSummary summary)
     {
         Show(summary._totalPayout, true);
@@ -183,7 +184,7 @@ public class BigWinText : MonoBehaviour
             }
             if (_currentBigWin._messageBox != null)
             {
-                _currentBigWin._messageBox.text = freeSpins ? "FREE SPINS WIN" : type.ToString().ToUpper() + " WIN";
+                _currentBigWin._messageBox.text = freeSpins ? "TOTAL WIN" : type.ToString().ToUpper() + " WIN";
             }
         }
 

@@ -255,7 +255,7 @@ namespace Tests
             Assert.Contains("SpinButton/Text: 9", game.Screen);
             Assert.Contains("XPaysY: 3 x Gong pays 200.", game.Screen);
 
-            for (int i = 0; i < 30 && !game.Screen.Contains("Message: FREE SPINS WIN"); i++)
+            for (int i = 0; i < 30 && !game.Screen.Contains("Message: TOTAL WIN"); i++)
             {
                 game.Run("wait 2");
             }
