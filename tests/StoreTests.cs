@@ -243,7 +243,7 @@ namespace Tests
             game.Run("tap Window(Clone)/CollectButton", "wait 1");
             StartTheStreakPromo(game);
             game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy");
-            Until(game, "Window(Clone)/Title: COIN SALE: 50% OFF EVERY COIN PACKAGE!");
+            Until(game, "Window(Clone)/Title: COIN SALE: UP TO 60% OFF EVERY COIN PACKAGE!");
             game.Run("wait 1", "tap Window(Clone)/ShopNow");
             Until(game, "CoinStore(Clone)/Sale/Percent: 50%");
             Assert.Contains("CoinStore(Clone)/Sale/Type: discount", game.Screen);
