@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -254,6 +255,8 @@ namespace Tests
             // The first free spin shows three scatters again: 4 left and 5 more.
             Assert.Contains("SpinButton/Text: 9", game.Screen);
             Assert.Contains("XPaysY: 3 x Gong pays 200.", game.Screen);
+            // BBC, the settings' generation, hails the free spins' start with a voice-over.
+            Assert.Equal(1, AudioPlayerStatsClient.instance._audios._list.Single(e => e._sound == "vo-free-games")._numPlayed);
 
             for (int i = 0; i < 30 && !game.Screen.Contains("Message: TOTAL WIN"); i++)
             {
