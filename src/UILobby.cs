@@ -244,6 +244,8 @@ public class UILobby : MonoBehaviour
 	private void Start()
 	{
 		TuningDataManager.instance.AddOnGotTuningDataCallback(OnDataLoaded); // When the tuning data is loaded, reset the tags
+		// and when a save replaces the player's data (a cloud save may unlock more)
+		DataPersister.instance.AddOnDataLoadedCallback(delegate { ResetTags(); });
 	}
 
 	public void SetUpInitialThemeData()

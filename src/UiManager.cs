@@ -2581,8 +2581,6 @@ public class UiManager : MonoBehaviour
                     dld.HideImmediately();
                 }
 
-                // The tiles' locks and tags were reset on the old data; the loaded save may unlock more.
-                UILobby.instance.ResetTags();
                 ShowLobby(true);
                 // Cleared only after the new data is in place, so the lobby cannot be left while
                 // the save loads.
