@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Host;
 using UnityEngine;
 
@@ -36,6 +37,9 @@ namespace Tests
                 Run("wait 0.5");
             }
         }
+
+        /// <summary>How often a sound that the stats asset tracks has played.</summary>
+        public static int Played(string sound) => AudioPlayerStatsClient.instance._audios._list.Single(e => e._sound == sound)._numPlayed;
 
         /// <summary>Three Tens on the middle line in every built-in machine: a small win that brings no window.</summary>
         public static readonly int[] THREE_TENS = { 3, 1, 1, 0, 0 };

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -256,7 +255,7 @@ namespace Tests
             Assert.Contains("SpinButton/Text: 9", game.Screen);
             Assert.Contains("XPaysY: 3 x Gong pays 200.", game.Screen);
             // BBC, the settings' generation, hails the free spins' start with a voice-over.
-            Assert.Equal(1, AudioPlayerStatsClient.instance._audios._list.Single(e => e._sound == "vo-free-games")._numPlayed);
+            Assert.Equal(1, Game.Played("vo-free-games"));
 
             for (int i = 0; i < 30 && !game.Screen.Contains("Message: TOTAL WIN"); i++)
             {

@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -7,7 +6,6 @@ namespace Tests
     /// <summary>The pieces that the win, store, promo and runner views carry, seen acting in play.</summary>
     public class WindowPiecesTests
     {
-        static int Played(string sound) => AudioPlayerStatsClient.instance._audios._list.Single(e => e._sound == sound)._numPlayed;
 
         static Transform Find(string path) => GameObject.Find(path).transform;
 
@@ -26,7 +24,7 @@ namespace Tests
             Assert.True(coinHit.isPlaying);
             Assert.Contains("RegularWinMessages(Clone)/Text: ", game.Screen);
             Assert.Contains("WinAmount(Clone): +" + SlotMachine.instance._model._currentSpinResultSummary._totalPayout.ToString("N0"), game.Screen);
-            Assert.Equal(1, Played("win-small"));
+            Assert.Equal(1, Game.Played("win-small"));
             game.Run("wait 4");
             Assert.False(coinHit.isPlaying);
             undoStops();
@@ -43,7 +41,7 @@ namespace Tests
             game.Run("wait 1.5");
             Assert.Equal(0.6f, haze.color.a, 3);
             Assert.Equal(Vector3.one, ornament.localScale);
-            Assert.Equal(1, Played("win-big"));
+            Assert.Equal(1, Game.Played("win-big"));
             Transform title = Find("BigWinText(Clone)/BigWinSkin(Clone)/Message");
             game.Run("tap BigWinText(Clone)", "tap BigWinText(Clone)", "wait 0.3");
             Assert.True(title.localScale.x < 1f);
@@ -76,7 +74,7 @@ namespace Tests
             Assert.DoesNotContain("DailyBonus(Clone)/Bonus/Total: 5,000", game.Screen);
             game.Run("wait 3");
             Assert.Contains("DailyBonus(Clone)/Bonus/Total: 5,000", game.Screen);
-            Assert.Equal(1, Played("daily-bonus-counter"));
+            Assert.Equal(1, Game.Played("daily-bonus-counter"));
             game.Run("tap DailyBonus(Clone)/Bonus/Collect");
 
             // The gift promo: its combo's amounts and the time left.
