@@ -138,6 +138,8 @@ namespace Tests
         static void LevelUpBody()
         {
             using var game = InMachine();
+            // small wins only: free spins would hold the level-up until they end
+            Game.StopReelsAt(Game.THREE_TENS);
             game.Run("tap BetPlus", "tap BetPlus", "tap BetPlus");
             Assert.Contains("TopBar(Clone)/Machine/Bet/Text: 500", game.Screen);
 

@@ -153,6 +153,8 @@ namespace Tests
         {
             using var game = InLobby();
             game.Run("tap ChinaSun", "wait 3");
+            // small wins only: free spins would leave a spin unpaid
+            Game.StopReelsAt(Game.THREE_TENS);
             game.SpinAndSettle();
             game.SpinAndSettle();
             game.Run("tap TopBar(Clone)/Piggy", "wait 2");
