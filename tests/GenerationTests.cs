@@ -101,6 +101,7 @@ namespace Tests
             Assert.False(lights._topInfoPanel.activeSelf);
 
             // A win lights the credits while they count up, for two seconds at least.
+            Game.StopReelsAt(Game.THREE_TENS);
             game.Run("key Space");
             for (int i = 0; i < 100 && !lights._creditsHighlight.activeSelf; i++) game.Run("wait 0.1");
             Assert.True(lights._creditsHighlight.activeSelf);

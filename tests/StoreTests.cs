@@ -417,6 +417,7 @@ namespace Tests
             game.Run("tap ChinaSun", "wait 3");
             ExpManagerModel xp = Brain.instance._xp;
             xp.AddExperienceRaw(xp.GetExpForLevel(xp._expLevel) - xp._expAmount, false);
+            Game.StopReelsAt(Game.THREE_TENS);
             game.Run("key Space");
             Until(game, "MysteryGift(Clone)/Prize/Amount: 50,000");
             double coins = Coins;
