@@ -305,6 +305,8 @@ namespace Tests
             Action undoStops = Game.StopReelsAt(8, 8, 8, 0, 0);
             game.Run("hold SpinButton 1.2");
             undoStops();
+            // then three Tens: a retrigger's bigger total could win the winner bonus, whose reward ends the autospin
+            Game.StopReelsAt(Game.THREE_TENS);
             bool freeSpun = false;
             for (int i = 0; i < 60 && !(freeSpun && Model._spinType == SlotMachineModel.SpinType.Paid); i++)
             {
