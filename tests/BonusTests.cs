@@ -28,7 +28,7 @@ namespace Tests
                     for (int i = 0; positions != null && _stops != null && i < _stops.Length; i++) positions[i] = _stops[i];
                 };
                 // Three Tens on the middle line: a small win, no Pearl or Gong.
-                _stops = new[] { 3, 13, 11, 0, 12 };
+                _stops = Game.JADE_THREE_TENS;
             }
             game.Run("key Space", "wait 6");
             _stops = null;
@@ -180,7 +180,7 @@ namespace Tests
             }
             // The bonus win joins the free spins' total, which the credits take when the free spins end
             // (the rest stop on three Tens).
-            _stops = new[] { 3, 13, 11, 0, 12 };
+            _stops = Game.JADE_THREE_TENS;
             for (int i = 0; i < 40 && (game.Screen.Contains("ClueBonusGame") || SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins); i++)
             {
                 game.Run("key Space", "wait 5");

@@ -175,7 +175,7 @@ namespace Tests
         {
             using var game = new Start();
             InJadeGarden(game);
-            Game.StopReelsAt(3, 13, 11, 0, 12); // three Tens on the middle line
+            Game.StopReelsAt(Game.JADE_THREE_TENS);
             game.Run("key Space", "wait 1");
             Assert.Equal(SlotMachineModel.SpinType.FreeSpin, SlotMachine.instance._model._spinType);
             Assert.Contains(SlotMachine.instance._model._currentPaylineResults, r => r._multiplier >= 5);

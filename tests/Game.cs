@@ -44,6 +44,9 @@ namespace Tests
         /// <summary>Three Tens on the middle line in every built-in machine: a small win that brings no window.</summary>
         public static readonly int[] THREE_TENS = { 3, 1, 1, 0, 0 };
 
+        /// <summary>Jade Garden's strips: three Tens on the middle line, with no Pearl or Gong on the board.</summary>
+        public static readonly int[] JADE_THREE_TENS = { 3, 13, 11, 0, 12 };
+
         /// <summary>Every later spin stops the reels at these strip positions, until the returned call undoes it.</summary>
         public static Action StopReelsAt(params int[] stops)
         {

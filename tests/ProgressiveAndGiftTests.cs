@@ -25,7 +25,7 @@ namespace Tests
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3");
             Assert.Contains("Tournament/Progressive/ProgressiveCounter(Clone)/Text: 1,000,000", game.Screen);
 
-            Game.StopReelsAt(3, 13, 11, 0, 12); // three Tens: no window of the spin's own
+            Game.StopReelsAt(Game.JADE_THREE_TENS); // no window of the spin's own
             game.Run("key Space", "wait 6");
             Assert.Contains("JackpotWinner(Clone)/Amount: 1,000,000", game.Screen);
             Assert.True(Coins >= 125000 - 100 + 1000000);
