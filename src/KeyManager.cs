@@ -2,11 +2,12 @@ using System;
 
 /// <summary>
 /// The player's keys (saved under "keys", GameConsts.START_KEYS for a new player) and the machines
-/// a new player starts with and the player's level unlocks (PersistedData.unlockedMachines).
+/// they and the player's level unlock (PersistedData.unlockedMachines).
 /// </summary>
 public class KeyManager
 {
     private const string KEYS_KEY = "keys";
+    private const string KEY_UNLOCKS_KEY = "key_unlocks";
 
     /// <summary>
     /// Fires on each machine unlocked, with the number of machines unlocked beyond the first.
@@ -51,11 +52,29 @@ public class KeyManager
     }
 
     /// <summary>
-    /// A locked machine costs one key.
+    /// Each machine bought with keys makes the next one cost a key more: 1, 2, 3, …
     /// </summary>
     public int NextMachineUnlockKeyCost(string themeId)
     {
-        return 1;
+        return 1 + GetInt(KEY_UNLOCKS_KEY);
+    }
+
+    /// <summary>
+    /// Spends the keys the machine costs and unlocks it; false when the player has too few.
+    /// </summary>
+    public bool UnlockMachineWithKeys(string themeId)
+    {
+        int cost = NextMachineUnlockKeyCost(themeId);
+        if (_keys < cost)
+        {
+            return false;
+        }
+        SetInt(KEYS_KEY, _keys - cost);
+        SetInt(KEY_UNLOCKS_KEY, GetInt(KEY_UNLOCKS_KEY) + 1);
+        FC.Debug.Log("KeyManager: " + cost + " key(s) spent, " + _keys + " left");
+        UnlockMachine(themeId);
+        DataPersister.instance.SaveData();
+        return true;
     }
 
     /// <summary>

@@ -3,7 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The lobby's unlock window for a locked machine: it tells how many keys the machine costs.
+/// The lobby's unlock window for a locked machine: it tells how many keys the machine costs and,
+/// when the player has them, unlocks it with them and enters it.
 /// </summary>
 public class KeyManagerUI : MonoBehaviour, iWindow
 {
@@ -13,6 +14,8 @@ public class KeyManagerUI : MonoBehaviour, iWindow
     public TextBoxProxy _message;
     public GameObject _unlockButton;
 
+    private string _themeId;
+    private UITileNew _tile;
     private bool _shown;
     private Action _onClose;
 
@@ -43,6 +46,9 @@ public class KeyManagerUI : MonoBehaviour, iWindow
             return;
         }
 
+        _themeId = themeId;
+        _tile = tile;
+
         int keys = Brain.instance._keyManager._keys;
         _message.text = showUnlockBtn
             ? string.Format("Unlock this machine for {0} key{1}?", cost, cost == 1 ? "" : "s")
@@ -54,6 +60,28 @@ public class KeyManagerUI : MonoBehaviour, iWindow
         FullScreenWindow.WindowIsShowing(this, true);
     }
 
+    public void UnlockButtonClicked()
+    {
+        if (!_shown || !Brain.instance._keyManager.UnlockMachineWithKeys(_themeId))
+        {
+            return;
+        }
+
+        UITileNew tile = _tile;
+        Close();
+
+        UILobby.instance.ResetTags();
+        if (tile != null)
+        {
+            tile.OnUnlock();
+        }
+    }
+
+    public void CloseButtonClicked()
+    {
+        Close();
+    }
+
     private void Close()
     {
         if (!_shown)
@@ -62,6 +90,7 @@ public class KeyManagerUI : MonoBehaviour, iWindow
         }
 
         _shown = false;
+        _tile = null;
         FullScreenWindow.WindowIsHiding(this);
         _window.SetActive(false);
         FullScreenWindow.WindowIsHidden(this);

@@ -59,11 +59,12 @@ namespace Tests
             return () => model.OnBeforeBoardGeneration -= set;
         }
 
-        /// <summary>A new player in the lobby reaches level 2, where Jade Garden opens; unless the test plays it, the
-        /// server's jackpot win there was taken before.</summary>
+        /// <summary>A new player in the lobby reaches level 2, where Jade Garden opens, and has Willow Bridge, which the
+        /// start key buys, open; unless the test plays it, the server's jackpot win there was taken before.</summary>
         public static void OpenJadeGarden(bool keepTheJackpot = false)
         {
             Brain.instance._xp.IncrementLevel();
+            DataPersister.instance._data.unlockedMachines.Add("WillowBridge");
             UILobby.instance.ResetTags();
             if (!keepTheJackpot) DataPersister.instance._data.claimedGifts.Add("jade-jackpot-win-1");
         }

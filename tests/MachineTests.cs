@@ -204,6 +204,38 @@ namespace Tests
         }
 
         [Fact]
+        public void TheStartKeyUnlocksWillowBridgeAndTooFewKeysOpenNothing() => Domain.Run(KeyUnlockBody);
+
+        static void KeyUnlockBody()
+        {
+            using var game = new Game();
+            Assert.Contains("Grid/WillowBridge/Root/Tag(Clone): UNLOCK NOW", game.Screen);
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1");
+            KeyManager keys = Brain.instance._keyManager;
+
+            // without the key the window says so and offers no unlock
+            keys.ResetKeys();
+            UILobby.instance.ResetTags();
+            game.Run("tap WillowBridge", "wait 1");
+            Assert.Contains("KeyManager/Window/Message: This machine needs 1 key. You have 0.", game.Screen);
+            Assert.DoesNotContain("KeyManager/Window/Unlock", game.Screen);
+            game.Run("tap KeyManager/Window/Close", "wait 1");
+            Assert.DoesNotContain("KeyManager/Window", game.Screen);
+            Assert.Null(GameObject.Find("SlotMachine(Clone)"));
+
+            // with it, Unlock spends it and the machine opens; the next machine costs two
+            keys.AddKeys(1, true);
+            UILobby.instance.ResetTags();
+            game.Run("tap WillowBridge", "wait 1");
+            Assert.Contains("KeyManager/Window/Message: Unlock this machine for 1 key?", game.Screen);
+            game.Run("tap KeyManager/Window/Unlock", "wait 3");
+            Assert.Equal("WillowBridge", SlotMachine.instance._themeId);
+            Assert.Equal(0, keys._keys);
+            Assert.Equal(2, keys.NextMachineUnlockKeyCost("any"));
+            Assert.True(DataPersister.instance._data.IsMachineUnlocked("WillowBridge"));
+        }
+
+        [Fact]
         public void BigMegaAndEpicWinsByTheWinToBetRatio() => Domain.Run(BigWinBody);
 
         static void BigWinBody()
