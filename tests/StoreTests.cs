@@ -291,6 +291,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ARateButtonTakesTheHourlyTimersPlaceOnceAskedUntilRated() => Domain.Run(RateButtonBody);
+
+        static void RateButtonBody()
+        {
+            // a player not asked yet sees the timer (HourlyBonusCountsDownThenPaysOnce); this one is asked, as after a big win, and puts it off
+            using var game = InLobby();
+            UiManager.instance.ShowReviewScreen(true);
+            game.Run("wait 1", "tap RateUs(Clone)/Later", "wait 2");
+            Assert.Contains("BottomBar(Clone)/Bonus/Review/Text: RATE US", game.Screen);
+            Assert.DoesNotContain("BottomBar(Clone)/Bonus/Store/Timer", game.Screen);
+            game.Run("tap BottomBar(Clone)/Bonus/Review", "wait 1");
+            Assert.Contains("RateUs(Clone)/Message: Enjoying the game? Please rate us!", game.Screen);
+            game.Run("tap RateUs(Clone)/Never", "wait 2");
+            WhileConnectShows(game);
+            Assert.DoesNotContain("BottomBar(Clone)/Bonus/Review", game.Screen);
+            Assert.Matches("BottomBar\\(Clone\\)/Bonus/Store/Timer: 00:1\\d:\\d\\d", game.Screen);
+        }
+
+        [Fact]
         public void HourlyBonusCountsDownThenPaysOnce() => Domain.Run(HourlyBonusCountsDownThenPaysOnceBody);
 
         static void HourlyBonusCountsDownThenPaysOnceBody()
