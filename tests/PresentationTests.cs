@@ -35,7 +35,7 @@ namespace Tests
         static GameObject Find(string path) => GameObject.Find(path);
 
         [Fact]
-        public void ChinaSunsBackgroundsSpinEffectLaughingHeadAndFreeSpinsTrigger() => Domain.Run(ChinaSunBody);
+        public void ChinaSunsBackgroundsSpinEffectLaughingHeadWinFramesGongCometsAnticipationAndFreeSpinsTrigger() => Domain.Run(ChinaSunBody);
 
         static void ChinaSunBody()
         {
@@ -62,28 +62,55 @@ namespace Tests
             game.Run("wait 0.3");
             Assert.False(glow.Find("Lit").gameObject.activeSelf);
             Assert.True(glow.Find("Idle").gameObject.activeSelf);
-            // The winning cells light up.
-            bool highlighted = false;
+            // The winning cells light up, and the winning symbols show framed in the machine's line colour.
+            Color gold = SlotMachine.instance._themeConfig._customPaylinesColor;
+            bool highlighted = false, framed = false;
             for (int i = 0; i < 12; i++)
             {
                 game.Run("wait 0.5");
                 highlighted |= PaylineController.instance._symbolHighlights.Any(h => h._go.activeSelf);
+                framed |= Object.FindObjectsOfType<FrameAnimation>().Any(f => f.GetComponentInChildren<SpriteRenderer>().color == gold);
             }
             Assert.True(highlighted);
+            Assert.True(framed);
             Assert.Null(Find("SpinAnimation(Clone)"));
 
-            // Three Gongs: the trigger effect plays with its sound, and free spins swap the background.
+            // Two Gongs: the last reel spins on with its anticipation shown, which goes as it stops; the frames went with the spin.
+            Stops(15, 9, 7, 30, 6);
+            Transform lastReel = Find("SlotMachine(Clone)/Reels/ReelController - reel 4").transform;
+            game.Run("key Space", "wait 0.5");
+            Assert.Empty(Object.FindObjectsOfType<FrameAnimation>());
+            bool anticipated = false;
+            for (int i = 0; i < 10 && SlotMachine.instance._state != SlotMachine.State.Idle; i++)
+            {
+                game.Run("wait 0.5");
+                anticipated |= lastReel.Find("Anticipation").gameObject.activeSelf;
+            }
+            Assert.True(anticipated);
+            Assert.False(lastReel.Find("Anticipation").gameObject.activeSelf);
+            game.Run("wait 3");
+
+            // Three Gongs: they land with their comets exploding, the trigger effect plays with its sound, free spins swap
+            // the background, and the Gongs' win lights them up in the line colour.
             Stops(7, 8, 23, 30, 20);
             game.Run("key Space");
-            bool triggered = false;
+            bool triggered = false, exploded = false, lit = false;
             for (int i = 0; i < 12; i++)
             {
                 game.Run("wait 0.5");
                 var trigger = Find("FreeSpinsTrigger(Clone)");
                 triggered |= trigger != null && trigger.GetComponentsInChildren<ParticleSystem>().All(p => p.startSize == 2);
+                exploded |= Object.FindObjectsOfType<CometController>().Any(c => c._explosion.isPlaying);
             }
             Assert.True(triggered);
-            game.Run("tap FreeSpinsStart(Clone)/Description", "tap FreeSpinsStart(Clone)/Start", "wait 0.5");
+            Assert.True(exploded);
+            game.Run("tap FreeSpinsStart(Clone)/Description", "tap FreeSpinsStart(Clone)/Start");
+            for (int i = 0; i < 10 && !lit; i++)
+            {
+                game.Run("wait 0.1");
+                lit |= Find("SlotMachine(Clone)/Paylines/ScatterHighlight(Clone)/Glow")?.GetComponent<SpriteRenderer>().color == gold;
+            }
+            Assert.True(lit);
             Assert.True(machine.Find("fs_bg").gameObject.activeSelf);
             Assert.False(machine.Find("bg").gameObject.activeSelf);
             Assert.Contains("FreeSpinsTrigger", sounds);
