@@ -2,17 +2,14 @@ using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
-/// A symbol on 3D reels: a payline blinks it by dimming it and lighting it up again.
+/// A symbol on 3D reels: a payline blinks it by dimming its material and lighting it up again. No
+/// machine of this game has 3D reels (see the README).
 /// </summary>
 public class ReelSymbol3D : ReelSymbol
 {
-    public Renderer _renderer;
-    public Color _offColor = new Color(0.3f, 0.3f, 0.3f, 1f);
-    public float _fadeTime = 0.1f;
-
     public void TurnOff(bool immediately)
     {
-        SetColor(_offColor, immediately);
+        SetColor(new Color(0.3f, 0.3f, 0.3f, 1f), immediately);
     }
 
     public void TurnOn(bool immediately)
@@ -22,19 +19,14 @@ public class ReelSymbol3D : ReelSymbol
 
     private void SetColor(Color color, bool immediately)
     {
-        Material material = _renderer.sharedMaterial;
-        if (material == null)
-        {
-            return;
-        }
-
+        Material material = GetComponentInChildren<Renderer>().sharedMaterial;
         if (immediately)
         {
             material.SetColor("_Color", color);
         }
         else
         {
-            DOTween.To(() => material.GetColor("_Color"), c => material.SetColor("_Color", c), color, _fadeTime);
+            DOTween.To(() => material.GetColor("_Color"), c => material.SetColor("_Color", c), color, 0.1f);
         }
     }
 }

@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The camera that shows 3D reels, for mapping a symbol's place onto the screen.
+/// The camera that shows 3D reels, for mapping a symbol's place onto the screen. No machine of this
+/// game has 3D reels (see the README).
 /// </summary>
 public class Reels3dCamera : MonoBehaviour
 {
@@ -12,9 +13,5 @@ public class Reels3dCamera : MonoBehaviour
     void Awake()
     {
         instance = this;
-        if (_main == null)
-        {
-            _main = GetComponent<Camera>();
-        }
     }
 }
