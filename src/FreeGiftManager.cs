@@ -12,7 +12,7 @@ public class FreeGiftManager : MonoBehaviour
     public static FreeGiftManager instance;
 
     /// <summary>
-    /// Gifts waiting to be given, by gift guid; tournament gifts are kept apart for the tournament.
+    /// Gifts waiting to be given, by gift guid; tournament gifts go to the tournament's listeners.
     /// </summary>
     public Dictionary<string, FreeGifts> _freeGifts = new Dictionary<string, FreeGifts>();
 
@@ -21,7 +21,6 @@ public class FreeGiftManager : MonoBehaviour
     /// </summary>
     public Dictionary<string, FreeGifts> _mysteryGifts = new Dictionary<string, FreeGifts>();
 
-    private readonly Dictionary<string, FreeGifts> _tournamentGifts = new Dictionary<string, FreeGifts>();
     private event Action<FreeGiftResponse> _onGotTournamentGifts;
 
     void Awake()
@@ -65,7 +64,6 @@ public class FreeGiftManager : MonoBehaviour
 
             if (gift.isTournament)
             {
-                _tournamentGifts[gift.giftGuid] = gift;
                 newTournamentGifts.Add(gift);
             }
             else if (gift.giftSource == MysteryGiftWindow.GIFT_SOURCE)
@@ -162,9 +160,11 @@ public class FreeGiftManager : MonoBehaviour
         RemoteSaves.instance.ClaimFreeGift(giftGuid);
     }
 
+    /// <summary>
+    /// A tournament gift is held by the tournament's listener, not here: nothing is left to settle.
+    /// </summary>
     public void ClaimTournamentGift(FreeGifts gift)
     {
-        _tournamentGifts.Remove(gift.giftGuid);
     }
 
     /// <summary>

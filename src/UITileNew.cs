@@ -3,13 +3,10 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections.Generic;
 
-
-
 using System.Collections;
 using System;
 
 using DG.Tweening;
-
 
 /// <summary>
 /// Class that holds info about a lobby tile.

@@ -12,64 +12,32 @@ namespace Tests
     /// the host's typed commands.</summary>
     public class BonusTests
     {
-        /// <summary>A new player in a machine, the welcome gift collected and the first spin (the tuning's forced
-        /// win) played; the tournament's bet window, where the machine has one, closed, and the server's jackpot win, where it has one.</summary>
-        static Game InMachine(string machine)
+        /// <summary>A new player in a machine, the tuning's forced first win played; in Jade Garden no Koi turns a reel
+        /// wild: the reel it locks makes the admin's forced win skip the next spin.</summary>
+        static Game AfterTheFirstWin(string machine)
         {
-            var game = new Game();
-            Game.OpenJadeGarden();
-            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
-            if (machine == "JadeGarden")
-            {
-                // No Koi turns a reel wild: the reel it locks makes the admin's forced win skip the next spin.
-                SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0;
-                SlotMachine.instance._model._symbolCollectionManagerModel.OnBeforeBoardGeneration += (positions, phase) =>
-                {
-                    for (int i = 0; positions != null && _stops != null && i < _stops.Length; i++) positions[i] = _stops[i];
-                };
-                // Three Tens on the middle line: a small win, no Pearl or Gong.
-                _stops = Game.JADE_THREE_TENS;
-            }
-            game.Run("key Space", "wait 6");
-            _stops = null;
-            CollectWinnerBonus(game);
+            var game = Game.InMachine(machine);
+            if (machine == "JadeGarden") SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0;
+            game.PlayTheFirstWin();
             return game;
         }
 
-        /// <summary>The strip positions Jade Garden's reels stop at while set (as MechanicsTests sets them).</summary>
-        static int[] _stops;
-
-        /// <summary>The windows a win brings (a big win, a winner bonus, mastery stars, rate us, the server's jackpot) wait for
-        /// their buttons before the machine spins again; a bigger win counts up before they show.</summary>
-        static void CollectWinnerBonus(Game game)
-        {
-            string[] windows = { "WinnerBonus(Clone)", "MasteryStars(Clone)", "RateUs(Clone)", "JackpotWinner(Clone)", "BigWinSkin(Clone)" };
-            for (int i = 0; i < 20 && SlotMachine.instance._state == SlotMachine.State.HandlingResults && !windows.Any(game.Screen.Contains); i++)
-            {
-                game.Run("wait 0.5");
-            }
-            for (int i = 0; i < 5 && windows.Any(game.Screen.Contains); i++)
-            {
-                game.Run("tap BigWinText(Clone)", "tap BigWinText(Clone)", "wait 1", "tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "tap JackpotWinner(Clone)/Close", "wait 3");
-            }
-        }
-
         /// <summary>The admin panel's forced win on the next spin, as its buttons set it; a forced bonus or scatter
-        /// that finds no board in its tries is forced again. In Jade Garden the reels stop where given, so the board
-        /// holds just the Pearls or Gongs the test needs (with both, the bonus plays and free spins come together).</summary>
+        /// that finds no board in its tries is forced again. The reels stop where given, so the board holds just
+        /// the Pearls or Gongs the test needs (with both, the bonus plays and free spins come together).</summary>
         static void SpinForced(Game game, ForcedWinType win, string shows, params int[] stops)
         {
-            _stops = stops;
+            Action undoStops = Game.StopReelsAt(stops);
             for (int i = 0; i < 5 && !game.Screen.Contains(shows); i++)
             {
                 SlotMachine.instance._model._nextSpinForcedWinOverride = new ForcedWinOverride { _toWin = win };
                 game.Run("key Space", "wait 8");
                 if (!game.Screen.Contains(shows))
                 {
-                    CollectWinnerBonus(game);
+                    game.CloseWinWindows();
                 }
             }
-            _stops = null;
+            undoStops();
             Assert.Contains(shows, game.Screen);
         }
 
@@ -88,7 +56,7 @@ namespace Tests
 
         static void TheSelectorStartsTheClueChestsWhichPayTheirPrizeBody()
         {
-            using var game = InMachine("JadeGarden");
+            using var game = AfterTheFirstWin("JadeGarden");
             SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME", 5, 7, 6, 0, 12);
             double before = Coins;
 
@@ -119,7 +87,7 @@ namespace Tests
 
         static void TheRunnerChasePaysItsTotalBody()
         {
-            using var game = InMachine("JadeGarden");
+            using var game = AfterTheFirstWin("JadeGarden");
             SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME", 5, 7, 6, 0, 12);
             double before = Coins;
 
@@ -153,7 +121,7 @@ namespace Tests
 
         static void TheOptionPickStartsTheFreeSpinsWithThePickedMultipliersBody()
         {
-            using var game = InMachine("JadeGarden");
+            using var game = AfterTheFirstWin("JadeGarden");
             SpinForced(game, ForcedWinType.Scatter, "OptionPickScreen(Clone)/Title: FREE SPINS! PICK YOUR MULTIPLIERS", 15, 9, 10, 0, 12);
 
             game.Run("tap Ruby", "wait 6");
@@ -169,7 +137,7 @@ namespace Tests
 
         static void ABonusGameInFreeSpinsIsCountedOnceOnTheCreditsBody()
         {
-            using var game = InMachine("JadeGarden");
+            using var game = AfterTheFirstWin("JadeGarden");
             SpinForced(game, ForcedWinType.Scatter, "OptionPickScreen(Clone)/Title: FREE SPINS! PICK YOUR MULTIPLIERS", 15, 9, 10, 0, 12);
             game.Run("tap Ruby", "wait 6");
             SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME", 5, 7, 6, 0, 12);
@@ -180,13 +148,13 @@ namespace Tests
             }
             // The bonus win joins the free spins' total, which the credits take when the free spins end
             // (the rest stop on three Tens).
-            _stops = Game.JADE_THREE_TENS;
+            Action undoStops = Game.StopReelsAt(Game.JADE_THREE_TENS);
             for (int i = 0; i < 40 && (game.Screen.Contains("ClueBonusGame") || SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins); i++)
             {
                 game.Run("key Space", "wait 5");
-                CollectWinnerBonus(game);
+                game.CloseWinWindows();
             }
-            _stops = null;
+            undoStops();
             for (int i = 0; i < 60 && SlotMachine.instance.IsCountingUp(); i++) game.Run("wait 0.5");
             Assert.False(SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins);
             Assert.Equal(Coins, Number(game, "SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text"));
@@ -197,7 +165,7 @@ namespace Tests
 
         static void TheLightsWheelSetsWhatEachStarPaysInTheFreeSpinsBody()
         {
-            using var game = InMachine("CityLights");
+            using var game = AfterTheFirstWin("CityLights");
             SpinForced(game, ForcedWinType.Scatter, "LightsWheelSelection(Clone)/ClickThrough/Label: TAP TO GO ON");
             double before = Coins;
 
@@ -258,7 +226,7 @@ namespace Tests
             Assert.Equal(before - 110 + won, Coins);
             Assert.Contains("Tournament/Panel/Points: " + won.ToString("N0"), game.Screen);
             Assert.Contains("Tournament/Panel/Rank: 2nd", game.Screen);
-            CollectWinnerBonus(game);
+            game.CloseWinWindows();
 
             // wins are not multiplied by the ante: three Tens pay 10 on the bet of 100
             Action undoStops = Game.StopReelsAt(Game.THREE_TENS);

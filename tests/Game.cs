@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Host;
 using UnityEngine;
+using Xunit;
 
 namespace Tests
 {
@@ -36,6 +37,73 @@ namespace Tests
                 else if (SlotMachine.instance._state == SlotMachine.State.Idle && UiManager.instance._state == UiState.SlotMachine) return;
                 Run("wait 0.5");
             }
+        }
+
+        /// <summary>A new player in a machine: Jade Garden opened (its jackpot taken before), the welcome gift collected,
+        /// the machine entered (a check that the loading shows something, where given, is read meanwhile) and the
+        /// tournament's bet window, where the machine has one, closed.</summary>
+        public static Game InMachine(string machine, Action beforeEntering = null, Func<bool> whileLoading = null)
+        {
+            var game = new Game();
+            OpenJadeGarden();
+            beforeEntering?.Invoke();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine);
+            bool seen = whileLoading == null;
+            for (int i = 0; i < 15; i++)
+            {
+                game.Run("wait 0.2");
+                seen |= whileLoading?.Invoke() == true;
+            }
+            Assert.True(seen);
+            game.Run("tap TournamentBet(Clone)/Close", "wait 1");
+            Assert.Equal(machine, SlotMachine.instance._themeId);
+            return game;
+        }
+
+        /// <summary>The tuning's forced first win, played on three Tens (a random win, its count-up and the windows it
+        /// brings, could hold the next spin).</summary>
+        public void PlayTheFirstWin()
+        {
+            Action undoStops = StopReelsAt(SlotMachine.instance._themeId == "JadeGarden" ? JADE_THREE_TENS : THREE_TENS);
+            SpinAndCloseWindows();
+            undoStops();
+        }
+
+        /// <summary>One spin, settled, and the windows its win brings closed.</summary>
+        public void SpinAndCloseWindows()
+        {
+            SpinAndSettle();
+            CloseWinWindows();
+        }
+
+        /// <summary>The windows a win brings (a big win, a winner bonus, mastery stars, rate us, the server's jackpot)
+        /// closed, as each shows, until the machine is idle again: a bigger win counts up before they show.</summary>
+        public void CloseWinWindows()
+        {
+            string[] windows = { "BigWinSkin(Clone)", "WinnerBonus(Clone)", "MasteryStars(Clone)", "RateUs(Clone)", "JackpotWinner(Clone)" };
+            for (int i = 0; i < 30 && (windows.Any(Screen.Contains) || SlotMachine.instance._state != SlotMachine.State.Idle || UiManager.instance._state != UiState.SlotMachine); i++)
+            {
+                Run("tap BigWinText(Clone)", "tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "tap JackpotWinner(Clone)/Close", "wait 1");
+            }
+        }
+
+        /// <summary>Runs frames until the screen shows the text, or 30 s of game time: what waits on the server stand-in
+        /// (promos, receipts, gifts) answers in real time, which game time outruns.</summary>
+        public bool WaitFor(string text)
+        {
+            for (int i = 0; i < 300 && !Screen.Contains(text); i++)
+            {
+                System.Threading.Thread.Sleep(5);
+                Run("wait 0.1");
+            }
+            return Screen.Contains(text);
+        }
+
+        /// <summary>Runs frames until the screen shows the text, which it must.</summary>
+        public void Until(string text)
+        {
+            WaitFor(text);
+            Assert.Contains(text, Screen);
         }
 
         /// <summary>How often a sound that the stats asset tracks has played.</summary>

@@ -220,10 +220,7 @@ namespace Tests
                 game.Run("tap BigWinText(Clone)", "wait 1");
                 Assert.DoesNotContain("BigWinSkin(Clone)", game.Screen);
                 // The winner bonus, mastery stars and rate-us windows that a big win brings.
-                for (int i = 0; i < 30 && (SlotMachine.instance._state != SlotMachine.State.Idle || UiManager.instance._state != UiState.SlotMachine); i++)
-                {
-                    game.Run("tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "wait 2");
-                }
+                game.CloseWinWindows();
             }
 
             // Wins of 1,165 and 7,950 earned the machine's first two mastery stars (1,000 and 5,000).

@@ -8,29 +8,10 @@ namespace Tests
     /// <summary>Each machine's presentation pieces, seen acting as the machine loads and spins.</summary>
     public class PresentationTests
     {
-        /// <summary>A new player in a machine (Jade Garden's level and jackpot taken before), each sound played kept.</summary>
-        static Game InMachine(string machine, List<string> sounds, System.Func<bool> whileLoading = null)
-        {
-            var game = new Game();
-            Game.OpenJadeGarden();
-            AudioPlayer.instance.OnSoundPlay += p => sounds.Add(p.clipName);
-            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine);
-            bool seen = whileLoading == null;
-            for (int i = 0; i < 15; i++)
-            {
-                game.Run("wait 0.2");
-                seen |= whileLoading?.Invoke() == true;
-            }
-            Assert.True(seen);
-            game.Run("tap TournamentBet(Clone)/Close", "wait 1");
-            Assert.Equal(machine, SlotMachine.instance._themeId);
-            return game;
-        }
+        /// <summary>Keeps the name of each sound played from the next machine's entry on.</summary>
+        static System.Action Keep(List<string> sounds) => () => AudioPlayer.instance.OnSoundPlay += p => sounds.Add(p.clipName);
 
         static SlotMachineModel Model => SlotMachine.instance._model;
-
-        /// <summary>Every later spin stops the reels at these strip positions.</summary>
-        static void Stops(params int[] stops) => Game.StopReelsAt(stops);
 
         static GameObject Find(string path) => GameObject.Find(path);
 
@@ -41,7 +22,7 @@ namespace Tests
         {
             var sounds = new List<string>();
             // The laughing head plays as the machine loads: its material set, its sparkles shown with it.
-            using var game = InMachine("ChinaSun", sounds, () =>
+            using var game = Game.InMachine("ChinaSun", Keep(sounds), () =>
             {
                 var head = Object.FindObjectOfType<SpineChangeMaterial>();
                 return head != null && head.transform.Find("Sparkles").gameObject.activeSelf && head.GetComponent<MeshRenderer>().sharedMaterial.name == "laughing-head";
@@ -54,7 +35,7 @@ namespace Tests
 
             // The first spin wins (three Tens, which bring no window): the spin effect shows while the reels spin,
             // and the pressed button glows for half a second.
-            Stops(3, 1, 1, 0, 0);
+            Game.StopReelsAt(Game.THREE_TENS);
             Transform glow = Find("SlotMachine(Clone)/SlotMachineUi(Clone)/SpinButton/Glow").transform;
             game.Run("hold SpinButton 0.1", "wait 0.2");
             Assert.True(glow.Find("Lit").gameObject.activeSelf);
@@ -73,7 +54,7 @@ namespace Tests
             Assert.Null(Find("SpinAnimation(Clone)"));
 
             // Three Gongs: the trigger effect plays with its sound, and free spins swap the background.
-            Stops(7, 8, 23, 30, 20);
+            Game.StopReelsAt(7, 8, 23, 30, 20);
             game.Run("key Space");
             bool triggered = false;
             for (int i = 0; i < 12; i++)
@@ -96,7 +77,7 @@ namespace Tests
         static void CityLightsBody()
         {
             var sounds = new List<string>();
-            using var game = InMachine("CityLights", sounds);
+            using var game = Game.InMachine("CityLights", Keep(sounds));
             Transform stage = SlotMachine.instance._themeSpecificUIObject.transform;
             Assert.True(stage.Find("BbcSign").gameObject.activeSelf);
             Assert.False(stage.Find("VacationSign").gameObject.activeSelf);
@@ -109,7 +90,7 @@ namespace Tests
             // Three Suns on the middle line, doubled: the Suns land animated, and the line's win and its multiplier are voiced.
             var landed = new List<SymbolValue>();
             SymbolLandAnimation.instance.OnAnimationCreated += (anim, symbol) => landed.Add(symbol._SymbolValue);
-            Stops(0, 19, 12, 0, 0);
+            Game.StopReelsAt(0, 19, 12, 0, 0);
             game.SpinAndSettle();
             Assert.Contains(SymbolValue.Hi_Wild, landed);
             // Lanterns land unanimated unless they win free spins.
@@ -119,7 +100,7 @@ namespace Tests
             Assert.Contains("TwoTimes", sounds);
 
             // Three Lanterns, no Sun: the reels' stop voices one of the pack's exclamations.
-            Stops(15, 3, 29, 8, 25);
+            Game.StopReelsAt(15, 3, 29, 8, 25);
             game.SpinAndSettle();
             Assert.Contains(sounds, s => s.StartsWith("vo-"));
         }
@@ -131,10 +112,10 @@ namespace Tests
         static void JadeGardenBody()
         {
             var sounds = new List<string>();
-            using var game = InMachine("JadeGarden", sounds);
+            using var game = Game.InMachine("JadeGarden", Keep(sounds));
             // Four pearls: two bonus plays (and no Koi turns a reel wild).
             SonicTuning.instance._firstWildStackChance = SonicTuning.instance._secondWildStackChance = 0;
-            Stops(6, 6, 6, 8, 0);
+            Game.StopReelsAt(6, 6, 6, 8, 0);
             game.Run("key Space", "wait 1");
             Assert.Equal(2, Model._currentSpinResultSummary._minigamePlays);
             for (int i = 0; i < 16 && !sounds.Contains("ToBonusGame"); i++)
@@ -149,7 +130,7 @@ namespace Tests
 
         static void SpringBoardBody()
         {
-            using var game = InMachine("JadeGarden", new List<string>());
+            using var game = Game.InMachine("JadeGarden");
             var runner = RunningAnimationController.instance;
             float ground = runner._runnerRoot.position.y;
             game.Run("tap DebugUI/SpringBoard", "wait 0.2");
@@ -173,7 +154,7 @@ namespace Tests
 
         static void LayoutBody()
         {
-            using var game = InMachine("CityLights", new List<string>());
+            using var game = Game.InMachine("CityLights");
             Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: ", game.Screen);
             Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-exp_manager-slotmachine/Xp/Level: 2", game.Screen);
             Assert.DoesNotContain("TopBar(Clone)/Vip/Level", game.Screen);

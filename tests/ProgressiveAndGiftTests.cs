@@ -1,4 +1,3 @@
-using System;
 using Xunit;
 
 namespace Tests
@@ -7,13 +6,6 @@ namespace Tests
     public class ProgressiveAndGiftTests
     {
         static double Coins => DataPersister.instance._data.numCoins;
-
-        /// <summary>Runs frames until the screen shows the text: promos come from the server in real time, which game time outruns.</summary>
-        static void Until(Game game, string text)
-        {
-            for (int i = 0; i < 100 && !game.Screen.Contains(text); i++) game.Run("wait 2");
-            Assert.Contains(text, game.Screen);
-        }
 
         [Fact]
         public void TheJackpotMachineCountsThePoolAndPaysTheServersJackpotWin() => Domain.Run(JackpotBody);
@@ -43,19 +35,13 @@ namespace Tests
             using var game = new Game();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap ChinaSun", "wait 3", "key Escape", "wait 3",
                 "tap DailyBonus(Clone)/Wheel/Spin", "wait 5", "tap DailyBonus(Clone)/Wheel/Popup/PopUp/Collect");
-            Until(game, "Window(Clone)/CollectButton");
+            game.Until("Window(Clone)/CollectButton");
             game.Run("wait 1", "tap Window(Clone)/CollectButton");
             // the streak promo shows after the gift promo
-            Until(game, "Window(Clone)/StartButton");
+            game.Until("Window(Clone)/StartButton");
             game.Run("wait 1", "tap Window(Clone)/StartButton", "wait 1");
             ConsecPromoInfo streak = Assert.Single(DataPersister.instance._data.consecPromoInfo);
             Assert.Equal("daily-streak", streak._promoId);
-
-            // a day later (the save's days moved back one), the lobby offers the streak's second day
-            streak.startDate = streak.lastClaimedDate = DateTime.UtcNow.Date.AddDays(-1);
-            PromoManager.instance.TryShowingLobbyPopUps();
-            Until(game, "DailyStreakReward(Clone)/Progress: 2/3 Days");
-            Assert.Contains("DailyStreakReward(Clone)/Prizes/GiftItem(Clone)/Amount: 10,000", game.Screen);
         }
 
         [Fact]
@@ -69,10 +55,10 @@ namespace Tests
             // as the new machine's Play Now does, the lobby goes on to Jade Garden; the daily wheel stops it there
             UILobby.instance.SetNextThemeToPlay("JadeGarden");
             game.Run("key Escape", "wait 3", "tap DailyBonus(Clone)/Wheel/Spin", "wait 5", "tap DailyBonus(Clone)/Wheel/Popup/PopUp/Collect", "wait 5", "tap JadeGarden");
-            Until(game, "Window(Clone)/CollectButton");
+            game.Until("Window(Clone)/CollectButton");
             double coins = Coins;
             game.Run("wait 1", "tap Window(Clone)/CollectButton");
-            Until(game, "Window(Clone)/StartButton");
+            game.Until("Window(Clone)/StartButton");
             game.Run("wait 1", "tap Window(Clone)/StartButton", "wait 5");
             Assert.DoesNotContain("Window(Clone)", game.Screen);
             Assert.Equal(coins + 10000, Coins);

@@ -26,11 +26,11 @@ namespace Tests
         static Game WithWelcomeGift()
         {
             var game = new Game();
-            if (!WaitFor(game, WELCOME_GIFT))
+            if (!game.WaitFor(WELCOME_GIFT))
             {
                 PromoManager.instance.TryShowingLobbyPopUps();
             }
-            Until(game, WELCOME_GIFT);
+            game.Until(WELCOME_GIFT);
             return game;
         }
 
@@ -43,26 +43,6 @@ namespace Tests
         }
 
         static double Coins => DataPersister.instance._data.numCoins;
-
-        /// <summary>
-        /// Runs frames until the screen shows the text: what waits on the server stand-in (promos,
-        /// receipts, gifts) answers in real time, which game time outruns.
-        /// </summary>
-        static void Until(Game game, string text)
-        {
-            WaitFor(game, text);
-            Assert.Contains(text, game.Screen);
-        }
-
-        static bool WaitFor(Game game, string text)
-        {
-            for (int i = 0; i < 300 && !game.Screen.Contains(text); i++)
-            {
-                System.Threading.Thread.Sleep(5);
-                game.Run("wait 0.1");
-            }
-            return game.Screen.Contains(text);
-        }
 
         static string[] Lines(Game game, string path) => game.Screen.Split('\n').Where(l => l.StartsWith(path)).Select(l => l.Substring(l.IndexOf(": ") + 2).Trim()).ToArray();
 
@@ -120,7 +100,7 @@ namespace Tests
             Prime31.GoogleIAB.TestApprovePurchases(true);
             game.Host.Server.SetReceiptsVerified(true);
             game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy", "wait 2", "tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy");
-            Until(game, "CoinStorePostPurchase(Clone)/Coins: 75,000,000");
+            game.Until("CoinStorePostPurchase(Clone)/Coins: 75,000,000");
             Assert.Equal(125000 + 75000000, Coins);
             Assert.Contains("CoinStorePostPurchase(Clone)/Vip/Awarded: +1,500 VIP POINTS", game.Screen);
             Assert.Contains("TopBar(Clone)/Vip/Level: SILVER", game.Screen);
@@ -141,7 +121,7 @@ namespace Tests
             Prime31.GoogleIAB.TestApprovePurchases(true);
             DataPersister.instance._data.shady = true;
             game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy", "wait 2", "tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy");
-            Until(game, "CoinStore(Clone)/Error: receipt not verified:");
+            game.Until("CoinStore(Clone)/Error: receipt not verified:");
             Assert.Equal(125000, Coins);
             Assert.Equal(0, DataPersister.instance._data.numPurchases);
         }
@@ -179,7 +159,7 @@ namespace Tests
             Prime31.GoogleIAB.TestApprovePurchases(true);
             game.Host.Server.SetReceiptsVerified(true);
             game.Run("tap TopBar(Clone)/Piggy", "wait 2", "tap PiggyBank(Clone)/Break");
-            Until(game, "CoinStorePostPurchase(Clone)/Coins: 10,000");
+            game.Until("CoinStorePostPurchase(Clone)/Coins: 10,000");
             Assert.Equal(125000 + 10000, Coins);
             Assert.Equal(1, DataPersister.instance._data.piggyBankBreaks);
             game.Run("wait 1", "tap CoinStorePostPurchase(Clone)/Collect", "wait 1", "tap TopBar(Clone)/Piggy", "wait 2");
@@ -213,7 +193,7 @@ namespace Tests
             Game game = BackFromMachine();
             game.Run("tap DailyBonus(Clone)/Wheel/Spin", "wait 5", "tap DailyBonus(Clone)/Wheel/Popup/PopUp/Collect");
             // The Gold players' gift is not for a Bronze player; the gift for all is.
-            Until(game, "Window(Clone)/Title: A GIFT FOR YOU: 10,000 COINS AND +20% ON COIN WINS FOR AN HOUR!");
+            game.Until("Window(Clone)/Title: A GIFT FOR YOU: 10,000 COINS AND +20% ON COIN WINS FOR AN HOUR!");
             game.Run("wait 1");
             return game;
         }
@@ -221,7 +201,7 @@ namespace Tests
         /// <summary>The server's daily streak promo, which shows once the gift promo is closed, started.</summary>
         static void StartTheStreakPromo(Game game)
         {
-            Until(game, "Window(Clone)/StartButton");
+            game.Until("Window(Clone)/StartButton");
             game.Run("wait 1", "tap Window(Clone)/StartButton", "wait 1");
         }
 
@@ -245,9 +225,9 @@ namespace Tests
             game.Run("tap Window(Clone)/CollectButton", "wait 1");
             StartTheStreakPromo(game);
             game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy");
-            Until(game, "Window(Clone)/Title: COIN SALE: UP TO 60% OFF EVERY COIN PACKAGE!");
+            game.Until("Window(Clone)/Title: COIN SALE: UP TO 60% OFF EVERY COIN PACKAGE!");
             game.Run("wait 1", "tap Window(Clone)/ShopNow");
-            Until(game, "CoinStore(Clone)/Sale/Percent: 50%");
+            game.Until("CoinStore(Clone)/Sale/Percent: 50%");
             Assert.Contains("CoinStore(Clone)/Sale/Type: discount", game.Screen);
             Assert.Equal(new[] { "$0.99", "$1.99", "$19.99", "$4.99", "$49.99", "$9.99" }, Lines(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy/Price"));
             Assert.Equal(6, Lines(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy/OldPrice").Length);
@@ -377,7 +357,7 @@ namespace Tests
             DateTime yesterday = DateTime.UtcNow.Date.AddDays(-1);
             DataPersister.instance._data.consecPromoInfo = new[] { new ConsecPromoInfo("streak", days) { startDate = yesterday, lastClaimedDate = yesterday } };
             game.Run("tap GiftBox(Clone)/Collect");
-            Until(game, "DailyStreakReward(Clone)/Progress: 2/3 Days");
+            game.Until("DailyStreakReward(Clone)/Progress: 2/3 Days");
             Assert.Contains("DailyStreakReward(Clone)/Prizes/GiftItem(Clone)/Amount: 2,000", game.Screen);
             game.Run("wait 1", "tap DailyStreakReward(Clone)/Claim", "wait 2");
             Assert.Equal(125000 + 2000, Coins);
@@ -419,7 +399,7 @@ namespace Tests
             xp.AddExperienceRaw(xp.GetExpForLevel(xp._expLevel) - xp._expAmount, false);
             Game.StopReelsAt(Game.THREE_TENS);
             game.Run("key Space");
-            Until(game, "MysteryGift(Clone)/Prize/Amount: 50,000");
+            game.Until("MysteryGift(Clone)/Prize/Amount: 50,000");
             double coins = Coins;
             game.Run("wait 1", "tap MysteryGift(Clone)/Collect", "wait 3");
             Assert.Equal(coins + 50000, Coins);

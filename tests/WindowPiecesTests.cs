@@ -47,17 +47,6 @@ namespace Tests
             Assert.True(title.localScale.x < 1f);
         }
 
-        /// <summary>Runs frames until the screen shows the text: the server stand-in answers in real time, which game time outruns.</summary>
-        static void Until(Game game, string text)
-        {
-            for (int i = 0; i < 300 && !game.Screen.Contains(text); i++)
-            {
-                System.Threading.Thread.Sleep(5);
-                game.Run("wait 0.1");
-            }
-            Assert.Contains(text, game.Screen);
-        }
-
         [Fact]
         public void TheDailyBonusCountsThePromosFillTheirTextsAndTheStoreTabsSwitchPages() => Domain.Run(StoreBody);
 
@@ -68,7 +57,7 @@ namespace Tests
             // The daily bonus window (in place of the wheel) counts its total up with the counter sound.
             GameSettings.instance._asset._useDailyWheel._value = false;
             game.Run("key Escape");
-            Until(game, "DailyBonus(Clone)/Bonus/Title: DAILY BONUS");
+            game.Until("DailyBonus(Clone)/Bonus/Title: DAILY BONUS");
             game.Run("wait 1");
             Assert.Contains("DailyBonus(Clone)/Bonus/Total: ", game.Screen);
             Assert.DoesNotContain("DailyBonus(Clone)/Bonus/Total: 5,000", game.Screen);
@@ -78,16 +67,16 @@ namespace Tests
             game.Run("tap DailyBonus(Clone)/Bonus/Collect");
 
             // The gift promo: its combo's amounts and the time left.
-            Until(game, "Window(Clone)/Coins: 10,000 COINS");
+            game.Until("Window(Clone)/Coins: 10,000 COINS");
             Assert.Contains("Window(Clone)/Vip: +10 VIP POINTS", game.Screen);
             Assert.Contains("Window(Clone)/Timer: ENDS IN 59 MINUTES", game.Screen);
             game.Run("wait 1", "tap Window(Clone)/CollectButton");
-            Until(game, "Window(Clone)/StartButton");
+            game.Until("Window(Clone)/StartButton");
             game.Run("wait 1", "tap Window(Clone)/StartButton", "wait 1");
 
             // The sale promo slides in and shows its first package.
             game.Run("tap TopBar(Clone)/slot-credit_balance-lobby/Credits/Buy");
-            Until(game, "Window(Clone)/Deal: BEST DEAL: $49.99 FOR 75000000 COINS, 5X BONUS");
+            game.Until("Window(Clone)/Deal: BEST DEAL: $49.99 FOR 75000000 COINS, 5X BONUS");
             RectTransform panel = GameObject.Find("Window(Clone)").GetComponent<RectTransform>();
             Assert.True(panel.anchoredPosition.y < 0f);
             game.Run("wait 1");
@@ -95,7 +84,7 @@ namespace Tests
 
             // The store's tabs show one page at a time, the coins' first.
             game.Run("tap Window(Clone)/ShopNow");
-            Until(game, "CoinStore(Clone)/Packages/CoinPackage(Clone)");
+            game.Until("CoinStore(Clone)/Packages/CoinPackage(Clone)");
             Assert.DoesNotContain("CoinStore(Clone)/Vip/", game.Screen);
             foreach (var (tab, shown, hidden) in new[] { ("VipTab", "Vip/Level: ", "Packages/"), ("CoinsTab", "Packages/CoinPackage(Clone)", "Vip/") })
             {
