@@ -16,14 +16,8 @@ public class FlexibleUICamera : MonoBehaviour
 
     private static readonly List<FlexibleUICamera> _cameras = new List<FlexibleUICamera>();
 
-    public Camera _camera;
-
     void Awake()
     {
-        if (_camera == null)
-        {
-            _camera = GetComponent<Camera>();
-        }
         _cameras.Add(this);
         UpdateCamera();
     }
@@ -53,10 +47,7 @@ public class FlexibleUICamera : MonoBehaviour
     private void UpdateCamera()
     {
         UpdateHeight();
-        if (_camera != null)
-        {
-            _camera.orthographicSize = height / 2f;
-        }
+        GetComponent<Camera>().orthographicSize = height / 2f;
         transform.localPosition = new Vector3(WIDTH / 2f, height / 2f, transform.localPosition.z);
     }
 }
