@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// The board of the pirate theme's board mini-game. The admin panel forces what the next move lands
+/// The board of a board mini-game. The admin panel forces what the next move lands
 /// on (_dbgForceType: the kind of location) or a test jackpot round (_testJackpotGame) on the board
-/// that is loaded, then forces the bonus that makes the move.
+/// that is loaded. No machine of this game has the board (see README), so instance stays null.
 /// </summary>
 public class PeterPanMiniGame : MonoBehaviour
 {
@@ -11,17 +11,4 @@ public class PeterPanMiniGame : MonoBehaviour
 
     public BoardGameMoveLocation.BOARD_GAME_MOVE_TYPES? _dbgForceType;
     public bool _testJackpotGame;
-
-    void Awake()
-    {
-        instance = this;
-    }
-
-    void OnDestroy()
-    {
-        if (instance == this)
-        {
-            instance = null;
-        }
-    }
 }

@@ -1,38 +1,16 @@
 using UnityEngine;
 
 /// <summary>
-/// The lobby's map view (when the game has one): it shows with the lobby and hides in a machine.
+/// The lobby's map view, which shows with the lobby and hides in a machine. This game's lobby is
+/// the tile grid and has no map, so no view holds one and these do nothing.
 /// </summary>
 public class UILobbyMap : MonoBehaviour
 {
-    private static UILobbyMap _instance;
-
-    private void Awake()
-    {
-        _instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (_instance == this)
-        {
-            _instance = null;
-        }
-    }
-
     public static void Show()
     {
-        if (_instance != null)
-        {
-            _instance.gameObject.SetActive(true);
-        }
     }
 
     public static void Hide()
     {
-        if (_instance != null)
-        {
-            _instance.gameObject.SetActive(false);
-        }
     }
 }
