@@ -48,7 +48,7 @@ namespace Tests
         static int Count(SymbolValue symbol, params int[] reels) => reels.Sum(r => Board[r].Count(s => s._symbolValue == symbol));
 
         [Fact]
-        public void CityLightsSunLinesPayDoubleAndAFullSunReelSpreadsSuns() => Domain.Run(CityLightsBaseBody);
+        public void CityLightsSunLinesPayDoubleSunsDoubleTheLinesTheyCompleteAndAFullSunReelSpreadsSuns() => Domain.Run(CityLightsBaseBody);
 
         static void CityLightsBaseBody()
         {
@@ -58,7 +58,9 @@ namespace Tests
             Spin(game);
             Assert.Equal(5, Line(0)._payOut);
             Assert.Equal(2, Line(0)._multiplier);
-            Assert.Equal(1, Line(9)._payOut);
+            // Sun, Lantern, Sun, Lantern on line 10: four Lanterns pay 1 times the bet, doubled by the Suns that stand in.
+            Assert.Equal(2, Line(9)._payOut);
+            Assert.Equal(2, Line(9)._multiplier);
 
             // Suns fill the centre reel: the side reels get Suns of their own.
             Stops(0, 0, 30, 0, 0);
@@ -85,12 +87,13 @@ namespace Tests
             Assert.Equal(new[] { 6, 6, 6, 0, 0 }, Model._symbolCollectionManagerModel._lastFinalBoardPositions);
             Assert.Equal(3, Count(SymbolValue.Hi_Bonus, 0, 1, 2));
             Assert.Equal(SymbolValue.Hi_Bonus, Board[0][0]._symbolValue);
-            // Three Dragons on line 9 pay 1 times the bet, doubled in free spins.
-            Assert.Equal(2, Line(8)._payOut);
+            // Dragon, Sun, Sun on line 9: three Dragons pay 1 times the bet, doubled by the Suns and again in free spins.
+            Assert.Equal(4, Line(8)._payOut);
             CustomCoinRewards coins = Model.GetCustomMechanics<CustomCoinRewards>();
             Assert.True(coins._triggered);
             Assert.Contains(coins._winAmount / (double)Model._lastBetAmount, new[] { 2.0, 5.0, 10.0 });
-            Assert.Equal(3.2 * Model._lastBetAmount + coins._winAmount, Model._currentSpinResultSummary._totalPayout, 6);
+            // Every win on this board holds a Sun that stands in, so the lines pay 1.6 times the bet, doubled twice.
+            Assert.Equal(6.4 * Model._lastBetAmount + coins._winAmount, Model._currentSpinResultSummary._totalPayout, 6);
         }
 
         [Fact]

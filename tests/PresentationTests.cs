@@ -106,10 +106,11 @@ namespace Tests
             Assert.Equal(-20, skyline.transform.localPosition.x);
             Assert.NotNull(SlotMachine.instance._reelsHolder.Find("ReelFrame(Clone)"));
 
-            // Three Suns on the middle line, doubled: the Suns land animated, and the line's win and its multiplier are voiced.
+            // Three Suns on the middle line, doubled, short of a big win: the Suns land animated, and the line's win and
+            // its multiplier are voiced.
             var landed = new List<SymbolValue>();
             SymbolLandAnimation.instance.OnAnimationCreated += (anim, symbol) => landed.Add(symbol._SymbolValue);
-            Stops(0, 19, 12, 0, 0);
+            Stops(0, 21, 12, 0, 0);
             game.SpinAndSettle();
             Assert.Contains(SymbolValue.Hi_Wild, landed);
             // Lanterns land unanimated unless they win free spins.
@@ -119,7 +120,7 @@ namespace Tests
             Assert.Contains("TwoTimes", sounds);
 
             // Three Lanterns, no Sun: the reels' stop voices one of the pack's exclamations.
-            Stops(15, 3, 29, 8, 25);
+            Stops(15, 3, 18, 8, 25);
             game.SpinAndSettle();
             Assert.Contains(sounds, s => s.StartsWith("vo-"));
         }
