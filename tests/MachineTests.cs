@@ -326,7 +326,11 @@ namespace Tests
             using var game = InMachine(() => Game.OpenJadeGarden(keepTheJackpot: true));
             game.Run("tap Paytable", "wait 1");
             Assert.Contains("Paytable(Clone)/Caption: WILD SUN", game.Screen);
-            string[] pages = { "FREE SPINS", "PAY TABLE", "PAY TABLE", "30 PAY LINES", "30 PAY LINES", "30 PAY LINES", "WILD SUN" };
+            // three Gongs give 5 free spins, and each Gong past three one more (CustomFreeSpins)
+            game.Run("tap Paytable(Clone)/Forward");
+            Assert.Contains("Paytable(Clone)/Caption: FREE SPINS", game.Screen);
+            Assert.Contains("Feature/Text: 3+ GONG awards up to 7 FREE SPINS.", game.Screen);
+            string[] pages = { "PAY TABLE", "PAY TABLE", "30 PAY LINES", "30 PAY LINES", "30 PAY LINES", "WILD SUN" };
             foreach (string caption in pages)
             {
                 game.Run("tap Paytable(Clone)/Forward");
