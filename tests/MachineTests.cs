@@ -55,6 +55,8 @@ namespace Tests
             Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: " + (before - 100 + win).ToString("N0"), game.Screen);
             Assert.Contains("TopBar(Clone)/Machine/Win/Text: " + win.ToString("N0"), game.Screen);
             Assert.Matches(@"SlotMachineUi\(Clone\)/(XPaysY: \d x \w+ pays|YouWonX: \d+ paylines wins)", game.Screen);
+            // the pile of coins (SpewManager's CoinPileController) bursts with its sound
+            Assert.Equal(1, Game.Played("coin-burst"));
             for (int reel = 0; reel < 5; reel++)
             {
                 ReelSymbol[] shown = ReelManagerView.instance.GetSymbols(reel);
