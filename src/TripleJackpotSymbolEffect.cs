@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The effect over three jackpot symbols; it stops when the next spin starts.
+/// The effect over three jackpot symbols; it stops when the next spin starts. Nothing in this game
+/// shows one (the README says why).
 /// </summary>
 public class TripleJackpotSymbolEffect : MonoBehaviour
 {
