@@ -55,6 +55,8 @@ namespace Tests
             Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: " + (before - 100 + win).ToString("N0"), game.Screen);
             Assert.Contains("TopBar(Clone)/Machine/Win/Text: " + win.ToString("N0"), game.Screen);
             Assert.Matches(@"SlotMachineUi\(Clone\)/(XPaysY: \d x \w+ pays|YouWonX: \d+ paylines wins)", game.Screen);
+            // the pile of coins (SpewManager's CoinPileController) bursts with its sound
+            Assert.Equal(1, Game.Played("coin-burst"));
             for (int reel = 0; reel < 5; reel++)
             {
                 ReelSymbol[] shown = ReelManagerView.instance.GetSymbols(reel);
@@ -323,7 +325,11 @@ namespace Tests
             using var game = InMachine(() => Game.OpenJadeGarden(keepTheJackpot: true));
             game.Run("tap Paytable", "wait 1");
             Assert.Contains("Paytable(Clone)/Caption: WILD SUN", game.Screen);
-            string[] pages = { "FREE SPINS", "PAY TABLE", "PAY TABLE", "30 PAY LINES", "30 PAY LINES", "30 PAY LINES", "WILD SUN" };
+            // three Gongs give 5 free spins, and each Gong past three one more (CustomFreeSpins)
+            game.Run("tap Paytable(Clone)/Forward");
+            Assert.Contains("Paytable(Clone)/Caption: FREE SPINS", game.Screen);
+            Assert.Contains("Feature/Text: 3+ GONG awards up to 7 FREE SPINS.", game.Screen);
+            string[] pages = { "PAY TABLE", "PAY TABLE", "30 PAY LINES", "30 PAY LINES", "30 PAY LINES", "WILD SUN" };
             foreach (string caption in pages)
             {
                 game.Run("tap Paytable(Clone)/Forward");
