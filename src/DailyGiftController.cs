@@ -250,7 +250,7 @@ public class DailyGiftController : MonoBehaviour
 
          _prizeO = _prizeS + _prizeA + _prizeR;
 
-         // Stores the date only, so the next gift becomes ready at local midnight and not 24h
+         // Stores the date only, so the next gift becomes ready at midnight (UTC) and not 24h
          // after collection.
          DataPersister.instance._data.lastDayPlayed = _todayDate;
          _nextCollectionTime = _todayDate.AddDays(1);

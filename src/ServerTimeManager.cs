@@ -66,8 +66,12 @@ public class ServerTimeManager
         return _serverTimeUtc.AddSeconds(Time.realtimeSinceStartup - _receivedAt);
     }
 
+    /// <summary>
+    /// The server's time as the game keeps it, in UTC as well (Kind Utc), whatever the device's time zone:
+    /// the daily gift compares it with times that it turns to UTC and saves, so its day is the server's day.
+    /// </summary>
     public DateTime GetServerTimeLocal(bool warnIfNotSet = true)
     {
-        return GetServerTimeUtcNow(warnIfNotSet).ToLocalTime();
+        return GetServerTimeUtcNow(warnIfNotSet);
     }
 }
