@@ -355,14 +355,30 @@ namespace Tests
 
         static void DailyGiftPaysItsTableOnceBody()
         {
-            using var game = InLobby();
-            GameSettings.instance._asset._useDailyWheel._value = false;
-            game.Run("tap ChinaSun", "wait 3", "key Escape", "wait 3");
-            Assert.Contains("DailyBonus(Clone)/Bonus/Title: DAILY BONUS", game.Screen);
-            Assert.Contains("DailyBonus(Clone)/Bonus/Total: 5,000", game.Screen);
-            game.Run("tap DailyBonus(Clone)/Bonus/Collect", "wait 3", "tap BottomBar(Clone)/Daily/Collect", "wait 3");
-            Assert.Equal(125000 + 5000, Coins);
-            Assert.DoesNotContain("DailyBonus(Clone)", game.Screen);
+            // On a device east of UTC (TimeZoneInfo reads TZ again once its cache is cleared).
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                using var game = InLobby();
+                GameSettings.instance._asset._useDailyWheel._value = false;
+                game.Run("tap ChinaSun", "wait 3", "key Escape", "wait 3");
+                Assert.Contains("DailyBonus(Clone)/Bonus/Title: DAILY BONUS", game.Screen);
+                Assert.Contains("DailyBonus(Clone)/Bonus/Total: 5,000", game.Screen);
+                game.Run("tap DailyBonus(Clone)/Bonus/Collect", "wait 3", "tap BottomBar(Clone)/Daily/Collect", "wait 3");
+                Assert.Equal(125000 + 5000, Coins);
+                Assert.DoesNotContain("DailyBonus(Clone)", game.Screen);
+                // The next gift is due at the server's midnight.
+                DateTime now = ServerTimeManager.instance.GetServerTimeUtcNow();
+                TimeSpan shown = TimeSpan.Parse(Lines(game, "BottomBar(Clone)/Daily/Text").Single());
+                Assert.InRange((now.Date.AddDays(1) - now - shown).TotalSeconds, -2, 2);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]
