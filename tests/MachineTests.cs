@@ -343,6 +343,9 @@ namespace Tests
             Assert.Contains("Paytable(Clone)/Pages/PaytablePage(Clone)/Progressive/Prize: 1,000,000", game.Screen);
             game.Run("tap Paytable(Clone)/Forward", "tap Paytable(Clone)/Forward");
             Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
+            // its Pearls open its own bonus game (the selector), not a pachinko one
+            game.Run("tap Paytable(Clone)/Forward");
+            Assert.Contains("Paytable(Clone)/Caption: JADE GARDEN BONUS", game.Screen);
             game.Run("tap Paytable(Clone)/Close", "wait 1");
             Assert.DoesNotContain("Paytable(Clone)", game.Screen);
             ToLobby(game);
