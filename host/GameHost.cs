@@ -46,7 +46,10 @@ namespace Host
                 _startUtc = last.AddSeconds(-Time.realtimeSinceStartup);
             StartServer(port);
             new GameObject("EventSystem", typeof(EventSystem));
-            if (generation != null) Resources.Load<GameSettingsAsset>("game-settings")._generation = (GameGeneration)Enum.Parse(typeof(GameGeneration), generation, true);
+            GameSettingsAsset settings = Resources.Load<GameSettingsAsset>("game-settings");
+            if (generation != null) settings._generation = (GameGeneration)Enum.Parse(typeof(GameGeneration), generation, true);
+            // A Lights game's settings name its own results view: the slideout that UiManager loads in Lights.
+            if (settings._generation == GameGeneration.Lights) settings._footprint._value.resultsScreen = "TournamentResultsSlideout";
             foreach (string root in _sceneRoots)
             {
                 GameObject view = Resources.Load<GameObject>(root);

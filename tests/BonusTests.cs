@@ -293,5 +293,39 @@ namespace Tests
             Assert.Equal(before + 300, Coins);
             Directory.Delete(data, true);
         }
+
+        [Fact]
+        public void ALightsTournamentEndSlidesItsResultsInAndPaysThePrizeOnce() => Domain.Run(ALightsTournamentEndSlidesItsResultsInAndPaysThePrizeOnceBody);
+
+        static void ALightsTournamentEndSlidesItsResultsInAndPaysThePrizeOnceBody()
+        {
+            string data = TournamentData(new DateTime(2100, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+            ServerStandIn.GameServer.DefaultDataFolder = data;
+            using var game = new Game(2, "Lights");
+            game.Run("tap CityLights", "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
+            Action undoStops = Game.StopReelsAt(Game.THREE_TENS);
+            game.Run("key Space", "wait 6");
+            Assert.Contains("Tournament/Panel/Rank: 2nd", game.Screen);
+
+            // the tournament ends; after a spin its results slide in over the machine, pay and slide out
+            SetTournamentEnd(data, DateTime.UtcNow.AddSeconds(-1));
+            game.Run("wait 300", "key Space");
+            for (int i = 0; i < 20 && !game.Screen.Contains("TournamentResultsSlideout(Clone)"); i++)
+            {
+                game.Run("wait 0.5");
+            }
+            Assert.Contains("TournamentResultsSlideout(Clone)/Panel/Rank: 2nd", game.Screen);
+            Assert.Contains("TournamentResultsSlideout(Clone)/Panel/Prize: 300", game.Screen);
+            double before = Coins;
+            game.Run("wait 6");
+            Assert.DoesNotContain("TournamentResultsSlideout", game.Screen);
+            Assert.Equal(before + 300, Coins);
+            // neither the next spin nor the lobby shows or pays them again
+            game.Run("key Space", "wait 8", "key Escape", "wait 3");
+            undoStops();
+            Assert.DoesNotContain("TournamentResultsSlideout", game.Screen);
+            Assert.Equal(before + 300 - 110 + 10, Coins);
+            Directory.Delete(data, true);
+        }
     }
 }
