@@ -376,6 +376,34 @@ namespace Tests
         }
 
         [Fact]
+        public void AWinOfFiveBetsLevelsTheWinnerBonusUpOnItsMeterAndPaysItsReward() => Domain.Run(WinnerBonusBody);
+
+        static void WinnerBonusBody()
+        {
+            using var game = InMachine();
+            // A win of 17.9 bets (a big win): over the first tier's goal of 5 bets, whose reward is 2 bets.
+            Action undoStops = Game.StopReelsAt(27, 18, 28, 10, 3);
+            game.Run("key Space", "wait 4");
+            undoStops();
+            const string levelUp = "SlotMachine(Clone)/SlotMachineUi(Clone)/WinnerBonus/LevelUp: WINNER BONUS LEVEL UP!";
+            for (int i = 0; i < 30 && !game.Screen.Contains(levelUp); i++)
+            {
+                game.Run("tap BigWinText(Clone)", "wait 0.2");
+            }
+            Assert.Contains(levelUp, game.Screen);
+            game.Run("wait 2");
+            Assert.DoesNotContain(levelUp, game.Screen);
+            for (int i = 0; i < 10 && !game.Screen.Contains("WinnerBonus(Clone)/Amount"); i++)
+            {
+                game.Run("tap MasteryStars(Clone)/Ok", "wait 1");
+            }
+            Assert.Contains("WinnerBonus(Clone)/Amount: 200", game.Screen);
+            double coins = Coins;
+            game.Run("tap WinnerBonus(Clone)/Collect", "wait 2");
+            Assert.Equal(coins + 200, Coins);
+        }
+
+        [Fact]
         public void BackToTheLobbyAndIntoAnotherMachineKeepsEachMachinesBet() => Domain.Run(BackBody);
 
         static void BackBody()
