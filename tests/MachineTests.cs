@@ -349,10 +349,26 @@ namespace Tests
             game.Run("tap Paytable(Clone)/Close", "wait 1");
             Assert.DoesNotContain("Paytable(Clone)", game.Screen);
             ToLobby(game);
-            game.Run("tap WillowBridge", "wait 3", "tap Paytable", "wait 1");
+            game.Run("tap WillowBridge", "wait 3", "tap MachineSymbolTutorial(Clone)/Close", "wait 1", "tap Paytable", "wait 1");
             Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
             game.Run("tap Paytable(Clone)/Close", "wait 1");
             Assert.DoesNotContain("Paytable(Clone)", game.Screen);
+        }
+
+        [Fact]
+        public void AMachineThatNamesHelpSymbolsOpensItsSymbolTutorialOnEntry() => Domain.Run(SymbolTutorialBody);
+
+        static void SymbolTutorialBody()
+        {
+            using var game = new Game();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap WillowBridge", "wait 3");
+            Assert.Contains("MachineSymbolTutorial(Clone)/Symbol1/Name: Gong", game.Screen);
+            Assert.Contains("MachineSymbolTutorial(Clone)/Symbol2/Hint: Fans stand in for every symbol but Koi and Dragons.", game.Screen);
+            game.Run("key Space", "wait 0.5");
+            Assert.Equal(SlotMachine.State.Idle, SlotMachine.instance._state);
+            game.Run("tap MachineSymbolTutorial(Clone)/Close", "wait 1", "key Space", "wait 0.5");
+            Assert.DoesNotContain("MachineSymbolTutorial", game.Screen);
+            Assert.Equal(SlotMachine.State.Spinning, SlotMachine.instance._state);
         }
 
         [Fact]

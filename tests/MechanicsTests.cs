@@ -12,7 +12,7 @@ namespace Tests
         {
             var game = new Game();
             Game.OpenJadeGarden();
-            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine, "wait 3", "tap TournamentBet(Clone)/Close", "tap MachineSymbolTutorial(Clone)/Close", "wait 1");
             Assert.Equal(machine, SlotMachine.instance._themeId);
             Stops(3, 1, 1, 0, 12);
             Spin(game);
