@@ -81,7 +81,11 @@ namespace Tests
             Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Vip: +1,500 VIP POINTS", game.Screen);
             Assert.Contains("CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy/Price: $99.99", game.Screen);
 
-            game.Run("tap CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy", "wait 1");
+            // the spinner turns, in the settings' style, until the store answers
+            Assert.True(Host.GameHost.Tap("CoinStore(Clone)/Packages/CoinPackage(Clone)/Buy"));
+            Assert.NotNull(UnityEngine.GameObject.Find("CoinStore(Clone)/Spinner/Default"));
+            game.Run("wait 1");
+            Assert.Null(UnityEngine.GameObject.Find("CoinStore(Clone)/Spinner"));
             Assert.Contains("CoinStore(Clone)/Error: Purchase not completed: no payment was made.", game.Screen);
             Assert.Equal(125000, Coins);
             Assert.Contains("TopBar(Clone)/slot-credit_balance-lobby/Credits/Text: 125,000", game.Screen);
