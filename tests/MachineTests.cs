@@ -55,6 +55,8 @@ namespace Tests
             Assert.Contains("SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text: " + (before - 100 + win).ToString("N0"), game.Screen);
             Assert.Contains("TopBar(Clone)/Machine/Win/Text: " + win.ToString("N0"), game.Screen);
             Assert.Matches(@"SlotMachineUi\(Clone\)/(XPaysY: \d x \w+ pays|YouWonX: \d+ paylines wins)", game.Screen);
+            // the pile of coins (SpewManager's CoinPileController) bursts with its sound
+            Assert.Equal(1, Game.Played("coin-burst"));
             for (int reel = 0; reel < 5; reel++)
             {
                 ReelSymbol[] shown = ReelManagerView.instance.GetSymbols(reel);
@@ -220,10 +222,7 @@ namespace Tests
                 game.Run("tap BigWinText(Clone)", "wait 1");
                 Assert.DoesNotContain("BigWinSkin(Clone)", game.Screen);
                 // The winner bonus, mastery stars and rate-us windows that a big win brings.
-                for (int i = 0; i < 30 && (SlotMachine.instance._state != SlotMachine.State.Idle || UiManager.instance._state != UiState.SlotMachine); i++)
-                {
-                    game.Run("tap WinnerBonus(Clone)/Collect", "tap MasteryStars(Clone)/Ok", "tap RateUs(Clone)/Later", "wait 2");
-                }
+                game.CloseWinWindows();
             }
 
             // Wins of 1,165 and 7,950 earned the machine's first two mastery stars (1,000 and 5,000).
@@ -326,7 +325,11 @@ namespace Tests
             using var game = InMachine(() => Game.OpenJadeGarden(keepTheJackpot: true));
             game.Run("tap Paytable", "wait 1");
             Assert.Contains("Paytable(Clone)/Caption: WILD SUN", game.Screen);
-            string[] pages = { "FREE SPINS", "PAY TABLE", "PAY TABLE", "30 PAY LINES", "30 PAY LINES", "30 PAY LINES", "WILD SUN" };
+            // three Gongs give 5 free spins, and each Gong past three one more (CustomFreeSpins)
+            game.Run("tap Paytable(Clone)/Forward");
+            Assert.Contains("Paytable(Clone)/Caption: FREE SPINS", game.Screen);
+            Assert.Contains("Feature/Text: 3+ GONG awards up to 7 FREE SPINS.", game.Screen);
+            string[] pages = { "PAY TABLE", "PAY TABLE", "30 PAY LINES", "30 PAY LINES", "30 PAY LINES", "WILD SUN" };
             foreach (string caption in pages)
             {
                 game.Run("tap Paytable(Clone)/Forward");
@@ -346,6 +349,9 @@ namespace Tests
             Assert.Contains("Paytable(Clone)/Pages/PaytablePage(Clone)/Progressive/Prize: 1,000,000", game.Screen);
             game.Run("tap Paytable(Clone)/Forward", "tap Paytable(Clone)/Forward");
             Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
+            // its Pearls open its own bonus game (the selector), not a pachinko one
+            game.Run("tap Paytable(Clone)/Forward");
+            Assert.Contains("Paytable(Clone)/Caption: JADE GARDEN BONUS", game.Screen);
             game.Run("tap Paytable(Clone)/Close", "wait 1");
             Assert.DoesNotContain("Paytable(Clone)", game.Screen);
             ToLobby(game);
