@@ -55,7 +55,7 @@ namespace Tests
                 seen |= whileLoading?.Invoke() == true;
             }
             Assert.True(seen);
-            game.Run("tap TournamentBet(Clone)/Close", "wait 1");
+            game.Run("tap TournamentBet(Clone)/Close", "tap MachineSymbolTutorial(Clone)/Close", "wait 1");
             Assert.Equal(machine, SlotMachine.instance._themeId);
             return game;
         }

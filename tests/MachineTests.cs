@@ -387,10 +387,26 @@ namespace Tests
             game.Run("tap Paytable(Clone)/Close", "wait 1");
             Assert.DoesNotContain("Paytable(Clone)", game.Screen);
             ToLobby(game);
-            game.Run("tap WillowBridge", "wait 3", "tap Paytable", "wait 1");
+            game.Run("tap WillowBridge", "wait 3", "tap MachineSymbolTutorial(Clone)/Close", "wait 1", "tap Paytable", "wait 1");
             Assert.Contains("Feature/PaytableSymbol(Clone)/Payouts/Text: 5: 50 | 4: 10 | 3: 2", game.Screen);
             game.Run("tap Paytable(Clone)/Close", "wait 1");
             Assert.DoesNotContain("Paytable(Clone)", game.Screen);
+        }
+
+        [Fact]
+        public void AMachineThatNamesHelpSymbolsOpensItsSymbolTutorialOnEntry() => Domain.Run(SymbolTutorialBody);
+
+        static void SymbolTutorialBody()
+        {
+            using var game = new Game();
+            game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap WillowBridge", "wait 3");
+            Assert.Contains("MachineSymbolTutorial(Clone)/Symbol1/Name: Gong", game.Screen);
+            Assert.Contains("MachineSymbolTutorial(Clone)/Symbol2/Hint: Fans stand in for every symbol but Koi and Dragons.", game.Screen);
+            game.Run("key Space", "wait 0.5");
+            Assert.Equal(SlotMachine.State.Idle, SlotMachine.instance._state);
+            game.Run("tap MachineSymbolTutorial(Clone)/Close", "wait 1", "key Space", "wait 0.5");
+            Assert.DoesNotContain("MachineSymbolTutorial", game.Screen);
+            Assert.Equal(SlotMachine.State.Spinning, SlotMachine.instance._state);
         }
 
         [Fact]
@@ -411,6 +427,34 @@ namespace Tests
             game.Run("tap WinnerBonus(Clone)/Collect", "wait 2");
             Assert.Equal(coins + prize, Coins);
             Assert.Contains("JackpotBar(Clone)/Spins: 0/30", game.Screen);
+        }
+
+        [Fact]
+        public void AWinOfFiveBetsLevelsTheWinnerBonusUpOnItsMeterAndPaysItsReward() => Domain.Run(WinnerBonusBody);
+
+        static void WinnerBonusBody()
+        {
+            using var game = InMachine();
+            // A win of 17.9 bets (a big win): over the first tier's goal of 5 bets, whose reward is 2 bets.
+            Action undoStops = Game.StopReelsAt(27, 18, 28, 10, 3);
+            game.Run("key Space", "wait 4");
+            undoStops();
+            const string levelUp = "SlotMachine(Clone)/SlotMachineUi(Clone)/WinnerBonus/LevelUp: WINNER BONUS LEVEL UP!";
+            for (int i = 0; i < 30 && !game.Screen.Contains(levelUp); i++)
+            {
+                game.Run("tap BigWinText(Clone)", "wait 0.2");
+            }
+            Assert.Contains(levelUp, game.Screen);
+            game.Run("wait 2");
+            Assert.DoesNotContain(levelUp, game.Screen);
+            for (int i = 0; i < 10 && !game.Screen.Contains("WinnerBonus(Clone)/Amount"); i++)
+            {
+                game.Run("tap MasteryStars(Clone)/Ok", "wait 1");
+            }
+            Assert.Contains("WinnerBonus(Clone)/Amount: 200", game.Screen);
+            double coins = Coins;
+            game.Run("tap WinnerBonus(Clone)/Collect", "wait 2");
+            Assert.Equal(coins + 200, Coins);
         }
 
         [Fact]
