@@ -163,7 +163,7 @@ namespace Tests
         {
             using var game = new Start();
             CollectTheWelcomeGift(game);
-            Game.OpenJadeGarden();
+            Game.OpenTheLockedMachines();
             InJadeGarden(game);
             Game.StopReelsAt(15, 9, 10, 0, 12); // three Gongs
             game.Run("key Space", "wait 8", "tap Gold", "wait 6");

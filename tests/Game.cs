@@ -39,13 +39,13 @@ namespace Tests
             }
         }
 
-        /// <summary>A new player in a machine: Jade Garden opened (its jackpot taken before), the welcome gift collected,
+        /// <summary>A new player in a machine: Jade Garden and Willow Bridge opened (Jade Garden's jackpot taken before), the welcome gift collected,
         /// the machine entered (a check that the loading shows something, where given, is read meanwhile) and the
-        /// tournament's bet window, where the machine has one, closed.</summary>
+        /// tournament's bet window and the symbol tutorial, where the machine has them, closed.</summary>
         public static Game InMachine(string machine, Action beforeEntering = null, Func<bool> whileLoading = null)
         {
             var game = new Game();
-            OpenJadeGarden();
+            OpenTheLockedMachines();
             beforeEntering?.Invoke();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap " + machine);
             bool seen = whileLoading == null;
@@ -127,9 +127,9 @@ namespace Tests
             return () => model.OnBeforeBoardGeneration -= set;
         }
 
-        /// <summary>A new player in the lobby reaches level 2, where Jade Garden opens, and has Willow Bridge, which the
-        /// start key buys, open; unless the test plays it, the server's jackpot win there was taken before.</summary>
-        public static void OpenJadeGarden(bool keepTheJackpot = false)
+        /// <summary>A new player in the lobby reaches level 2, where Jade Garden opens (unless the test plays it, the
+        /// server's jackpot win there was taken before), and has Willow Bridge, which the start key buys, open.</summary>
+        public static void OpenTheLockedMachines(bool keepTheJackpot = false)
         {
             Brain.instance._xp.IncrementLevel();
             DataPersister.instance._data.unlockedMachines.Add("WillowBridge");

@@ -76,7 +76,7 @@ namespace Tests
         static void LightsPaytableBody()
         {
             using var game = new Game(5, "Lights");
-            Game.OpenJadeGarden();
+            Game.OpenTheLockedMachines();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3", "tap Paytable", "wait 1", "tap Paytable(Clone)/Back");
             // The last page is the progressive jackpot's, with its pool.
             Assert.Contains("Paytable(Clone)/Caption: Progressive Jackpot", game.Screen);

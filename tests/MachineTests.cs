@@ -354,7 +354,7 @@ namespace Tests
         static void PaytableBody()
         {
             // Jade Garden, whose pay table the end opens, opens at level 2.
-            using var game = InMachine(() => Game.OpenJadeGarden(keepTheJackpot: true));
+            using var game = InMachine(() => Game.OpenTheLockedMachines(keepTheJackpot: true));
             game.Run("tap Paytable", "wait 1");
             Assert.Contains("Paytable(Clone)/Caption: WILD SUN", game.Screen);
             // three Gongs give 5 free spins, and each Gong past three one more (CustomFreeSpins)
@@ -399,6 +399,7 @@ namespace Tests
         static void SymbolTutorialBody()
         {
             using var game = new Game();
+            Game.OpenTheLockedMachines();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap WillowBridge", "wait 3");
             Assert.Contains("MachineSymbolTutorial(Clone)/Symbol1/Name: Gong", game.Screen);
             Assert.Contains("MachineSymbolTutorial(Clone)/Symbol2/Hint: Fans stand in for every symbol but Koi and Dragons.", game.Screen);

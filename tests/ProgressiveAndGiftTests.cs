@@ -13,7 +13,7 @@ namespace Tests
         static void JackpotBody()
         {
             using var game = new Game();
-            Game.OpenJadeGarden(keepTheJackpot: true);
+            Game.OpenTheLockedMachines(keepTheJackpot: true);
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3");
             Assert.Contains("Tournament/Progressive/ProgressiveCounter(Clone)/Text: 1,000,000", game.Screen);
 
@@ -50,7 +50,7 @@ namespace Tests
         static void GiftPromoOnceBody()
         {
             using var game = new Game();
-            Game.OpenJadeGarden();
+            Game.OpenTheLockedMachines();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap ChinaSun", "wait 3");
             // as the new machine's Play Now does, the lobby goes on to Jade Garden; the daily wheel stops it there
             UILobby.instance.SetNextThemeToPlay("JadeGarden");

@@ -100,7 +100,7 @@ namespace Tests
         static void RunnerBody()
         {
             using var game = new Game();
-            Game.OpenJadeGarden();
+            Game.OpenTheLockedMachines();
             game.Run("tap GiftBox(Clone)/Collect", "wait 1", "tap JadeGarden", "wait 3", "tap TournamentBet(Clone)/Close", "wait 1");
             // The runner's track sits beside the reels, which move up and shrink to make room.
             Assert.Equal(new Vector3(0, 150, 0), SlotMachine.instance._reelsHolder.localPosition);
