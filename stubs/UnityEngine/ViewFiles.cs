@@ -225,7 +225,9 @@ namespace UnityEngine
             Type found;
             if (_types.TryGetValue(name, out found)) return found;
             string dotted = name.Replace('+', '.');
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            // The engine's own load context: a copy of the game loaded beside it (a test's earlier start) holds
+            // types that are not this engine's.
+            foreach (Assembly assembly in System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(Object).Assembly).Assemblies)
             {
                 Type[] types;
                 try
