@@ -104,7 +104,8 @@ namespace CUDLR
         {
             var found = new Dictionary<string, CommandAttribute>();
             Assembly own = typeof(CommandAttribute).Assembly;
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            // the game's own load context: copies of the game loaded beside it hold their own commands
+            foreach (Assembly assembly in System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(own).Assemblies)
             {
                 // only code that can use the attribute holds commands
                 if (assembly != own && Array.TrueForAll(assembly.GetReferencedAssemblies(), a => a.FullName != own.FullName))
