@@ -27,9 +27,10 @@ public class CameraAnimator : MonoBehaviour
   {
     if (OnCameraTransistionComplete != null)
     {
-      OnCameraTransistionComplete.Invoke();
-      // Cleared after invoking, so a repeated animation event does not call it again.
+      System.Action callback = OnCameraTransistionComplete;
+      // Cleared before invoking, so a repeated animation event does not call it again.
       OnCameraTransistionComplete = null;
+      callback.Invoke();
     }
   }
 
