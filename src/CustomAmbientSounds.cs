@@ -53,6 +53,14 @@ public class CustomAmbientSounds: MonoBehaviour
         _prevMusicState = _musicEnabled;
     }
 
+    void OnDestroy()
+    {
+        if (MusicController.instance != null)
+        {
+            MusicController.instance.OnFadeMusic -= OnFadeMusic;
+        }
+    }
+
     void Update()
     {
         // A change in the music setting fades every live source to the stored volume or to almost
