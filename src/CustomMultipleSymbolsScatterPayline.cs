@@ -74,16 +74,16 @@ public sealed class CustomMultipleSymbolsScatterPayline : CustomMechanics {
     paylineResult.SetPositionsFromList(positions);
     paylineResult._awardPayoutOnly = true;
 
-    // The total count alone also qualifies, so a short left run can still pay; the paid count is
-    // then the left run.
-    if ((_payoutLeftToRight && leftToRightCount >= _minimumSymbolsForPayout) || count >= _minimumSymbolsForPayout) {
+    // With left-to-right payout only the left run qualifies, and the paid count is then the left
+    // run.
+    if (_payoutLeftToRight ? leftToRightCount >= _minimumSymbolsForPayout : count >= _minimumSymbolsForPayout) {
       if (_payoutLeftToRight) {
         paylineResult._count = leftToRightCount;
       }
       rawSpinResults._scatter.Add(paylineResult);
     }
 
-    if ((_awardsFreeSpinsLeftToRight && leftToRightCount >= _minimumSymbolsForFreeSpinsPayline) || count >= _minimumSymbolsForFreeSpinsPayline) {
+    if (_awardsFreeSpinsLeftToRight ? leftToRightCount >= _minimumSymbolsForFreeSpinsPayline : count >= _minimumSymbolsForFreeSpinsPayline) {
       // A separate result so the free-spin count can differ from the paid count.
       _freeSpinPayline = new PaylineResult(_model, PaylineResultMatchType.Scatter, _symbols[0], count, true, _groupName, 0, 1);
       _freeSpinPayline.SetPositionsFromList(positions);
