@@ -181,7 +181,7 @@ public sealed class CustomScatterPayout : CustomMechanics
 						var scatterPayLine = line[j];
 						if(scatterPayLine._symbol == _symbol && scatterPayLine._match != PaylineResultMatchType.Scatter) {
 							var payOut = payoutMultiplier;
-							if (_normalizePayout) {
+							if (_normalizePayout && scatter != null) {
 								// Normalizing needs an existing scatter result, because it is
 								// called on that object.
 								payOut = scatter.NormalizePayout(payoutMultiplier);
