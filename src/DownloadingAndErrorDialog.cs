@@ -187,6 +187,7 @@ public class DownloadingAndErrorDialog : FullScreenWindow
         // callback during setup finds this one.
         SetInstance(dialogState, this);
         this._dialogState = dialogState;
+        _dialogStartedTime = Time.time;
         _internalError = internalError;
         _onOneButtonPressed = onOneButtonCb;
         _onTwoButtonPressed1 = onTwoButton1;
@@ -303,9 +304,9 @@ public class DownloadingAndErrorDialog : FullScreenWindow
             // The next connection check for NoInternet comes 5 seconds after a retry instead of
             // the usual 10.
             _nextCheckTime = Time.time + 5.0f;
-            // The current main text is passed in the oneButtonText position, not as genericError,
-            // so the generic states lose their message text on retry.
-            this.SetDialogState(_dialogState, _internalError, _onOneButtonPressed, _mainText == null ? string.Empty : _mainText.text);
+            // The current texts, title and button labels are passed back so the state is rebuilt
+            // as it was shown.
+            this.SetDialogState(_dialogState, _internalError, _onOneButtonPressed, _oneButtonText.text, _mainText == null ? string.Empty : _mainText.text, _title.text, _stillShowTopBar, _twoButtonText1.text, _twoButtonText2.text, _onTwoButtonPressed1, _onTwoButtonPressed2);
         }
     }
 
