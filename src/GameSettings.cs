@@ -403,7 +403,7 @@ public class GameSettings : MonoBehaviour
             List<ThemeSpecificSettings> themeSpecificSettings = new List<ThemeSpecificSettings>();
 
             // assign themes, tag overrides, bet range overrides
-            string reg = @"(?<themeid>\w+)(\s*\[(?<tag>(.*?))\])??\r?\nbetOverrides:\s*(?<betOverrides>(\d+,?)+)??\r?\ndefaultbet:\s*(?<defaultBet>\d+)??\r?\nunlock:\s*(?<unlockLevel>\d+)?\r?\n?";
+            string reg = @"(?<themeid>\w+)(\s*\[(?<tag>(.*?))\])??\r?\nbetOverrides:\s*(?<betOverrides>\d+(?:,\d+)*,?)??\r?\ndefaultbet:\s*(?<defaultBet>\d+)??\r?\nunlock:\s*(?<unlockLevel>\d+)?\r?\n?";
             foreach (Match match in Regex.Matches(themeData, reg))
             {
                 string id = match.Groups["themeid"].Value;
