@@ -348,7 +348,7 @@ public class LightsWheelSelection : MonoBehaviour, iWindow
 	private void SkipIntro()
 	{
 		// Intro tweens are tagged INTRO_TWEEN_ID so skipping can address them as a group.
-		DOTween.KillAll(true, INTRO_TWEEN_ID);
+		DOTween.Kill(INTRO_TWEEN_ID, true);
 
 		_clickThroughButton.gameObject.SetActive(false);
 		// The intro coroutine is still running only if it has not yet reached Spin, so the end
@@ -451,7 +451,7 @@ public class LightsWheelSelection : MonoBehaviour, iWindow
 			StopCoroutine(_spinCor);
 		}
 		
-		DOTween.KillAll(true, SPIN_TWEEN_ID);
+		DOTween.Kill(SPIN_TWEEN_ID, true);
 
 		_spinTextsParent.gameObject.SetActive(false);
 		UITools.SetOrderInLayer(100, _centerObjectTexts.gameObject);
