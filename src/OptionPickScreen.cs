@@ -39,6 +39,9 @@ public class OptionPickScreen:MonoBehaviour, iWindow {
     }
     public void Show() {
         __isRunning = true;
+        _optionSelected = false;
+        _closing = false;
+        _closingDelay = 2.8f;
 
         if(OnBeforeShow != null) {
             // A subscriber replaces the default scale-in animation and has to call the passed
