@@ -46,8 +46,8 @@ public class PaylineSymbolPositions
             // Two extra points sit half a symbol outside the first and last symbols, so the line
             // overhangs both ends. With 5 symbols this gives 7 points.
             _positions = new Vector3[_symbols.Length + 2];
-            // The left anchor always uses reel 0, even when reelPositions is given.
-            _positions[0] = GetSymbolPosition(0, _symbols[0]);
+            // The left anchor uses the first reel position, or reel 0 when none are given.
+            _positions[0] = GetSymbolPosition(reelPositions != null ? reelPositions[0] : 0, _symbols[0]);
             _positions[0].x -= halfSymbolWidth;
             _positions[0].z = 0f;
             for (int i = 0; i < _symbols.Length; i++)
