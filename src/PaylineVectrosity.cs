@@ -220,8 +220,8 @@ public class PaylineVectrosity : PaylineController
 			paylineSymbols.ForEach(s => s.TurnOff(false));
 			yield return new WaitForSeconds(shortTime);
 			paylineSymbols.ForEach(s => s.TurnOn(false));
-            _3dCor = null;
         }
+        _3dCor = null;
     }
 
     private IEnumerator AnimatePaylineTail(PaylineSymbolPositions payline, VectorLine vectorLine)
@@ -287,7 +287,7 @@ public class PaylineVectrosity : PaylineController
                 }
             }
 
-            if (ParticleFXOnTrail)
+            if (ParticleFXOnTrail && fx != null)
             {
                 // Emission is split across all live trails so total density stays roughly
                 // constant.
