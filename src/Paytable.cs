@@ -99,6 +99,18 @@ public class Paytable : FullScreenWindow
 		// Cleared here and set again only in AfterShow once the window is shown, so callers can
 		// wait for a full build.
 		_doneLoading = false;
+
+		// Pages from an earlier show are removed so each show builds a fresh set.
+		foreach(var oldPage in _pages)
+		{
+			if(oldPage != null)
+			{
+				oldPage.gameObject.SetActive(false);
+				Destroy(oldPage.gameObject);
+			}
+		}
+		_pages.Clear();
+		_currentPage = -1;
 		
 		// Copied into a new list so the sorting below never changes the model's own symbol
 		// collection.
