@@ -668,10 +668,10 @@ public class PaytablePage : MonoBehaviour
 			while(true)
 			{
 				double curAmount = JackpotCounterManager.instance.GetCounterShowAmount(TournamentDataManager._data.key);
-				// _lastCounterAmount is set only in SetJackpotValue. So each tick adds the whole
-				// growth since the last resync rather than only the growth since the previous
-				// tick.
+				// _lastCounterAmount is updated every tick, so each tick adds only the growth
+				// since the previous tick.
 				double delta = curAmount - _lastCounterAmount;
+				_lastCounterAmount = curAmount;
    
 				if(counter != null)
 				{
