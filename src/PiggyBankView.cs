@@ -123,6 +123,11 @@ public class PiggyBankView : MonoBehaviour
 
         if (!_lobbyPrefab || _genericPrefab)
         {
+            if (Brain.instance != null)
+            {
+                Brain.instance.OnCreatedSlotMachineModel -= OnCreatedSlotMachineModel;
+            }
+
             if (Brain.instance != null && Brain.instance._slotMachineModel != null)
             {
                 Brain.instance._slotMachineModel.OnOutOfCoinsCheck -= OnOutOfCoins;
