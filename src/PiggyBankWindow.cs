@@ -77,6 +77,7 @@ public class PiggyBankWindow : FullScreenWindow
 		int coinValueInCoins;
 		if (IsValueGreaterThanPrice(out coinValueInCoins))
 		{
+			_valueText.gameObject.SetActive(true);
 			_valueText.text = "$" + coinValueInCoins + " value!";
 		}
 		else
@@ -273,7 +274,7 @@ public class PiggyBankWindow : FullScreenWindow
 			}
 		}
 
-		Brain.instance._credits.AddCredits(numPiggyBankCoins, true, CreditBalanceModel.Giver.Other, GameSettings.instance._isClassic ? _model.PiggyBankCoinTotal / 17d : 0d, false);
+		Brain.instance._credits.AddCredits(numPiggyBankCoins, true, CreditBalanceModel.Giver.Other, GameSettings.instance._isClassic ? numPiggyBankCoins / 17d : 0d, false);
 
 		// show feedback popup for coins gained.
 		UiManager.instance.ShowIAPPostPurchase(numPiggyBankCoins, currentVipPointsForPurchase);
