@@ -212,10 +212,9 @@ public static class PredefinedReelIndexController
 
     private static void OnEndOfSpin()
     {
-        if (UseReelIndexes)
+        if (HasSpinsForTheme)
         {
-            // This assumes _currentThemeIndexes is set and not exhausted whenever UseReelIndexes
-            // holds.
+            // Only runs while _currentThemeIndexes is set and not exhausted.
             var numSpinOrderCombinations = _currentThemeIndexes._parsedReelIndexes[_currentThemeIndexes._orderInList].Count;
 
             if (numSpinOrderCombinations > 1)
