@@ -110,7 +110,7 @@ public sealed class PresistentJackpotMechanics : CustomMechanics
 		}
 
 		//Check if jackpot is trigger
-		if (_data._triggerCount >= _data._maxTriggerCount)
+		if (_data != null && _data._triggerCount >= _data._maxTriggerCount)
 		{
 			_triggered = true;
 		}
