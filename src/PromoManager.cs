@@ -596,7 +596,13 @@ public class PromoManager : MonoBehaviour
 		var callbackGroup = new DownloadRequestCallbackGroup();
 		callbackGroup._successCb = LoadBunldeOnSuccess;
 		callbackGroup._assetBundleLoadedCb = OnPromoBundleLoaded;
-		callbackGroup._errorCb = OnPromoDownloadError;
+		callbackGroup._errorCb = request => {
+			if (_loadedPromoOnShow != null) {
+				_loadedPromoOnShow(null);
+			}
+			ClearLoadedData();
+			OnPromoDownloadError(request);
+		};
 		DownloadManager.instance.DownloadPromo(promoInfo._url, DownloadRequestSource.PromoShow, callbackGroup, 0, promoInfo._url);
 	}
 
@@ -649,6 +655,13 @@ public class PromoManager : MonoBehaviour
 	}
 
 	private void OnPromoDownloadError(DownloadRequest downloadRequest) {
+		foreach (List<PromoInfo> promoInfos in _triggerPromoInfos.Values) {
+			for (int i = 0; i < promoInfos.Count; i++) {
+				if (promoInfos[i].GetUniqueId() == downloadRequest._userData) {
+					promoInfos[i]._downloadStatus = 0;
+				}
+			}
+		}
 		OnPromoWindowClosed(null);
 	}
 
@@ -979,6 +992,9 @@ public class PromoManager : MonoBehaviour
 
 				if (index > 0) {
 					// this means there is an index to show! go green and show the window
+					if (needToRemove) {
+						DataPersister.instance._data.consecPromoInfo = info.Where(info1 => info1 != null).ToArray();
+					}
 					UiManager.instance.ShowDailyStreakReward(consecData);
 					return true;
 				}
@@ -1097,8 +1113,13 @@ public class PromoManager : MonoBehaviour
 	private bool _blockTriggers;
 
 	private IEnumerator ShowAfterDownload(PromoInfo info) {
-		while (info._downloadStatus != 2) {
+		while (info._downloadStatus == 1) {
 			yield return 1;
+		}
+
+		if (info._downloadStatus != 2) {
+			_showAfterDownloadCor = null;
+			yield break;
 		}
 
 		_blockTriggers = true;

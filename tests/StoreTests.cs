@@ -394,7 +394,9 @@ namespace Tests
             PromoInfo.ComboInfo[] days = new[] { 1000d, 2000d, 3000d }.Select(c => new PromoInfo.ComboInfo { _coinAmount = c, _actions = string.Empty }).ToArray();
             Assert.All(days, day => Assert.True(day.ValidateActions("streak")));
             DateTime yesterday = DateTime.UtcNow.Date.AddDays(-1);
-            DataPersister.instance._data.consecPromoInfo = new[] { new ConsecPromoInfo("streak", days) { startDate = yesterday, lastClaimedDate = yesterday } };
+            // Before it, a streak that ended last week.
+            ConsecPromoInfo ended = new ConsecPromoInfo("old streak", days) { startDate = yesterday.AddDays(-7), lastClaimedDate = yesterday.AddDays(-5) };
+            DataPersister.instance._data.consecPromoInfo = new[] { ended, new ConsecPromoInfo("streak", days) { startDate = yesterday, lastClaimedDate = yesterday } };
             game.Run("tap GiftBox(Clone)/Collect");
             game.Until("DailyStreakReward(Clone)/Progress: 2/3 Days");
             Assert.Contains("DailyStreakReward(Clone)/Prizes/GiftItem(Clone)/Amount: 2,000", game.Screen);
@@ -404,6 +406,7 @@ namespace Tests
             PromoManager.instance.TryShowingLobbyPopUps();
             game.Run("wait 1");
             Assert.DoesNotContain("DailyStreakReward(Clone)", game.Screen);
+            Assert.DoesNotContain(ended, DataPersister.instance._data.consecPromoInfo);
             Assert.Equal(125000 + 2000, Coins);
         }
 
