@@ -199,9 +199,8 @@ public class ReelSpinAudioAssistant : MonoBehaviour
         }
         else
         {
-            // ScatterTrigger is already in the initializer, so this Add throws whenever _globalVo
-            // is null.
-            _sfxDict.Add(ReelSpinSFX.ScatterTrigger, null);
+            // Each voice key from the branch above is added here mapped to null.
+            _sfxDict.Add(ReelSpinSFX.VOFreeSpins, null);
             _sfxDict.Add(ReelSpinSFX.VOBonus,  null);
             _sfxDict.Add(ReelSpinSFX.VOOneMore, null);
             _sfxDict.Add(ReelSpinSFX.VOChance, null);
