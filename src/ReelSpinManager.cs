@@ -811,12 +811,11 @@ public class ReelSpinManager : MonoBehaviour
 
                 int prevCheckingIndex = 0;
 
-                // Scans back to the earliest earlier block with a positive pinned position and
-                // starts counting from there. Position 0 is not treated as a pin here, although
-                // the forward scan above accepts it.
+                // Scans back to the earliest earlier block with a pinned position and starts
+                // counting from there. Position 0 counts as a pin, as in the forward scan above.
                 for (int j = i; j >= 0; --j)
                 {
-                    if (singleReelInfo[j]._reelPos > 0)
+                    if (singleReelInfo[j]._reelPos >= 0)
                     {
                         prevCheckingIndex = j;
                         curRelativePos = singleReelInfo[j]._reelPos;
@@ -849,7 +848,7 @@ public class ReelSpinManager : MonoBehaviour
                         cutInfo = true;
                     }
                 }
-                else if (symbolsToTravel % 2 == 1)
+                else if (symbolsToTravel % 2 != 0)
                 {
                     if (curRelativePos % 2 == nextReelIndex % 2)
                     {
@@ -1007,7 +1006,9 @@ public class ReelSpinManager : MonoBehaviour
                     }
                     reelInfo._movement = ReelSpinMovement.Normal;
                     ReelSpinMovementConfiguration prevSpinConfig = reelInfo._config ?? _movementConfigDict[ReelSpinMovement.Normal];
+                    reelSpinTimes[reelId] -= reelInfo._totalTime;
                     reelInfo._totalTime = distance / prevSpinConfig.GetSpeed();
+                    reelSpinTimes[reelId] += reelInfo._totalTime;
                     reelInfo._speed = prevSpinConfig.GetSpeed();
                 }
 
