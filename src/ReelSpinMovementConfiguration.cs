@@ -28,6 +28,6 @@ public class ReelSpinMovementConfiguration : MonoBehaviour {
 	}
 
 	public float GetSpeed() {
-		return _symbolsPerSecond;
+		return _realSpeed;
 	}
 }
