@@ -34,7 +34,7 @@ public static class ReelSpinResultsHelpers {
 		// Unlike the other helpers this has no null check, so the manager must exist;
 		// generateBoardIndexInfo is never read.
 		ReelSpinManager.instance.ResetWin();
-		if(newSuspenseMethodWrite) {
+		if(newSuspenseMethodWrite && ReelSpinResultsWriter.instance != null) {
 			ReelSpinResultsWriter.instance.ResetWin();
 		}
 	}
