@@ -29,7 +29,7 @@ public class ReelStopSounds : MonoBehaviour
 		// voice-overs, in that order; later slots are left empty.
 		for (int i = 0; i < this._winSounds.Length; i++)
 		{
-			if (this._winSounds[i]._clip._audioClip == null)
+			if (this._winSounds[i]._clip._audioClip == null && AudioPlayer.instance._globalVo != null)
 			{
 				switch (i)
 				{
