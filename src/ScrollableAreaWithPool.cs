@@ -352,7 +352,8 @@ public class ScrollableAreaWithPool <PoolItemType, ItemType>: tk2dUIScrollableAr
 
     public virtual void ScrollTo(float pos)
     {
-        Value = pos/ContentLength;
+        float range = ContentLength - VisibleAreaLength;
+        Value = range > 0 ? pos/range : 0;
         OnScrollMethod();
     }
 
@@ -361,6 +362,6 @@ public class ScrollableAreaWithPool <PoolItemType, ItemType>: tk2dUIScrollableAr
     /// </summary>
     public virtual void ScrollTo(float pos, float duration, System.Action cb = null)
     {
-        HOTween.To(this, duration, new TweenParms().Prop("Value", pos/ContentLength).Ease(EaseType.Linear).OnComplete(()=>{if(cb != null)cb();}).OnUpdate(OnScrollMethod));
+        HOTween.To(this, duration, new TweenParms().Prop("Value", pos/(ContentLength - VisibleAreaLength)).Ease(EaseType.Linear).OnComplete(()=>{if(cb != null)cb();}).OnUpdate(OnScrollMethod));
     }
 }
