@@ -32,6 +32,7 @@ public class SymbolPool {
             _pool.Add(anim);
             _poolAll.Add(anim);
             ++_capacity;
+            ++_remaining;
         }
     }
 
