@@ -35,7 +35,7 @@ public class TextBoxProxy : MonoBehaviour
 		{
 			if(_childTexts == null || _childTexts.Length == 0)
 			{
-				_childTexts = this.gameObject.GetComponentsInChildren<TextBoxProxy>();
+				_childTexts = System.Array.FindAll(this.gameObject.GetComponentsInChildren<TextBoxProxy>(), c => c != this);
 				_length = _childTexts.Length;
 			}
 		}
