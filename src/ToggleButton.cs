@@ -41,8 +41,8 @@ public class ToggleButton : MonoBehaviour
 	{
 		_state = !_state;
 		UpdateState(_state);
-		// Throws if nothing has subscribed, because the event is called without a null check.
-		_onPressEvent(_state);
+		// Notifies subscribers, if any.
+		if (_onPressEvent != null) _onPressEvent(_state);
 	}
 
     void AnimateColor(UnityEngine.Object target, Color clr, float time)
