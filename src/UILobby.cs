@@ -117,6 +117,8 @@ public class UILobby : MonoBehaviour
 
 	private GameObject		_gameSpecificObject;
 
+	private List<GameObject>	_placeholders = new List<GameObject>();
+
 	private void Awake()
 	{
 		_config = GameSettings.instance._lobby;
@@ -290,6 +292,7 @@ public class UILobby : MonoBehaviour
 			if (cardSetting != null && cardSetting._style == ThemeSelectorCardViewSwitcher.Style.Tall) {
 				GameObject placeholder = new GameObject ("card-placeholder", typeof(RectTransform));
 				placeholder.transform.SetParent (_tilesGrid.transform, false);
+				_placeholders.Add(placeholder);
 			}
 		}
 
@@ -626,6 +629,12 @@ public class UILobby : MonoBehaviour
 			Destroy(_tiles[i].gameObject);
 		}
 		_tiles.Clear();
+
+		for (int i = 0; i < _placeholders.Count; i++)
+		{
+			Destroy(_placeholders[i]);
+		}
+		_placeholders.Clear();
 	}
 
 	private IEnumerator InstantiateTileQueue()
