@@ -493,7 +493,20 @@ IDropHandler
             ClearTile();
         }
         _lobby.OnSiblingOrderChanged -= onSiblingOrderChanged;        
-        DOTween.KillAll(true, TILE_TWEEN_TAG);
+        DOTween.Kill(TILE_TWEEN_TAG, true);
+    }
+
+    void OnDisable() {
+        // An entry coroutine stopped by deactivation hands back the lobby locks it took.
+        if (_playButtonClickedDownloadCor != null) {
+            _playButtonClickedDownloadCor = null;
+            _lobby._locked = false;
+            _lobby.LockScrolling(false);
+            if (_inStateTransition) {
+                _inStateTransition = false;
+                UiManager.instance.SetInStateTransition(false);
+            }
+        }
     }
 
     public void HidePlaceholder() {
@@ -1057,6 +1070,10 @@ IDropHandler
             _playButtonClickedDownloadCor = null;
             HideStatus();
             _lobby.LockScrolling(false);
+            if (_inStateTransition) {
+                _inStateTransition = false;
+                UiManager.instance.SetInStateTransition(false);
+            }
             yield break;
         }
 
