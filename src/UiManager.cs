@@ -672,6 +672,7 @@ public class UiManager : MonoBehaviour
             else
             {
                 ShowLobby();
+                yield return 1;
             }
             while (_inStateTransition)
             {
@@ -2349,7 +2350,7 @@ public class UiManager : MonoBehaviour
             return;
         }
 
-        HOTween.From(_white.color, time,
+        HOTween.From(_white, time,
                     new TweenParms().Prop("color", new Color(1, 1, 1, 1)).Delay(delay).OnStart(delegate(TweenEvent data)
                     {
                        FC.Debug.Log("on start");
@@ -2693,6 +2694,7 @@ public class UiManager : MonoBehaviour
             else
             {
                 FC.Debug.LogWarning("LoadNewData fail! deserialized object was null.");
+                _getNewestSave = false;
             }      
 
             DownloadingAndErrorDialog dld = DownloadingAndErrorDialog.GetInstance(DownloadingAndErrorDialog.DialogState.DownloadedSaveReadyToLoad);
