@@ -868,7 +868,7 @@ public class UiManagerLights : MonoBehaviour
             // zero.
             if (_creditsAnimTime < 0 && prev > 0)
             {
-                AnimateCredits(false);
+                AnimateCredits(false, true);
             }
         }
     }
