@@ -29,9 +29,21 @@ public class VipLevelBadge : MonoBehaviour
 		if (_autoSet)
 		{
 			SetVipLevelBadge(Brain.instance._vipManagerModel.GetCurrentLevel());
-			// The handler is never removed, so the model keeps a reference to this badge after it
-			// is destroyed.
-			Brain.instance._vipManagerModel._onVipLevelUp += (diff) => SetVipLevelBadge(Brain.instance._vipManagerModel.GetCurrentLevel());
+			// The handler is removed in OnDestroy.
+			Brain.instance._vipManagerModel._onVipLevelUp += OnVipLevelUp;
+		}
+	}
+
+	void OnVipLevelUp(int diff)
+	{
+		SetVipLevelBadge(Brain.instance._vipManagerModel.GetCurrentLevel());
+	}
+
+	void OnDestroy()
+	{
+		if (_autoSet && Brain.instance != null)
+		{
+			Brain.instance._vipManagerModel._onVipLevelUp -= OnVipLevelUp;
 		}
 	}
 	
