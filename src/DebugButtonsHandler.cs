@@ -135,8 +135,8 @@ public class DebugButtonsHandler : MonoBehaviour
 	{
 		if (SlotMachine.instance != null)
 		{
-			// Passes false, so this only turns edit mode off; the label is refreshed afterwards to
-			// match.
+			// Passes false, which does not force edit mode on, so each press toggles it; the label
+			// is refreshed afterwards to match.
 			SlotMachine.instance.SetReelEditMode(false);
 			UpdateReelEditText();
 		}
