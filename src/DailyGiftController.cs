@@ -76,9 +76,8 @@ public class DailyGiftController : MonoBehaviour
             }
          }
 
-         // Both sides are compared as DateTime values, so the Kind of the server local time is not
-         // taken into account here.
-         return ServerTimeManager.instance.GetServerTimeLocal() >= _NextCollectionTime;
+         // Both sides are compared in UTC, as a DateTime comparison does not take the Kind into account.
+         return ServerTimeManager.instance.GetServerTimeLocal().ToUniversalTime() >= _NextCollectionTime;
       }
    }
 
@@ -189,7 +188,7 @@ public class DailyGiftController : MonoBehaviour
 
    public TimeSpan TimeToNextGift()
    {
-      return (_NextCollectionTime - ServerTimeManager.instance.GetServerTimeLocal());
+      return (_NextCollectionTime - ServerTimeManager.instance.GetServerTimeLocal().ToUniversalTime());
    }
 
    public bool GetGift()
@@ -250,7 +249,7 @@ public class DailyGiftController : MonoBehaviour
 
          _prizeO = _prizeS + _prizeA + _prizeR;
 
-         // Stores the date only, so the next gift becomes ready at midnight (UTC) and not 24h
+         // Stores the date only, so the next gift becomes ready at local midnight and not 24h
          // after collection.
          DataPersister.instance._data.lastDayPlayed = _todayDate;
          _nextCollectionTime = _todayDate.AddDays(1);

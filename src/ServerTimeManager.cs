@@ -67,11 +67,10 @@ public class ServerTimeManager
     }
 
     /// <summary>
-    /// The server's time as the game keeps it, in UTC as well (Kind Utc), whatever the device's time zone:
-    /// the daily gift compares it with times that it turns to UTC and saves, so its day is the server's day.
+    /// The server's time in the device's time zone (Kind Local): the daily gift's days run from local midnight.
     /// </summary>
     public DateTime GetServerTimeLocal(bool warnIfNotSet = true)
     {
-        return GetServerTimeUtcNow(warnIfNotSet);
+        return GetServerTimeUtcNow(warnIfNotSet).ToLocalTime();
     }
 }

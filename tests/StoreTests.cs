@@ -372,8 +372,8 @@ namespace Tests
                 game.Run("tap DailyBonus(Clone)/Bonus/Collect", "wait 3", "tap BottomBar(Clone)/Daily/Collect", "wait 3");
                 Assert.Equal(125000 + 5000, Coins);
                 Assert.DoesNotContain("DailyBonus(Clone)", game.Screen);
-                // The next gift is due at the server's midnight.
-                DateTime now = ServerTimeManager.instance.GetServerTimeUtcNow();
+                // The next gift is due at the device's midnight.
+                DateTime now = ServerTimeManager.instance.GetServerTimeUtcNow().ToLocalTime();
                 TimeSpan shown = TimeSpan.Parse(Lines(game, "BottomBar(Clone)/Daily/Text").Single());
                 Assert.InRange((now.Date.AddDays(1) - now - shown).TotalSeconds, -2, 2);
             }

@@ -1,8 +1,8 @@
 // Stand-in for the JsonFx JSON library (JsonFx.Json: JsonReader, JsonWriter, JsonIgnore), handing the
 // work on to Newtonsoft.Json under JsonFx's member rules: public instance fields (not [NonSerialized])
 // and public read/write properties are written and read back by name, [JsonIgnore] members are left
-// out, enums go out as their names, dictionaries as objects, dates as ISO 8601 in UTC. A failed parse
-// throws.
+// out, enums go out as their names, dictionaries as objects, dates as ISO 8601 with their kind (UTC,
+// local with its offset, or none) and read back as that kind. A failed parse throws.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -40,7 +40,7 @@ namespace JsonFx.Json
             ContractResolver = new JsonFxRules(),
             Converters = { new StringEnumConverter() },
             DateFormatHandling = DateFormatHandling.IsoDateFormat,
-            DateTimeZoneHandling = DateTimeZoneHandling.Utc,
+            DateTimeZoneHandling = DateTimeZoneHandling.RoundtripKind,
             DateParseHandling = DateParseHandling.None,
             // A member read from JSON gets a new value, as JsonFx does, rather than filling the
             // list or dictionary that the constructor made.
