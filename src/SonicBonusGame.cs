@@ -512,8 +512,8 @@ public class SonicBonusGame : MiniGameBase
         {
             _eggmanHits++;
             // The hit count starts at zero and is incremented first, so the first hit shows
-            // _multipliers[1].
-            _multiplierText.text = _tuning._multipliers[_eggmanHits] + "x";
+            // _multipliers[1]. The index is clamped to the last entry, as in SetupPrizes.
+            _multiplierText.text = _tuning._multipliers[_eggmanHits >= _tuning._multipliers.Length ? _tuning._multipliers.Length - 1 : _eggmanHits] + "x";
         }
 
         if(_currentRound + 1 < _tuning._numRounds)

@@ -88,6 +88,9 @@ namespace Tests
         static void TheRunnerChasePaysItsTotalBody()
         {
             using var game = AfterTheFirstWin("JadeGarden");
+            // Eggman is hit in every round, and there are as many multipliers as rounds.
+            SonicTuning.instance._multipliers = new[] { 1, 2, 3 };
+            foreach (SonicTuning.BonusGameRound round in SonicTuning.instance._rounds) round._eggmanHitChance = 1;
             SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME", 5, 7, 6, 0, 12);
             double before = Coins;
 
@@ -103,6 +106,7 @@ namespace Tests
             {
                 game.Run("tap PickItem(Clone)", "wait 1");
             }
+            Assert.Contains("RunnerBonusGame(Clone)/Ui/Multiplier: 3x", game.Screen);
             game.Run("tap RunnerBonusGame(Clone)/Ui/Advance", "wait 1");
             double total = Number(game, "RunnerBonusGame(Clone)/Ui/Total/Text");
             Assert.True(total > 0);
