@@ -152,6 +152,8 @@ public static class MasteryStarsModel {
 		}
 		
 		double last = GetHighestWinForTheme(currentTheme);
+		// Worked out from the stored win before the new one replaces it.
+		double nextGoal = GetNextGoal(currentTheme);
 
 		if (last > 0) {
 			if (last < totalWin) {
@@ -164,7 +166,6 @@ public static class MasteryStarsModel {
 			_pd.highestWinForTheme.Add(currentTheme, totalWin);
 		}
 
-		double nextGoal = GetNextGoal(currentTheme);
 		if (totalWin >= nextGoal && nextGoal != -1) {
 			_cachedLevelForTheme.Remove(currentTheme);
 			_cachedStarsInLevelForTheme.Remove(currentTheme);

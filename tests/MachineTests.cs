@@ -262,6 +262,8 @@ namespace Tests
             Assert.DoesNotContain("SlotMachineUi(Clone)/MasteryStars/S3", game.Screen);
             game.Run("key Escape", "wait 2");
             Assert.Contains("Grid/ChinaSun/Root/MasteryStarsCard(Clone)/S2: *", game.Screen);
+            // A theme whose stars nothing has shown yet earns its first star with its first record win.
+            Assert.True(MasteryStarsModel.CheckForMasteryStars(1165, "NewTheme"));
             // The epic win's banner has gone after its few seconds.
             game.Run("wait 4");
             Assert.DoesNotContain("WinNotifications(Clone)/Banner", game.Screen);
@@ -306,6 +308,7 @@ namespace Tests
             double coins = Coins;
             game.Run("key Space", "wait 0.5");
             Assert.Equal(coins - 100, Coins);
+
         }
 
         [Fact]
