@@ -199,9 +199,11 @@ public sealed class CustomScatterPayout : CustomMechanics
 				}
 			}
 
-			// Remove anything relevant payline
-			foreach (LineToDestroyEntry entry in _linesToDestroy) {
-				entry._container.Remove(entry._line);
+			// Remove anything relevant payline, unless one outpays the scatter and the scatter goes instead
+			if (!keepScatter) {
+				foreach (LineToDestroyEntry entry in _linesToDestroy) {
+					entry._container.Remove(entry._line);
+				}
 			}
 
 			// If any payline found that had greater payout, destroy scatter

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -309,6 +311,20 @@ namespace Tests
             game.Run("key Space", "wait 0.5");
             Assert.Equal(coins - 100, Coins);
 
+            // With the higher payout put first, a line of Gongs that outpays three scattered Gongs (2 times the bet)
+            // takes the scatter's place, and a lower line of them is still paid beside it.
+            CustomScatterPayout scatter = Model.GetCustomMechanics<CustomScatterPayout>();
+            scatter._prioritiseByPayout = true;
+            SymbolSpriteData[][] board = Enumerable.Range(0, 5).Select(reel => Enumerable.Range(0, 3).Select(row =>
+                new SymbolSpriteData(reel < 3 && row == 0 ? scatter._symbol : SymbolValue.Low1)).ToArray()).ToArray();
+            var results = new SlotMachineSpinResolverModel.RawSpinResults();
+            PaylineResult lower = new PaylineResult(Model, PaylineResultMatchType.InARow, scatter._symbol, 3, false, string.Empty, 0, 1) { _payOut = 1 };
+            PaylineResult higher = new PaylineResult(Model, PaylineResultMatchType.InARow, scatter._symbol, 3, false, string.Empty, 1, 1) { _payOut = 5 };
+            results._paylines.Add(new List<PaylineResult> { lower });
+            results._paylines.Add(new List<PaylineResult> { higher });
+            scatter.OnBeforeDetermineBestResultOnPayline(board, results);
+            Assert.Equal(new[] { lower, higher }, results._paylines.SelectMany(line => line));
+            Assert.False(scatter._triggered);
         }
 
         [Fact]
