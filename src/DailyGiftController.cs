@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 /// <summary>
@@ -396,7 +397,7 @@ public class DailyGiftController : MonoBehaviour
       int _cnt = _prizesSplit.Length;
       for (var i = 0; i < _cnt; ++i)
       {
-         float _prize = float.Parse(_prizesSplit[i]);
+         float _prize = float.Parse(_prizesSplit[i], CultureInfo.InvariantCulture);
         // Prizes are stored as absolute coins, which is why the low-level check divides by
         // dailyBase again.
         _prizes.Add(_prize * TuningDataManager._data.dailyBase);
@@ -404,7 +405,7 @@ public class DailyGiftController : MonoBehaviour
       }
       
       _lowLevelBonusLevel = int.Parse(_limitsSplit[0]);
-      _lowLevelBonusMultiplierLimit = float.Parse(_limitsSplit[1]);
+      _lowLevelBonusMultiplierLimit = float.Parse(_limitsSplit[1], CultureInfo.InvariantCulture);
    }
    
    /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -328,8 +329,12 @@ namespace Tests
 
         static void DailyWheelPaysTheDrawnSliceOnceBody()
         {
-            using var game = BackFromMachine();
-            Assert.Equal(new[] { "5K", "10K", "15K", "25K", "50K", "100K" }, Lines(game, "DailyBonus(Clone)/Wheel/Wheel/Slice"));
+            using var game = InLobby();
+            // A phone that writes decimals with a comma, and the wheel's data written with dots.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            TuningDataManager._data._dailyWheelData = "0.5,2,3,5,10,20\n30,25,20,13,8,4\n5,2";
+            game.Run("tap ChinaSun", "wait 3", "key Escape", "wait 3");
+            Assert.Equal(new[] { "2,5K", "10K", "15K", "25K", "50K", "100K" }, Lines(game, "DailyBonus(Clone)/Wheel/Wheel/Slice"));
             double prize = DailyGiftController.instance._prizes[DailyGiftController.instance._winningIndex];
             game.Run("tap DailyBonus(Clone)/Wheel/Spin", "wait 5");
             Assert.Contains("DailyBonus(Clone)/Wheel/Popup/PopUp/Coins: <sprite=0>" + prize.ToString("N0"), game.Screen);
