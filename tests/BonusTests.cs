@@ -136,6 +136,14 @@ namespace Tests
             Assert.True(SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins);
         }
 
+        /// <summary>A further bonus that a spin brings (a free spin's Pearls, or the server's jackpot) played to its end.</summary>
+        static void PlayAnotherClueBonus(Game game)
+        {
+            game.Run("tap Clue", "wait 1");
+            for (int i = 1; i <= 25 && game.Screen.Contains("ClueBonusGame") && Number(game, "MiniGameTopBar(Clone)/Coins/Text") == 0; i++) game.Run("tap Pick" + i, "wait 0.3");
+            for (int i = 0; i < 12 && game.Screen.Contains("ClueBonusGame"); i++) game.Run("wait 5");
+        }
+
         [Fact]
         public void ABonusGameInFreeSpinsIsCountedOnceOnTheCredits() => Domain.Run(ABonusGameInFreeSpinsIsCountedOnceOnTheCreditsBody);
 
@@ -157,8 +165,12 @@ namespace Tests
             {
                 game.Run("key Space", "wait 5");
                 game.CloseWinWindows();
+                PlayAnotherClueBonus(game);
             }
             undoStops();
+            // The paid spin that ends them can bring the server's jackpot, which this machine pays as a bonus game.
+            game.Run("wait 5");
+            PlayAnotherClueBonus(game);
             for (int i = 0; i < 60 && SlotMachine.instance.IsCountingUp(); i++) game.Run("wait 0.5");
             Assert.False(SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins);
             Assert.Equal(Coins, Number(game, "SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text"));
