@@ -187,7 +187,10 @@ namespace Tests
 
             game.Run("tap ChinaSun", "wait 3");
             Assert.Equal(1.2, WinOfAForcedWinSpin(game), 6);
-            // An hour later, by the server's clock, the buff is over.
+            // An hour later, by the server's clock, the buff is over (the server stand-in's clock moves on too, so a time
+            // check still on its way does not take the game back).
+            Func<DateTime> clock = game.Host.Server.Clock;
+            game.Host.Server.Clock = () => clock().AddMinutes(61);
             ServerTimeManager.instance.SetServerTime(ServerTimeManager.instance.GetServerTimeUtcNow().AddMinutes(61));
             Assert.Equal(1.0, WinOfAForcedWinSpin(game), 6);
         }
