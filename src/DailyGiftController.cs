@@ -77,8 +77,8 @@ public class DailyGiftController : MonoBehaviour
             }
          }
 
-         // Both sides are compared in UTC, as a DateTime comparison does not take the Kind into account.
-         return ServerTimeManager.instance.GetServerTimeLocal().ToUniversalTime() >= _NextCollectionTime;
+         // Both sides are in UTC, as a DateTime comparison does not take the Kind into account.
+         return ServerTimeManager.instance.GetServerTimeUtcNow() >= _NextCollectionTime;
       }
    }
 
@@ -189,7 +189,7 @@ public class DailyGiftController : MonoBehaviour
 
    public TimeSpan TimeToNextGift()
    {
-      return (_NextCollectionTime - ServerTimeManager.instance.GetServerTimeLocal().ToUniversalTime());
+      return (_NextCollectionTime - ServerTimeManager.instance.GetServerTimeUtcNow());
    }
 
    public bool GetGift()
