@@ -136,8 +136,8 @@ namespace Tests
             Assert.True(SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins);
         }
 
-        /// <summary>A further bonus that a spin brings (a free spin's Pearls, or the server's jackpot) played to its end.</summary>
-        static void PlayAnotherClueBonus(Game game)
+        /// <summary>The Clue chests picked from the bonus selector, if it shows, and played to their end.</summary>
+        static void PlayTheClueBonus(Game game)
         {
             game.Run("tap Clue", "wait 1");
             for (int i = 1; i <= 25 && game.Screen.Contains("ClueBonusGame") && Number(game, "MiniGameTopBar(Clone)/Coins/Text") == 0; i++) game.Run("tap Pick" + i, "wait 0.3");
@@ -153,11 +153,7 @@ namespace Tests
             SpinForced(game, ForcedWinType.Scatter, "OptionPickScreen(Clone)/Title: FREE SPINS! PICK YOUR MULTIPLIERS", 15, 9, 10, 0, 12);
             game.Run("tap Ruby", "wait 6");
             SpinForced(game, ForcedWinType.Bonus, "MiniGameSelector(Clone)/Panel/Title: BONUS! CHOOSE A GAME", 5, 7, 6, 0, 12);
-            game.Run("tap Clue", "wait 1");
-            for (int i = 1; i <= 25 && Number(game, "MiniGameTopBar(Clone)/Coins/Text") == 0; i++)
-            {
-                game.Run("tap Pick" + i, "wait 0.3");
-            }
+            PlayTheClueBonus(game);
             // The bonus win joins the free spins' total, which the credits take when the free spins end
             // (the rest stop on three Tens).
             Action undoStops = Game.StopReelsAt(Game.JADE_THREE_TENS);
@@ -165,12 +161,13 @@ namespace Tests
             {
                 game.Run("key Space", "wait 5");
                 game.CloseWinWindows();
-                PlayAnotherClueBonus(game);
+                // A further bonus that a free spin's Pearls bring is played as well.
+                PlayTheClueBonus(game);
             }
             undoStops();
             // The paid spin that ends them can bring the server's jackpot, which this machine pays as a bonus game.
             game.Run("wait 5");
-            PlayAnotherClueBonus(game);
+            PlayTheClueBonus(game);
             for (int i = 0; i < 60 && SlotMachine.instance.IsCountingUp(); i++) game.Run("wait 0.5");
             Assert.False(SlotMachine.instance._model._isFreeSpinningOrWonFreeSpins);
             Assert.Equal(Coins, Number(game, "SlotMachine(Clone)/SlotMachineUi(Clone)/slot-credit_balance-slotmachine/Credits/Text"));
